@@ -1,0 +1,24 @@
+using System;
+using System.Collections.Generic;
+
+namespace Gaming.IPC.Server
+{
+    public interface IServer : IDisposable
+    {
+        void Start();
+
+        void Stop();
+
+        string Name { get; }
+    }
+
+    /// <summary>
+    /// Servers are keyed by their Name, and Start and Stop act on every stored server.
+    /// </summary>
+    public interface IServerCollection : IDictionary<string, IServer>, IDisposable
+    {
+        void Start();
+
+        void Stop();
+    }
+}

@@ -1,0 +1,42 @@
+using Gaming.Controllers.Shared;
+using System.Collections.Generic;
+
+namespace Gaming.IPC.Server
+{
+    public class ServerCollection : Dictionary<string, IServer>, IServerCollection
+    {
+        public void RegisterController(IServer server, IPipeServerController controller)
+        {
+            server.RegisterController(controller);
+            // The controller is registered before Add, so a duplicate or null name makes Add throw
+            // while the server stays linked to the controller but is left out of the set.
+            Add(server.Name, server);
+        }
+
+        public void Start()
+        {
+            foreach (var val in Values)
+            {
+                val.Start();
+            }
+        }
+
+        public void Stop()
+        {
+            foreach (var val in Values)
+            {
+                val.Stop();
+            }
+        }
+
+        public void Dispose()
+        {
+            foreach (var val in Values)
+            {
+                // Each server is stopped before it is disposed.
+                val.Stop();
+                val.Dispose();
+            }
+        }
+    }
+}

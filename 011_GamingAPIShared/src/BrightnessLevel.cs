@@ -1,0 +1,14 @@
+namespace Gaming.API.Shared
+{
+	/// <summary>
+	/// Zero-based like AnimationsTempo: Level1 is 0.
+	/// </summary>
+	public enum BrightnessLevel
+	{
+		Level1 = 0,
+		Level2 = 1,
+		Level3 = 2,
+		Level4 = 3,
+		Level5 = 4
+	}
+}

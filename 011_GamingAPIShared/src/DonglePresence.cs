@@ -1,0 +1,11 @@
+namespace Gaming.API.Shared
+{
+	/// <summary>
+	/// Present is 0, so a default value reads as Present.
+	/// </summary>
+	public enum DonglePresence
+	{
+		Present=0,
+		NotPresent=1
+	}
+}

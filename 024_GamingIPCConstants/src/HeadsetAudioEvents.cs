@@ -1,0 +1,23 @@
+using System.Diagnostics.CodeAnalysis;
+
+namespace Gaming.IPC.Constants
+{
+    /// <summary>
+    ///     This class defines event(name) in headset audio interface.
+    /// </summary>
+    [ExcludeFromCodeCoverage]
+    public static class HeadsetAudioEvents
+    {
+        /// <summary>
+        /// The value is the event name both sides send and match, so renaming the constant is fine
+        /// but changing the string is not.
+        /// </summary>
+        public const string VolumeChanged = "VolumeChanged";
+        public const string MuteChanged = "MuteChanged";
+        /// <summary>
+        /// Unlike the other members this is a settable property, not a constant, so it holds
+        /// whatever value was last assigned.
+        /// </summary>
+        public static string MicMuteChanged { get; set; }
+    }
+}

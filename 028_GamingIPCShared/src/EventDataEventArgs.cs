@@ -1,0 +1,9 @@
+namespace Gaming.IPC.Shared
+{
+    /// <summary>
+    /// Carries raw byte data for events; adds nothing to DataEventArgs.
+    /// </summary>
+    public class EventDataEventArgs : DataEventArgs
+    {
+    }
+}

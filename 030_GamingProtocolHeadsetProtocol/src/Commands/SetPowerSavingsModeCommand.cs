@@ -1,0 +1,32 @@
+using Gaming.API.Shared;
+using System;
+
+namespace Gaming.Protocol.HeadsetProtocol.Commands
+{
+    public class SetPowerSavingsModeCommand : BaseStm8GamingSetCommand
+    {
+        public byte AutoOffTime { get; set; }
+
+        /// <summary>
+        /// 0x06 is the SetAutoOffTime function code. The auto-off byte is sent without any range
+        /// check.
+        /// </summary>
+        public SetPowerSavingsModeCommand(byte autoOffTime) : base(0x06, 4, new Guid("2013c8e6-5223-4afb-99ec-7b9a7d8187f3"))
+        {
+            AutoOffTime = autoOffTime;
+        }
+
+        public override byte[] Serialize()
+        {
+            return new byte[]
+            {
+                ReportId,
+                Length,
+                MainCommand,
+                FunctionCommand,
+                AutoOffTime,
+                0x03 // ack
+            };
+        }
+    }
+}

@@ -1,0 +1,25 @@
+using Gaming.Protocol.BaseProtocol;
+
+namespace Gaming.Protocol.HeadsetProtocol.Events
+{
+    /// <summary>
+    /// Report 0x59: byte 1 holds the error code. Unknown codes map to NotMapped.
+    /// </summary>
+    public class AvneraErrorEvent : IGamingCommandEvent
+    {
+        public byte ReportId { get { return 0x59; } }
+
+        public object Deserialize(byte[] bytes)
+        {
+            var length = bytes[0];
+            var code = (AvneraErrorCode)EnumHelper.GetEnumFromValue(bytes[1], AvneraErrorCode.NotMapped);
+
+            return code;
+        }
+
+        public bool Match(byte[] bytes)
+        {
+            return bytes[0] == ReportId;
+        }
+    }
+}

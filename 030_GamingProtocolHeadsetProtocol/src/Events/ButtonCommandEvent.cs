@@ -1,0 +1,28 @@
+using Gaming.Protocol.BaseProtocol;
+
+namespace Gaming.Protocol.HeadsetProtocol.Events
+{
+    /// <summary>
+    /// Report 0x66: [id, button, eq state], both cast without validation.
+    /// </summary>
+    public class ButtonCommandEvent : IGamingCommandEvent
+    {
+        public byte ReportId { get { return 0x66; } }
+
+        public object Deserialize(byte[] bytes)
+        {
+            var length = bytes[0];
+            var button = bytes[1];
+            var state = bytes[2];
+
+            var result = new ButtonState { Button = (ButtonType)button, EqState = (EqState)state };
+
+            return result;
+        }
+
+        public bool Match(byte[] bytes)
+        {
+            return bytes[0] == ReportId;
+        }
+    }
+}

@@ -1,0 +1,70 @@
+namespace Gaming.Protocol.HeadsetProtocol.Events
+{
+    public class HeadsetButtonEvent : IHeadsetCommandEvent
+    {
+        public event ButtonEventHandler ButtonEvent;
+
+        public bool Match(byte[] bytes)
+        {
+            // Buttons not in this list fall through, so Deserialize only ever sees known codes.
+            if(bytes.Length>1 && bytes[0] == ReportIds.ButtonEvent && (bytes[1] == GeneralSubCommands.Power ||
+                bytes[1] == GeneralSubCommands.Eq || bytes[1] == GeneralSubCommands.VoidMicFunction))
+            {
+                return true;
+            }
+
+            return false;
+        }
+
+        public object Deserialize(byte[] bytes)
+        {
+            byte reportIdForHeadset = bytes[0];
+            byte buttonCode = bytes[1];
+            var btnType = (ButtonType)buttonCode;
+            ButtonEvent?.Invoke(btnType);
+            return btnType;
+        }
+
+    }
+
+    public class EqStateEvent : IHeadsetCommandEvent
+    {
+        public event EqControlHandler EqControlEvent;
+
+        public bool Match(byte[] bytes)
+        {
+            // The length check guarantees that the index byte at 3 exists.
+            if (bytes.Length > 3 && bytes[0] == ReportIds.EqualizerControl && bytes[1] == GeneralSubCommands.EQLockAndUnlockHandle)
+            {
+                return true;
+            }
+
+            return false;
+        }
+
+        public object Deserialize(byte[] bytes)
+        {
+            byte reportIdForHeadset = bytes[0];
+            byte eqSubCommand = bytes[1];
+            byte eqState = bytes[2];
+            byte eqIndex = bytes[3];
+            // A byte is never below 0. The value 2 passes this check but has no EqState name.
+            if (eqState < 0 || eqState > 2)
+                return null;
+            EqControlEvent?.Invoke((EqState)eqState);
+            return (EqState)eqState;
+        }
+
+    }
+
+    public enum ButtonType : int {
+        Power = 1,
+        Eq = 2,
+    }
+
+    public enum EqState : int
+    {
+        PcEqLock = 0x00,
+        PcEqUnlock = 0x01,
+    }
+}

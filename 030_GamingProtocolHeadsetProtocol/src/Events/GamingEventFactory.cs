@@ -1,0 +1,64 @@
+using Gaming.Protocol.BaseProtocol;
+using NLog;
+using System;
+using System.Collections.Generic;
+
+namespace Gaming.Protocol.HeadsetProtocol.Events
+{
+    /// <summary>
+    /// Turns unsolicited input reports into typed events, choosing the handler by report id (byte
+    /// 0).
+    /// </summary>
+    public class GamingEventFactory
+    {
+        private Dictionary<GamingEventType, IGamingCommandEvent> commands;
+
+        private static Logger logger = LogManager.GetLogger("Protocol");
+
+        public GamingEventFactory()
+        {
+            commands = new Dictionary<GamingEventType, IGamingCommandEvent>();
+            commands.Add(GamingEventType.LinkStatus, new LinkStatusCommandEvent());
+            commands.Add(GamingEventType.HeadsetBatteryStatus, new HeadsetBatteryStatusCommandEvent());
+            commands.Add(GamingEventType.Button, new ButtonCommandEvent());
+            commands.Add(GamingEventType.HeadsetMicStatus, new HeadsetMicCommandEvent());
+            commands.Add(GamingEventType.AvneraErrorEvent, new AvneraErrorEvent());
+            commands.Add(GamingEventType.HeadesetMasterVolumeChatMixStatus, new HeadsetMasterVolumeChatMixStatusCommandEvent());
+            commands.Add(GamingEventType.EqualizerControl, new EqualizerControlEvent());
+            // 0x50 is the STM8 command report id, so STM8 replies are classified as Ignore events
+            // and are not logged.
+            commands.Add(GamingEventType.Ignore, new IgnoreEvent());
+        }
+
+        /// <summary>
+        /// The first handler that matches decides the event. The report ids are all distinct, so
+        /// the order in which they are tried does not change the result.
+        /// </summary>
+        public GamingEvent CreateGamingEvent(byte[] input)
+        {
+            // A parse failure, such as an empty or short report, is logged, and the method returns
+            // null as it does for an unknown report.
+            try
+            {
+                foreach (var type in commands.Keys)
+                {
+                    if (commands[type].Match(input))
+                    {
+                        var type1 = type;
+
+                        object parameters = commands[type].Deserialize(input);
+                        if (type1 != GamingEventType.Ignore)
+                            logger.Info($"Event identified {type}");
+                        return new GamingEvent(type1, parameters);
+                    }
+                }   
+            }
+            catch (Exception e)
+            {
+                logger.Error(e);
+            }
+
+            return null;
+        }
+    }
+}
