@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace LanveNia.Classes
+namespace Gaming.API.Shared.RenreRa
 {
     public class ActionInfo
     {

@@ -1,4 +1,4 @@
-using LanveNia.Classes;
+using Gaming.API.Shared.RenreRa;
 using Newtonsoft.Json;
 using System;
 using System.IO;
