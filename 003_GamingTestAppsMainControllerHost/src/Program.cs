@@ -1,4 +1,5 @@
 using Gaming.Controllers.MainController;
+using System;
 using System.Linq;
 using System.Runtime.InteropServices;
 
@@ -12,6 +13,7 @@ namespace Gaming.TestApps.MainControllerHost
         static MainController mainController;
 
         static System.Threading.ManualResetEvent closeDownResetEvent = new System.Threading.ManualResetEvent(false);
+        static System.Threading.ManualResetEvent closedResetEvent = new System.Threading.ManualResetEvent(false);
 
         // https://social.msdn.microsoft.com/Forums/vstudio/en-US/ccc4fa27-b6ee-4061-87da-9437c1d69d59/capturing-console-application-close-event-c?forum=csharpgeneral
         #region unmanaged
@@ -51,7 +53,21 @@ namespace Gaming.TestApps.MainControllerHost
         static void Main(string[] args)
         {
             handler = new ConsoleEventDelegate(ConsoleEventCallback);
-            SetConsoleCtrlHandler(handler, true);
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+            {
+                SetConsoleCtrlHandler(handler, true);
+            }
+            else
+            {
+                // kernel32 is not there: Ctrl+C reaches the same callback, and Main returns only
+                // once the callback has returned.
+                Console.CancelKeyPress += (sender, e) =>
+                {
+                    e.Cancel = true;
+                    handler(EventType.CTRL_C_EVENT);
+                    closedResetEvent.Set();
+                };
+            }
 
             logger.Info("MainControllerHost started -----------------------------------------------------------");
 
@@ -62,6 +78,10 @@ namespace Gaming.TestApps.MainControllerHost
 
             //This is the way to work out when handler has been used
             closeDownResetEvent.WaitOne();
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+            {
+                closedResetEvent.WaitOne();
+            }
 
 
         }

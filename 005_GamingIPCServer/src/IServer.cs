@@ -1,3 +1,4 @@
+using Gaming.Controllers.Shared;
 using System;
 using System.Collections.Generic;
 
@@ -10,6 +11,13 @@ namespace Gaming.IPC.Server
         void Stop();
 
         string Name { get; }
+
+        IPipeServerController Controller { get; }
+
+        /// <summary>
+        /// Links the controller to this server: its methods become callable and its events are sent.
+        /// </summary>
+        void RegisterController(IPipeServerController controller);
     }
 
     /// <summary>

@@ -12,5 +12,8 @@ namespace Gaming.API.Shared.GalraLix
         Morph = 1,
         Pulse = 2,
         Color = 4,
+        MorphingLights = Morph,
+        PulsingLights = Pulse,
+        SingleColor = Color,
     }
 }

@@ -6,6 +6,10 @@ namespace Gaming.API.Shared.GalraLix
         /// Started is the first member and so the default value of 0.
         /// </summary>
         Started,
-        NotStarted
+        NotStarted,
+        GameControl = Started,
+        Normal = NotStarted,
+        Active = NotStarted,
+        Connected = NotStarted
     }
 }

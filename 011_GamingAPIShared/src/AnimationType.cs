@@ -11,6 +11,10 @@ namespace Gaming.API.Shared
 		Morphing = 3,
 		Spectrum = 4,
 		Arrow = 5,
-		SingleColor = 7
+		SingleColor = 7,
+		Static = SingleColor,
+		Monochrome = SingleColor,
+		Pulse = Pulsing,
+		Blink = Morphing
 	}
 }

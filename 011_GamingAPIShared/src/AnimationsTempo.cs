@@ -9,6 +9,11 @@ namespace Gaming.API.Shared
 		Level2 = 1,
 		Level3 = 2,
 		Level4 = 3,
-		Level5 = 4
+		Level5 = 4,
+		Slowest = Level1,
+		Slow = Level2,
+		Normal = Level3,
+		Fast = Level4,
+		Fastest = Level5
 	}
 }

@@ -11,6 +11,11 @@ namespace Gaming.API.Shared
 		Shutdown = 3,
 		Complete = 4,
 		Charging = 5,
-		Error = 6
+		Error = 6,
+		Unknown = Invalid,
+		NotCharging = BattOk,
+		Low = Lowbat,
+		Empty = Shutdown,
+		Full = Complete
 	}
 }

@@ -9,6 +9,11 @@ namespace Gaming.API.Shared
 		Level2 = 1,
 		Level3 = 2,
 		Level4 = 3,
-		Level5 = 4
+		Level5 = 4,
+		Lowest = Level1,
+		Low = Level2,
+		Medium = Level3,
+		High = Level4,
+		Highest = Level5
 	}
 }

@@ -6,6 +6,8 @@ namespace Gaming.API.Shared
 	public enum DonglePresence
 	{
 		Present=0,
-		NotPresent=1
+		NotPresent=1,
+		Found = Present,
+		NotFound = NotPresent
 	}
 }

@@ -7,5 +7,7 @@ namespace Gaming.API.Shared
 	{
 		HeadsetHasControl=0,
 		ApplicationHasControl=1,
+		Headset = HeadsetHasControl,
+		Status = HeadsetHasControl,
 	}
 }

@@ -6,6 +6,15 @@ namespace Gaming.API.Shared
     public enum HeadsetPresence
     {
         Present,
-        NotPresent
+        NotPresent,
+        /// <summary>
+        /// Reported when the presence cannot be read.
+        /// </summary>
+        Unknown,
+        Connected = Present,
+        NotConnected = NotPresent,
+        NoHeadsetPresent = NotPresent,
+        Away = NotPresent,
+        Off = NotPresent
     }
 }

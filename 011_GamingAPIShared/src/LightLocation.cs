@@ -5,6 +5,9 @@ namespace Gaming.API.Shared
 	/// </summary>
 	public enum LightLocation : int
 	{
+		Unknown = 0,
+		HEADSET_ALIEN_HEAD = 0x11, /* the headset's zone bits, as sent to the device */
+		TRON_BAR = 0x22,
 		/// <summary>
 		/// The 27 single locations use bits 0 through 26, forming front, middle and rear rows of
 		/// three levels by three columns.

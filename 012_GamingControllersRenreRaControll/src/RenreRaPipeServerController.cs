@@ -13,6 +13,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using SOLRATRA.FX.Core.Constant;
 using SOLRATRA.FX.Core.Lighting;
+using Animation = SOLRATRA.FX.Core.Lighting.Animation;
 
 namespace Gaming.Controllers.RenreRaController
 {

@@ -18,7 +18,7 @@ namespace Gaming.Controllers.GalraLixController
     /// device and a headset that is not Off; otherwise it returns HeadsetNotConnected or
     /// HeadsetIsOff.
     /// </summary>
-    public class GalraLixPipeServerController : IPipeServerController
+    public class GalraLixPipeServerController : IGalraLixController
     {
         private static Logger logger = LogManager.GetLogger("GalraLixController");
 

@@ -16,7 +16,7 @@ namespace Gaming.Controllers.GameSettingsController
     /// Exposes in-game lighting settings over the pipe; methods marked ServerControllerMethod are
     /// invoked by the name in their attribute, not by the C# method name.
     /// </summary>
-    public class GameSettingsPipeServerController : IPipeServerController, IGamingCommunication, IDisposable
+    public class GameSettingsPipeServerController : IGameSettingsController, IGamingCommunication, IDisposable
     {
         private IGamingSystemInformation gamingSystemInformation;
         public Action<string, MessageDatas> RaiseEventDelegate { get; set; }

@@ -4,6 +4,7 @@ using System;
 using Gaming.API.Shared;
 using Gaming.Controllers.Shared;
 using Gaming.Device.Devices;
+using Gaming.IPC.RpcServer;
 using Gaming.Protocol.BaseProtocol;
 using Gaming.Protocol.HeadsetProtocol;
 using Gaming.Protocol.HeadsetProtocol.Commands;

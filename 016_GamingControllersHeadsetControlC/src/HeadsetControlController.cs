@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using Protocol = Gaming.Protocol.HeadsetProtocol;
-using IPC = Gaming.IPC.Shared;
 
 using Gaming.Protocol.BaseProtocol;
 using Gaming.Protocol.HeadsetProtocol;
@@ -14,6 +13,8 @@ using Gaming.API.Shared;
 namespace Gaming.Controllers.HeadsetControlController
 {
     using Controllers.Shared;
+    using Gaming.IPC.RpcServer;
+    using IPC = Gaming.IPC.Shared;
 
     public class HeadsetControlController : IRpcServerController, IConnectionChanged, IDisposable, IGamingCommunication, IHeadsetControlCli
     {

@@ -19,7 +19,7 @@ namespace Gaming.Controllers.HeadsetLightingController
     /// Serves lighting requests over the pipe. Every device request except the restore methods is
     /// refused when no device is set or the headset is away.
     /// </summary>
-    public class HeadsetLightingPipeServerController : IPipeServerController, IGamingCommunication, IDisposable
+    public class HeadsetLightingPipeServerController : IHeadsetLightingController, IGamingCommunication, IDisposable
     {
         private static Logger logger = LogManager.GetLogger("HeadsetLightingController");
 
@@ -56,7 +56,7 @@ namespace Gaming.Controllers.HeadsetLightingController
         {
             // Initial values are only copied into the cache when present, so an unset value leaves
             // the cache empty and the first read goes to the headset.
-            var headsetSettings = SystemState.InitialValues[ValueName.LedsSettings];
+            var headsetSettings = SystemState.InitialValues[ValueName.Settings];
             if (headsetSettings.IsSet)
             {
                 internalSettings.SetInitialValue(headsetSettings);
@@ -394,14 +394,14 @@ namespace Gaming.Controllers.HeadsetLightingController
         {
             // Unlike the other requests, the restore methods do not check for a connected or
             // present headset before sending.
-            return SendHelper.Send(new SetRestoredCommand(lighting: false, brightnessLevel: true), Protocol);
+            return SendHelper.Send(new SetRestoredCommand(restoreAnimation: false, restoreBrightness: true), Protocol);
         }
 
 
         [ServerControllerMethod("RestoreLed")]
         public CommandResult RestoreLed()
         {
-            return SendHelper.Send(new SetRestoredCommand(lighting: true, brightnessLevel: false), Protocol);
+            return SendHelper.Send(new SetRestoredCommand(restoreAnimation: true, restoreBrightness: false), Protocol);
         }
 
         /// <summary>

@@ -75,7 +75,7 @@ namespace Gaming.Controllers.HeadsetStateController
                 // The initial values are filled in by the system state before it raises
                 // InitializationDone. The cache is seeded only when a battery value was actually
                 // read.
-                var headsetBatteryInfo = SystemState.InitialValues[ValueName.HeadsetBatteryStatus];
+                var headsetBatteryInfo = SystemState.InitialValues[ValueName.HeadsetBatteryState];
                 if (headsetBatteryInfo.IsSet)
                 {
                     var batteryStatus = GetHeadsetBatteryStatusFromHeadsetBatteryInfo(headsetBatteryInfo.GetValue<HeadsetBatteryInfo>());

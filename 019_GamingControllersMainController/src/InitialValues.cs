@@ -22,13 +22,13 @@ namespace Gaming.Controllers.MainController
 		public InitialValues()
 		{
 			Add(ValueName.Settings,				new InitialValue());
-			Add(ValueName.MicrophoneState,		new InitialValue());
-			Add(ValueName.ConnectionState,		new InitialValue());
-			Add(ValueName.HeadsetAudioVolume,	new InitialValue());
-			Add(ValueName.Sidetone,				new InitialValue());
-			Add(ValueName.AudioPEQ,				new InitialValue());
-			Add(ValueName.EQCurve,				new InitialValue());
-			Add(ValueName.VoiceFocus,			new InitialValue());
+			Add(ValueName.MicState,				new InitialValue());
+			Add(ValueName.HeadsetBatteryState,	new InitialValue());
+			Add(ValueName.HeadsetFwVersion,		new InitialValue());
+			Add(ValueName.DongleFwVersion,		new InitialValue());
+			Add(ValueName.LedEngineFwVersion,	new InitialValue());
+			Add(ValueName.ApiVersion,			new InitialValue());
+			Add(ValueName.EqualizerControl,		new InitialValue());
 		}
 
 		public void SetValue(ValueName name, object value) 

@@ -120,7 +120,7 @@ namespace Gaming.Controllers.MainController
                 serverCollection.RegisterController(new PipeServer(methodHandler, "AD027895-5181-4BBD-B685-CF05A7A96A62"),
                     headsetLightingController);
 
-                IGalraLixController renreRaController = new RenreRaPipeServerController(protocol, systemState);
+                IPipeServerController renreRaController = new RenreRaPipeServerController(protocol, systemState);
                 serverCollection.RegisterController(
                     new PipeServer(methodHandler, "63721FDE-E1BE-46DE-AF06-8C29E61F3DEB"),
                     renreRaController);
@@ -206,6 +206,7 @@ namespace Gaming.Controllers.MainController
             }
             
             SystemEvents.SessionEnded += OnSessionEnded;
+            SystemEvents.PowerModeChanged += OnPowerModeChanged;
             protocol.GamingEventReceived += OnProtocolOnGamingEventReceived;
 
             scanner.UsbHidDeviceAdded += OnUsbHidDeviceAdded;

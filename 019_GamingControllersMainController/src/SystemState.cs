@@ -66,6 +66,8 @@ namespace Gaming.Controllers.MainController
             
             if (!hasHidDevice)
             {
+                // A dongle plugged in again must report its link as a change.
+                currentLinkStatus = LinkStatus.KeySyncInit;
                 HasLink = false;
                 HasInitializedLink = false;
             }

@@ -143,8 +143,8 @@ namespace Gaming.Device.Devices
         /// <summary>
         /// Smooths levels between calls using the last level, last status and the floor in
         /// minChargeBatteryLevel. The status names are used exactly as the device reports them.
-        /// Full uses the charge curve and the floor, Charging always gives 100, Low and Empty use
-        /// the discharge curve, and the rest give 0.
+        /// Full uses the charge curve and the floor, Charging always gives 100, NotCharging, Low and
+        /// Empty use the discharge curve, and the rest give 0.
         /// </summary>
         public int CalculateRemaingBatteryInPercent(double batteryVoltageInVolt, BatteryStatus batteryStatus)
         {
@@ -154,6 +154,7 @@ namespace Gaming.Device.Devices
             int newLevel;
             switch (batteryStatus)
             {
+                case BatteryStatus.NotCharging:
                 case BatteryStatus.Empty:
                 case BatteryStatus.Low:
                     {
@@ -277,7 +278,6 @@ namespace Gaming.Device.Devices
                         return 100;
                     }
 
-                case BatteryStatus.NotCharging:
                 case BatteryStatus.Unknown:
                 case BatteryStatus.Error:
                     {

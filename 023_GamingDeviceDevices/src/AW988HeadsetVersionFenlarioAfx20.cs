@@ -28,13 +28,13 @@ namespace Gaming.Device.Devices
 
             // Maps SOLRATRA brightness to device brightness values.
             this.brightnessMap = new Dictionary<BrightnessLevel, byte>();
-            // Device brightness values for Level0 to Level4. MapBrightnessLevel indexes this map
+            // Device brightness values for Level1 to Level5. MapBrightnessLevel indexes this map
             // directly, so a level missing here throws KeyNotFoundException.
-            this.brightnessMap.Add(BrightnessLevel.Level0, 25);
-            this.brightnessMap.Add(BrightnessLevel.Level1, 51);
-            this.brightnessMap.Add(BrightnessLevel.Level2, 76);
-            this.brightnessMap.Add(BrightnessLevel.Level3, 127);
-            this.brightnessMap.Add(BrightnessLevel.Level4, 255);
+            this.brightnessMap.Add(BrightnessLevel.Level1, 25);
+            this.brightnessMap.Add(BrightnessLevel.Level2, 51);
+            this.brightnessMap.Add(BrightnessLevel.Level3, 76);
+            this.brightnessMap.Add(BrightnessLevel.Level4, 127);
+            this.brightnessMap.Add(BrightnessLevel.Level5, 255);
 
             // Maps SOLRATRA zone indexes to device zone values.
             this.zoneMap = new Dictionary<int, byte>();

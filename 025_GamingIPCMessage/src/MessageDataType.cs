@@ -64,10 +64,9 @@ public static class MessageDataType
     public const string AlientFx20DeviceMetadata = "AlientFx20DeviceMetadata";
 
     /// <summary>
-    /// Maps an exact runtime type to its key for MessageDatas.Add. Several types can share one key:
-    /// both AnimationsTempo types send "AnimationsTempo", so the receiver cannot tell them apart by
-    /// key alone. This field is public and writable, so changes made at run time affect every
-    /// sender in the process.
+    /// Maps an exact runtime type to its key for MessageDatas.Add; Messages.GetData reads it the
+    /// other way, so each key names one type. This field is public and writable, so changes made at
+    /// run time affect every sender in the process.
     /// </summary>
     public static Dictionary<Type, String> TypeNames =
         new Dictionary<Type, String>() { 
@@ -78,7 +77,6 @@ public static class MessageDataType
             {typeof(byte), MessageDataType.Byte},
             {typeof(int), MessageDataType.Integer},
             {typeof(Gaming.API.Shared.AnimationsTempo), MessageDataType.AnimationsTempo},
-            {typeof(Gaming.API.Shared.RenreRa.AnimationsTempo), MessageDataType.AnimationsTempo},
             {typeof(Gaming.API.Shared.AnimationType), MessageDataType.AnimationType},
             {typeof(String), MessageDataType.String},
             {typeof(Gaming.API.Shared.DeviceDescription), MessageDataType.DeviceDescription},

@@ -79,7 +79,11 @@ namespace Gaming.IPC.PipeClient
                         // the catch below logs that case only at Debug.
                         methodPipe.Connect(1000);
                         // ReadMode can only be set once connected, so it has to follow Connect.
-                        methodPipe.ReadMode = PipeTransmissionMode.Message;
+                        // Elsewhere than Windows (Mono) pipes have byte mode only.
+                        if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                        {
+                            methodPipe.ReadMode = PipeTransmissionMode.Message;
+                        }
                     }
 
                     lock (eventLock)
@@ -227,8 +231,11 @@ namespace Gaming.IPC.PipeClient
                     methodPipe.Write(data, 0, data.Length);
                     methodPipe.Flush();
                     // Blocks until the server has read the whole request, before the reply read
-                    // begins.
-                    methodPipe.WaitForPipeDrain();
+                    // begins; Mono has no drain wait, so elsewhere than Windows it is skipped.
+                    if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                    {
+                        methodPipe.WaitForPipeDrain();
+                    }
 
                         // Reset before BeginRead so the callback's Set cannot be lost.
                         replyResetEvent.Reset();

@@ -49,16 +49,20 @@ namespace Gaming.IPC.PipeClient
 
         private void OnEventData(object sender, EventDataEventArgs eventDataEventArgs)
         {
-            // Events go through the same reply-message decoding as replies; only messages flagged
-            // IsEvent are raised.
-            var message = Messages.GetReplyMessage(eventDataEventArgs.Data, 0, eventDataEventArgs.Length);
-
-            var data = Messages.GetReplyMessageData(message);
-
-            if (message.IsEvent)
+            // A byte-mode read may hold pings and several events; each message is decoded alone.
+            foreach (var segment in Messages.SplitMessages(eventDataEventArgs.Data, eventDataEventArgs.Length))
             {
-                logger.Trace($"Raising event {message.EventName} ({message.Name} - {message.Id} - {PipeName})");
-                EventReceived?.Invoke(this, new EventReceivedEventArgs(message.EventName, data));
+                // Events go through the same reply-message decoding as replies; only messages flagged
+                // IsEvent are raised.
+                var message = Messages.GetReplyMessage(segment.Array, segment.Offset, segment.Count);
+
+                var data = Messages.GetReplyMessageData(message);
+
+                if (message.IsEvent)
+                {
+                    logger.Trace($"Raising event {message.EventName} ({message.Name} - {message.Id} - {PipeName})");
+                    EventReceived?.Invoke(this, new EventReceivedEventArgs(message.EventName, data));
+                }
             }
         }
 

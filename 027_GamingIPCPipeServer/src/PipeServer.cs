@@ -254,12 +254,20 @@ namespace Gaming.IPC.PipeServer
                                 stopping = false;
                                 SetConnected(false);
 
-                                var security = new PipeSecurity();
-                                security.AddAccessRule(new PipeAccessRule(new SecurityIdentifier(WellKnownSidType.NetworkSid, null), PipeAccessRights.FullControl, System.Security.AccessControl.AccessControlType.Deny));
-                                security.AddAccessRule(new PipeAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null), PipeAccessRights.ReadWrite, System.Security.AccessControl.AccessControlType.Allow));
-                                security.AddAccessRule(new PipeAccessRule(new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null), PipeAccessRights.ReadWrite, System.Security.AccessControl.AccessControlType.Allow));
-                                security.AddAccessRule(new PipeAccessRule(WindowsIdentity.GetCurrent().Name, PipeAccessRights.FullControl, System.Security.AccessControl.AccessControlType.Allow));
-                                security.AddAccessRule(new PipeAccessRule(new SecurityIdentifier(WellKnownSidType.LocalSystemSid, null), PipeAccessRights.FullControl, System.Security.AccessControl.AccessControlType.Allow));
+                                // Elsewhere than Windows (Mono) there is no PipeSecurity and no message mode:
+                                // byte-mode pipes, whose reads the client splits into messages.
+                                var isWindows = Environment.OSVersion.Platform == PlatformID.Win32NT;
+                                var mode = isWindows ? PipeTransmissionMode.Message : PipeTransmissionMode.Byte;
+                                PipeSecurity security = null;
+                                if (isWindows)
+                                {
+                                        security = new PipeSecurity();
+                                        security.AddAccessRule(new PipeAccessRule(new SecurityIdentifier(WellKnownSidType.NetworkSid, null), PipeAccessRights.FullControl, System.Security.AccessControl.AccessControlType.Deny));
+                                        security.AddAccessRule(new PipeAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null), PipeAccessRights.ReadWrite, System.Security.AccessControl.AccessControlType.Allow));
+                                        security.AddAccessRule(new PipeAccessRule(new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null), PipeAccessRights.ReadWrite, System.Security.AccessControl.AccessControlType.Allow));
+                                        security.AddAccessRule(new PipeAccessRule(WindowsIdentity.GetCurrent().Name, PipeAccessRights.FullControl, System.Security.AccessControl.AccessControlType.Allow));
+                                        security.AddAccessRule(new PipeAccessRule(new SecurityIdentifier(WellKnownSidType.LocalSystemSid, null), PipeAccessRights.FullControl, System.Security.AccessControl.AccessControlType.Allow));
+                                }
 
                                 lock (methodLock)
                                 {
@@ -268,8 +276,11 @@ namespace Gaming.IPC.PipeServer
                                                 logger.Debug($"Cannot start a already connected pipe ({Name})");
                                                 throw new Exception($"Cannot start a already connected pipe ({Name})");
                                         }
-                                        methodPipe = new NamedPipeServerStream(Name, PipeDirection.InOut, 1, PipeTransmissionMode.Message, PipeOptions.Asynchronous, 0, 0, security);
-                                        methodPipe.ReadMode = PipeTransmissionMode.Message;
+                                        methodPipe = new NamedPipeServerStream(Name, PipeDirection.InOut, 1, mode, PipeOptions.Asynchronous, 0, 0, security);
+                                        if (isWindows)
+                                        {
+                                                methodPipe.ReadMode = PipeTransmissionMode.Message;
+                                        }
                                 }
 
                                 MethodPipeName = Name;
@@ -279,7 +290,7 @@ namespace Gaming.IPC.PipeServer
                                 {
                                         var name = $"{Name}_event";
                                         eventPipe = new NamedPipeServerStream(name, PipeDirection.Out, 1,
-                                        PipeTransmissionMode.Message, PipeOptions.Asynchronous, 0, 0, security);
+                                        mode, PipeOptions.Asynchronous, 0, 0, security);
                                         EventPipeName = name;
                                         logger.Trace($"Event pipe created {name}");
                                 }
@@ -390,7 +401,10 @@ namespace Gaming.IPC.PipeServer
                                                 logger.Trace($"Send try - Datapipe : {MethodPipeName}");
                                                 methodPipe.Write(bytes, 0, bytes.Length);
                                                 methodPipe.Flush();
-                                                methodPipe.WaitForPipeDrain();
+                                                if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                                                {
+                                                        methodPipe.WaitForPipeDrain();
+                                                }
                                         }
                                         catch (Exception ex)
                                         {
@@ -425,7 +439,10 @@ namespace Gaming.IPC.PipeServer
                                                 logger.Trace($"Send try - Eventpipe : {MethodPipeName}");
                                                 eventPipe.Write(bytes, 0, bytes.Length);
                                                 eventPipe.Flush();
-                                                eventPipe.WaitForPipeDrain();
+                                                if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                                                {
+                                                        eventPipe.WaitForPipeDrain();
+                                                }
                                         }
                                         catch (Exception ex)
                                         {
@@ -457,7 +474,10 @@ namespace Gaming.IPC.PipeServer
                                                 byte[] bytes = { 0xFF };
                                                 eventPipe.Write(bytes, 0, 1);
                                                 eventPipe.Flush();
-                                                eventPipe.WaitForPipeDrain();
+                                                if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                                                {
+                                                        eventPipe.WaitForPipeDrain();
+                                                }
                                                 pingCount++;
                                                 return true;
                                         }

@@ -6,8 +6,12 @@ namespace Gaming.Protocol.BaseProtocol
     public enum AvneraErrorCode
     {
         None = 0,
-        NoLinkError=1,
+        NoLinkError=0xFF,
+        NoLink = NoLinkError,
         Busy = 2,
-        UnknownError
+        UnknownError,
+        NotMapped = UnknownError,
+        Success = None,
+        NotAvneraMessage = None
     }
 }

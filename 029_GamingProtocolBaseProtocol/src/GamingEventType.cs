@@ -13,6 +13,17 @@ namespace Gaming.Protocol.BaseProtocol
         AvneraError,
         MasterVolumeChatMixStatus,
         EqControlStatus,
-        Ignore
+        Ignore,
+        None = Unknown,
+        LinkStatusChanged = LinkStatus,
+        HeadsetBatteryStatus = BatteryStatus,
+        Battery = BatteryStatus,
+        Button = ButtonPress,
+        HeadsetMicStatus = Mic,
+        MicState = Mic,
+        AvneraErrorEvent = AvneraError,
+        ProtocolError = AvneraError,
+        HeadesetMasterVolumeChatMixStatus = MasterVolumeChatMixStatus,
+        EqualizerControl = EqControlStatus
     }
 }

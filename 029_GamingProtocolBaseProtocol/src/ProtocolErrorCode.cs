@@ -7,6 +7,9 @@ namespace Gaming.Protocol.BaseProtocol
     {
         None = 0,
         NoUsbDeviceConnected,
-        ReplyTimeout
+        ReplyTimeout,
+        NoDevice = NoUsbDeviceConnected,
+        TimeOut = ReplyTimeout,
+        FlowControlTimeout
     }
 }

@@ -12,6 +12,11 @@ namespace Gaming.Protocol.BaseProtocol
         PacketLength = 0xFE,
         LedMcuFail = 0xFD,
         MainMcuFail = 0xFC,
-        IllegalParameter = 0xFB
+        IllegalParameter = 0xFB,
+        Ok = NoError,
+        COMMAND_OK = NoError,
+        HEADSET_NOT_READY_REQUEST_STM_RESEND_LATER = Busy,
+        BKP_READ_WRITE_ERROR = 0xFA,
+        BTS_FW_UPDATE_ERROR = 0xF9
     }
 }

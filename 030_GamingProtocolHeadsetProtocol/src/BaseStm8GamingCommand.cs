@@ -18,7 +18,7 @@ namespace Gaming.Protocol.HeadsetProtocol
 
         protected BaseStm8GamingCommand(byte functionsCommand, byte length,Guid commandId) : base(0x50,commandId)
         {
-            MainCommand = (byte) Stm8MainCommands.DSP;
+            MainCommand = MainCommands.Main;
             FunctionCommand = functionsCommand;
             Length = length;
         }
@@ -38,7 +38,7 @@ namespace Gaming.Protocol.HeadsetProtocol
 
             // A main byte above DSP cannot be a valid main command, so it is read as an error code
             // and the command bytes shift right by one.
-            if (testMainCommand > (byte) Stm8MainCommands.DSP)
+            if (testMainCommand > MainCommands.Main)
             //Error
             {
                 var errorCode = (Stm8ErrorCode) bytes[2];

@@ -86,6 +86,9 @@ namespace Gaming.Protocol.HeadsetProtocol
         HeadsetPresent = 1 << 4,
         HasLink = 1 << 5,
         HasInitializedLink = 1 << 6,
-        HasDevice = 1 << 7
+        HasDevice = 1 << 7,
+        None = All,
+        Device = HasDevice,
+        BulkResponse = 1 << 3
     }
 }

@@ -289,7 +289,7 @@ namespace Gaming.Protocol.HidGamingProtocol
                 this.AddToQueue(container);
                 return container.Command.ProtocolResult;
             });
-            return result.Result;
+            return (ISetProtocolResult)result.Result;
         }
 
         public IGetProtocolResult RunGetCommandOnQueue(IGamingGetCommand command, bool retry)
@@ -358,7 +358,7 @@ namespace Gaming.Protocol.HidGamingProtocol
                 }
                 return container.Command.ProtocolResult;
             });
-            return result.Result;
+            return (IGetProtocolResult)result.Result;
         }
 
     }

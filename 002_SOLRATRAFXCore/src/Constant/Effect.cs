@@ -10,6 +10,9 @@ namespace SOLRATRA.FX.Core.Constant
     {
         Morph = 0x01,
         Pulse = 0x02,
-        Color = 0x04
+        Color = 0x04,
+        Static = Color,
+        Breathing = Morph,
+        Blinking = Pulse
     }
 }

@@ -15,6 +15,8 @@ namespace Gaming.Protocol.HeadsetProtocol.Commands
 		Reserved = 0x0A,
 		ActivePair = 0x0B,
 		others = 0x0C,
-		NoLink = 0x0D
+		NoLink = 0x0D,
+		InSync = LinkActive,
+		KeySyncInit = Invalid
 	}
 }

@@ -1,0 +1,11 @@
+using Gaming.Controllers.Shared;
+
+namespace Gaming.Controllers.GameSettingsController
+{
+    /// <summary>
+    /// The pipe controller MainController serves under this name.
+    /// </summary>
+    public interface IGameSettingsController : IPipeServerController
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Gaming.Protocol.BaseProtocol
+{
+    /// <summary>
+    /// Set command for the Avnera chip.
+    /// </summary>
+    public interface IAvneraGamingSetCommand : IGamingSetCommand
+    {
+    }
+}

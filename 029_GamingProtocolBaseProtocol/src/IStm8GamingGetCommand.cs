@@ -1,0 +1,9 @@
+namespace Gaming.Protocol.BaseProtocol
+{
+    /// <summary>
+    /// Get command for the STM8 chip.
+    /// </summary>
+    public interface IStm8GamingGetCommand : IStm8GamingCommand, IGamingGetCommand
+    {
+    }
+}
