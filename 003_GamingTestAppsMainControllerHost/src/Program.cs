@@ -97,6 +97,7 @@ namespace Gaming.TestApps.MainControllerHost
             closeDownResetEvent.Set();
             logger.Info($"MainControllerHost cleaning up {eventType} -----------------------------------------------------------");
             mainController.Dispose();
+            logger.Info("MainControllerHost cleaned up -----------------------------------------------------------");
             // Returning false passes the event on to the next handler, which by default ends the
             // process.
             return false;

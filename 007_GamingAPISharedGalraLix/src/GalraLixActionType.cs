@@ -15,5 +15,6 @@ namespace Gaming.API.Shared.GalraLix
         MorphingLights = Morph,
         PulsingLights = Pulse,
         SingleColor = Color,
+        Breathing = 8,
     }
 }

@@ -15,6 +15,11 @@ namespace Gaming.API.Shared
 		Static = SingleColor,
 		Monochrome = SingleColor,
 		Pulse = Pulsing,
-		Blink = Morphing
+		Blink = Morphing,
+		none = Off,
+		pulse = Pulsing,
+		breathing = Breathing,
+		gradient = Morphing,
+		Stable = SingleColor
 	}
 }

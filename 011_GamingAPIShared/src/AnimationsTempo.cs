@@ -14,6 +14,7 @@ namespace Gaming.API.Shared
 		Slow = Level2,
 		Normal = Level3,
 		Fast = Level4,
-		Fastest = Level5
+		Fastest = Level5,
+		Medium = Level3
 	}
 }

@@ -9,7 +9,8 @@ namespace SOLRATRA.FX.Core.Constant
     {
         Static        = 0x00,
         OnKeyPress    = 0x01,
-        OnKeyRelease  = 0x02
+        OnKeyRelease  = 0x02,
+        Nil           = Static
     }
 
     /// <summary>
