@@ -1,0 +1,71 @@
+using Gaming.API.Shared;
+using HeadsetSimulation;
+using Microsoft.Win32;
+using Xunit;
+
+namespace Gaming.Tests
+{
+    [Collection("SimulatedUsbBus")]
+    public class MainControllerTests
+    {
+        [Fact]
+        public void LinkInitializationFillsTheInitialValuesAndSendsTheQueuedEqualizerControl()
+        {
+            using (var service = new RunningService(linked: false))
+            {
+                service.Dongle.HeadsetFirmware = new byte[] { 4, 2, 1 };
+                service.Rpc.HeadsetEqualizer.SetEqualizerApplicationHasControl();
+                Assert.Equal(0, service.Dongle.EqualizerControl);
+
+                service.Dongle.SetLinkStatus(SimulatedDongle.LinkActive);
+                RunningService.WaitUntil(() => service.HeadsetIs(HeadsetPresence.Present));
+
+                Assert.Equal((byte)EqualizerControl.ApplicationHasControl, service.Dongle.EqualizerControl);
+                Assert.Equal("4.2.1", service.Rpc.HeadsetState.GetHeadsetFwVersionString(out var result).ToString());
+                Assert.Equal(0, result);
+                Assert.Equal("1.10.2", service.Rpc.HeadsetState.GetDongleFwVersionString(out result).ToString());
+                Assert.Equal("3.0.4", service.Rpc.HeadsetState.GetLedEngineFwVersionString(out result).ToString());
+            }
+        }
+
+        [Fact]
+        public void SecondDongleIsWarnedAboutAndTakesOverWhenTheFirstIsUnplugged()
+        {
+            using (var service = new RunningService())
+            {
+                var second = SimulatedUsbBus.AttachDongle();
+                second.HeadsetFirmware = new byte[] { 9, 9, 9 };
+                Assert.Equal("DongleWarningEvent  ", service.NextRpcEvent("DongleWarningEvent"));
+
+                SimulatedUsbBus.Detach(service.Dongle);
+                Assert.Equal(DonglePresence.NotPresent, ParsePresence(service.NextRpcEvent("DonglePresenceChanged")));
+                Assert.Equal(DonglePresence.Present, ParsePresence(service.NextRpcEvent("DonglePresenceChanged")));
+                RunningService.WaitUntil(() => service.HeadsetIs(HeadsetPresence.Present));
+
+                Assert.Equal("9.9.9", service.Rpc.HeadsetState.GetHeadsetFwVersionString(out var result).ToString());
+            }
+        }
+
+        [Fact]
+        public void ResumeRestoresTheEqualizerControlSavedAtSuspendAndSendsIt()
+        {
+            using (var service = new RunningService())
+            {
+                service.Rpc.HeadsetEqualizer.SetEqualizerApplicationHasControl();
+                RunningService.WaitUntil(() => service.Dongle.EqualizerControl == (byte)EqualizerControl.ApplicationHasControl);
+                service.Controller.OnPowerModeChanged(null, new PowerModeChangedEventArgs(PowerModes.Suspend));
+
+                service.Rpc.HeadsetEqualizer.SetEqualizerHeadsetHasControl();
+                RunningService.WaitUntil(() => service.Dongle.EqualizerControl == (byte)EqualizerControl.HeadsetHasControl);
+
+                service.Controller.OnPowerModeChanged(null, new PowerModeChangedEventArgs(PowerModes.Resume));
+                RunningService.WaitUntil(() => service.Dongle.EqualizerControl == (byte)EqualizerControl.ApplicationHasControl);
+            }
+        }
+
+        private static DonglePresence ParsePresence(string raised)
+        {
+            return (DonglePresence)System.Enum.Parse(typeof(DonglePresence), raised.Split(' ')[1]);
+        }
+    }
+}
