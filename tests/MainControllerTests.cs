@@ -38,8 +38,10 @@ namespace Gaming.Tests
                 Assert.Equal("DongleWarningEvent  ", service.NextRpcEvent("DongleWarningEvent"));
 
                 SimulatedUsbBus.Detach(service.Dongle);
-                Assert.Equal(DonglePresence.NotPresent, ParsePresence(service.NextRpcEvent("DonglePresenceChanged")));
-                Assert.Equal(DonglePresence.Present, ParsePresence(service.NextRpcEvent("DonglePresenceChanged")));
+                // Each change is raised on a task of its own, so the two may arrive in either order.
+                var changes = new[] { service.NextRpcEvent("DonglePresenceChanged"), service.NextRpcEvent("DonglePresenceChanged") };
+                Assert.Contains(changes, raised => ParsePresence(raised) == DonglePresence.NotPresent);
+                Assert.Contains(changes, raised => ParsePresence(raised) == DonglePresence.Present);
                 RunningService.WaitUntil(() => service.HeadsetIs(HeadsetPresence.Present));
 
                 Assert.Equal("9.9.9", service.Rpc.HeadsetState.GetHeadsetFwVersionString(out var result).ToString());

@@ -4,6 +4,8 @@ using Gaming.API.Shared;
 using Gaming.Controllers.Shared;
 using Gaming.Controllers.Utils;
 using Gaming.Device.Devices;
+using Gaming.IPC.Constants;
+using Gaming.IPC.Message;
 using Gaming.IPC.RpcServer;
 using Gaming.IPC.Shared;
 using Gaming.Protocol.BaseProtocol;
@@ -12,7 +14,7 @@ using Gaming.Protocol.HeadsetProtocol.Commands;
 
 namespace Gaming.Controllers.HeadsetStateController
 {
-    public class HeadsetStateController : IRpcServerController
+    public class HeadsetStateController : IRpcServerController, IPipeServerController
         ,IConnectionChanged, IDisposable, IGamingCommunication, IHeadsetStateCli
     {
         private static NLog.Logger logger = NLog.LogManager.GetLogger("Battery");
@@ -123,8 +125,9 @@ namespace Gaming.Controllers.HeadsetStateController
                             System.Threading.Tasks.Task.Run(() =>
                             {
                                 // wrapper can be null when the singleton was not available at
-                                // construction. In that case no notice is sent.
+                                // construction. In that case no notice goes through it.
                                 wrapper?.RaiseEvent("HeadsetBatteryLow", batteryStatus.ToString());
+                                RaiseEventDelegate?.Invoke(HeasetStateEvents.HeadsetBatteryLow, new MessageDatas { batteryStatus });
                             }).ContinueWith(
                                 o =>
                                 {
@@ -148,6 +151,7 @@ namespace Gaming.Controllers.HeadsetStateController
                             System.Threading.Tasks.Task.Run(() =>
                             {
                                 wrapper?.RaiseEvent("HeadsetBatteryStateChanged", batteryStatus.ToString());
+                                RaiseEventDelegate?.Invoke(HeasetStateEvents.BatteryStateChanged, new MessageDatas { batteryStatus });
                             }).ContinueWith(
                                 o =>
                                 {
@@ -181,6 +185,7 @@ namespace Gaming.Controllers.HeadsetStateController
                     // The event args are captured by the task, and the presence is sent to clients
                     // as its enum name.
                     wrapper?.RaiseEvent("HeadsetPresenceChanged", eventArgs.Pressence.ToString());
+                    RaiseEventDelegate?.Invoke(HeasetStateEvents.HeadsetPresenceChanged, new MessageDatas { eventArgs.Pressence });
                 }).ContinueWith(
                     o =>
                     {
@@ -209,6 +214,7 @@ namespace Gaming.Controllers.HeadsetStateController
                 System.Threading.Tasks.Task.Run(() =>
                 {
                     wrapper?.RaiseEvent("DonglePresenceChanged", eventArgs.Pressence.ToString());
+                    RaiseEventDelegate?.Invoke(HeasetStateEvents.DonglePresenceChanged, new MessageDatas { eventArgs.Pressence });
                 }).ContinueWith(
                     o =>
                     {

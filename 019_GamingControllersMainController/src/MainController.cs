@@ -79,6 +79,9 @@ namespace Gaming.Controllers.MainController
             try
             {
                 startupStopwatch.Start();
+                // The command queue and the reply waits block pool threads; with as few threads as
+                // cores the pool grows too slowly and a first reply times out.
+                ThreadPool.SetMinThreads(64, 64);
 
                 var systemState = new SystemState();
                 // Set before Initialize, which assigns the same callback again to the state it
@@ -127,6 +130,8 @@ namespace Gaming.Controllers.MainController
 
                 var headsetStateController = new Gaming.Controllers.HeadsetStateController.HeadsetStateController(
                     "30420639-21A9-4CAB-9A55-ACC82BFF649E", protocol, systemState);
+                serverCollection.RegisterController(
+                    new PipeServer(methodHandler, headsetStateController.Name), headsetStateController);
 
                 RpcServerController.RegisterController(headsetStateController);
 

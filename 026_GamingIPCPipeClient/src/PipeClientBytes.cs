@@ -167,7 +167,8 @@ namespace Gaming.IPC.PipeClient
                     bytesCount = eventPipe.EndRead(ar);
                 }
             }
-            catch (IOException ex)
+            // A pipe closed by Stop throws ObjectDisposedException here under Mono.
+            catch (Exception ex) when (ex is IOException || ex is ObjectDisposedException)
             {
                 logger.Warn(ex, "Failed reading event pipe");
                 // A closed or broken pipe ends the event loop here; nothing restarts it until
@@ -292,7 +293,7 @@ namespace Gaming.IPC.PipeClient
                     bytesCount = methodPipe.EndRead(ar);
                 }
             }
-            catch (IOException)
+            catch (Exception ex) when (ex is IOException || ex is ObjectDisposedException)
             {
                 replyResetEvent.Set();
                 return;

@@ -99,6 +99,7 @@ namespace Gaming.IPC.PipeServer
                 protected static Logger logger = LogManager.GetLogger("Server");
 
                 private bool stopping;
+                private bool disposed;
                 internal NamedPipeServerStream methodPipe;
                 internal NamedPipeServerStream eventPipe;
                 internal int pingInterval { get; set; }
@@ -374,7 +375,11 @@ namespace Gaming.IPC.PipeServer
                         logger.Debug($"Restarting {MethodPipeName} (delay {delay})");
                         Stop();
                         Task.Delay(delay).Wait();
-                        Start();
+                        // A server disposed meanwhile stays stopped.
+                        if (!disposed)
+                        {
+                                Start();
+                        }
                 }
 
                 private object sendlock = new object();
@@ -574,6 +579,7 @@ namespace Gaming.IPC.PipeServer
                 /// </summary>
                 public void Dispose()
                 {
+                        disposed = true;
                         Stop();
 
                         cancellationTokenSource?.Dispose();
