@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Threading;
 using Gaming.API.RenreRa;
 using SOLRATRA.FX.Core.Constant;
 using SOLRATRA.FX.Core.Lighting;
@@ -10,13 +9,6 @@ namespace Gaming.Tests
     [Collection("SimulatedUsbBus")]
     public class PluginTests
     {
-        // Every MainController keeps pool threads for the life of the process, which would
-        // starve the pool that carries the pipe replies.
-        static PluginTests()
-        {
-            ThreadPool.SetMinThreads(50, 50);
-        }
-
         [Fact]
         public void AnimationPlayedThroughTheDeviceManagerReachesTheHeadsetsLeds()
         {
