@@ -100,6 +100,8 @@ namespace Gaming.IPC.PipeServer
 
                 private bool stopping;
                 private bool disposed;
+                // Elsewhere than Windows (Mono) pipes have no security, no message mode and no drain wait.
+                private static readonly bool isWindows = Environment.OSVersion.Platform == PlatformID.Win32NT;
                 internal NamedPipeServerStream methodPipe;
                 internal NamedPipeServerStream eventPipe;
                 internal int pingInterval { get; set; }
@@ -257,7 +259,6 @@ namespace Gaming.IPC.PipeServer
 
                                 // Elsewhere than Windows (Mono) there is no PipeSecurity and no message mode:
                                 // byte-mode pipes, whose reads the client splits into messages.
-                                var isWindows = Environment.OSVersion.Platform == PlatformID.Win32NT;
                                 var mode = isWindows ? PipeTransmissionMode.Message : PipeTransmissionMode.Byte;
                                 PipeSecurity security = null;
                                 if (isWindows)
@@ -406,7 +407,7 @@ namespace Gaming.IPC.PipeServer
                                                 logger.Trace($"Send try - Datapipe : {MethodPipeName}");
                                                 methodPipe.Write(bytes, 0, bytes.Length);
                                                 methodPipe.Flush();
-                                                if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                                                if (isWindows)
                                                 {
                                                         methodPipe.WaitForPipeDrain();
                                                 }
@@ -444,7 +445,7 @@ namespace Gaming.IPC.PipeServer
                                                 logger.Trace($"Send try - Eventpipe : {MethodPipeName}");
                                                 eventPipe.Write(bytes, 0, bytes.Length);
                                                 eventPipe.Flush();
-                                                if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                                                if (isWindows)
                                                 {
                                                         eventPipe.WaitForPipeDrain();
                                                 }
@@ -479,7 +480,7 @@ namespace Gaming.IPC.PipeServer
                                                 byte[] bytes = { 0xFF };
                                                 eventPipe.Write(bytes, 0, 1);
                                                 eventPipe.Flush();
-                                                if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                                                if (isWindows)
                                                 {
                                                         eventPipe.WaitForPipeDrain();
                                                 }
