@@ -51,6 +51,26 @@ namespace Gaming.Tests
         }
 
         [Fact]
+        public void AFailedFirmwareReadIsReportedAndAskedAgainNextTime()
+        {
+            using (var service = new RunningService(linked: false))
+            using (var client = new HeadsetState())
+            {
+                var cli = service.Rpc.HeadsetState;
+                SimulatedUsbBus.Detach(service.Dongle);
+                RunningService.WaitUntil(() => cli.GetDonglePressenceString() == DonglePresence.NotPresent);
+                Assert.Throws<Exception>(() => client.GetDongleFwVersion());
+                Assert.Null(cli.GetDongleFwVersionString(out var result));
+                Assert.NotEqual((int)SendError.Success, result);
+
+                SimulatedUsbBus.Attach(service.Dongle);
+                RunningService.WaitUntil(() => cli.GetDonglePressenceString() == DonglePresence.Present);
+                Assert.Equal("1.10.2", cli.GetDongleFwVersionString(out result).ToString());
+                Assert.Equal((int)SendError.Success, result);
+            }
+        }
+
+        [Fact]
         public void StateEventsReachThePipeClientTypedAndTheRemoteCallAsText()
         {
             using (var service = new RunningService())

@@ -31,6 +31,12 @@ namespace Gaming.Tests
             {
                 return CommandResult.CreateSuccess(new FwVersion(zoneIndexes[1], color.Green, isTemporary ? 1 : 0));
             }
+
+            [ServerControllerMethod("GetLightZones")]
+            public CommandResult GetLightZones(int count)
+            {
+                return CommandResult.CreateSuccess(Enumerable.Range(0, count).ToArray());
+            }
         }
 
         private static ReplyMessage Event(string name, object value)
@@ -60,6 +66,19 @@ namespace Gaming.Tests
             {
                 var reply = client.SendMessage<FwVersion>(new RequestMessage("SetLed", new MessageDatas { new[] { 1, 7 }, new LedColor(1, 9, 3), true }));
 
+                Assert.Equal("7.9.1", reply.ToString());
+            });
+        }
+
+        [Fact]
+        public void ReplyLongerThanOneReadArrivesWholeAndTheNextReplyIsItsOwn()
+        {
+            WithServer((controller, client) =>
+            {
+                var zones = client.SendMessage<int[]>(new RequestMessage("GetLightZones", new MessageDatas { 6000 }));
+                var reply = client.SendMessage<FwVersion>(new RequestMessage("SetLed", new MessageDatas { new[] { 1, 7 }, new LedColor(1, 9, 3), true }));
+
+                Assert.Equal(Enumerable.Range(0, 6000), zones);
                 Assert.Equal("7.9.1", reply.ToString());
             });
         }

@@ -1,4 +1,11 @@
 using Gaming.API.Shared;
+using Gaming.Controllers.HeadsetEqualizerController;
+using Gaming.Controllers.MainController;
+using Gaming.Controllers.Shared;
+using Gaming.Controllers.Utils;
+using Gaming.IPC.Server;
+using Gaming.Protocol.HidGamingProtocol;
+using Gaming.USB.GamingUsbDeviceScanner;
 using HeadsetSimulation;
 using Microsoft.Win32;
 using Xunit;
@@ -25,6 +32,27 @@ namespace Gaming.Tests
                 Assert.Equal(0, result);
                 Assert.Equal("1.10.2", service.Rpc.HeadsetState.GetDongleFwVersionString(out result).ToString());
                 Assert.Equal("3.0.4", service.Rpc.HeadsetState.GetLedEngineFwVersionString(out result).ToString());
+            }
+        }
+
+        [Fact]
+        public void ControllerBuiltFromInjectedPartsFindsTheDongleAndInitializesTheLink()
+        {
+            foreach (var attached in SimulatedUsbBus.Dongles)
+            {
+                SimulatedUsbBus.Detach(attached);
+            }
+            SimulatedUsbBus.AttachDongle();
+            var systemState = new SystemState();
+            var hidProtocol = new HidGamingProtocol(systemState, null);
+            var protocol = new StateHandledGamingProtocol(new FlowControlledGamingProtocol(hidProtocol, new CommandQueue(hidProtocol)), systemState);
+            var equalizer = new HeadsetEqualizerController("D462D57E-1358-4D23-BBDB-68B8FACE4A8D", protocol, systemState);
+
+            using (var controller = new MainController(protocol, systemState, new GamingSystemInformation(),
+                new UsbDeviceScanner(new[] { SimulatedDongle.Vid }), new ServerCollection(), new MethodHandler(), equalizer))
+            {
+                RunningService.WaitUntil(() => systemState.HasInitializedLink);
+                Assert.True(controller.HasDevice);
             }
         }
 

@@ -13,7 +13,6 @@ namespace Gaming.TestApps.MainControllerHost
         static MainController mainController;
 
         static System.Threading.ManualResetEvent closeDownResetEvent = new System.Threading.ManualResetEvent(false);
-        static System.Threading.ManualResetEvent closedResetEvent = new System.Threading.ManualResetEvent(false);
 
         // https://social.msdn.microsoft.com/Forums/vstudio/en-US/ccc4fa27-b6ee-4061-87da-9437c1d69d59/capturing-console-application-close-event-c?forum=csharpgeneral
         #region unmanaged
@@ -59,13 +58,11 @@ namespace Gaming.TestApps.MainControllerHost
             }
             else
             {
-                // kernel32 is not there: Ctrl+C reaches the same callback, and Main returns only
-                // once the callback has returned.
+                // kernel32 is not there: Ctrl+C reaches the same callback.
                 Console.CancelKeyPress += (sender, e) =>
                 {
                     e.Cancel = true;
                     handler(EventType.CTRL_C_EVENT);
-                    closedResetEvent.Set();
                 };
             }
 
@@ -78,10 +75,6 @@ namespace Gaming.TestApps.MainControllerHost
 
             //This is the way to work out when handler has been used
             closeDownResetEvent.WaitOne();
-            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
-            {
-                closedResetEvent.WaitOne();
-            }
 
 
         }
@@ -92,12 +85,13 @@ namespace Gaming.TestApps.MainControllerHost
         // to close the console application.
         private static bool ConsoleEventCallback(EventType eventType)
         {
-            // Setting the event first lets Main's wait return, but the process stays up until this
-            // callback returns, so the log and Dispose below still run.
-            closeDownResetEvent.Set();
+            // The process ends once Main returns, so Main's wait is released only after the log
+            // and Dispose below have run. An event before the controller exists has nothing to
+            // dispose.
             logger.Info($"MainControllerHost cleaning up {eventType} -----------------------------------------------------------");
-            mainController.Dispose();
+            mainController?.Dispose();
             logger.Info("MainControllerHost cleaned up -----------------------------------------------------------");
+            closeDownResetEvent.Set();
             // Returning false passes the event on to the next handler, which by default ends the
             // process.
             return false;

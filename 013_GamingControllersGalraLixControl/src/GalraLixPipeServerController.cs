@@ -72,10 +72,10 @@ namespace Gaming.Controllers.GalraLixController
             // Set GalraLixGameState
             var success = Device.AFX10.Initialize();
             // Game control is recorded only if the device accepts initialization; on failure the
-            // state goes back to Normal, yet the call still reports success.
+            // state goes back to Normal and the call reports the error.
             SystemState.GalraLixGameState = success ? GalraLixGameState.GameControl : GalraLixGameState.Normal;
 
-            return CommandResult.CreateSuccess(null);
+            return success ? CommandResult.CreateSuccess(null) : CommandResult.CreateError(SendError.InitializeError);
         }
 
         [ServerControllerMethod("Release")]
@@ -258,23 +258,22 @@ namespace Gaming.Controllers.GalraLixController
                 return CommandResult.CreateError(SendError.IngameDisabled);
             }
 
-            // Identify selected zones
-            byte zones = 0x00;
-            // Only Pulse targets the requested zones; Morph and Breathing always apply to every
-            // zone in Device.AllZones, whatever indexes were passed.
-            if (actionType == GalraLixActionType.Pulse)
-            {
-                // MapLightIndexes runs before the try block, so an exception here is not caught
-                // and turned into an error result.
-                zones = Device.AFX10.MapLightIndexes(lightIndexes);
-            }
-            else
-            {
-                zones = Device.AllZones;
-            }
-
             try
             {
+                // Identify selected zones
+                byte zones = 0x00;
+                // Only Pulse targets the requested zones; Morph and Breathing always apply to every
+                // zone in Device.AllZones, whatever indexes were passed. Indexes that cannot be
+                // mapped are reported as ArgConversionFailed by the catch below.
+                if (actionType == GalraLixActionType.Pulse)
+                {
+                    zones = Device.AFX10.MapLightIndexes(lightIndexes);
+                }
+                else
+                {
+                    zones = Device.AllZones;
+                }
+
                 // Select animation
                 AnimationType animationType = AnimationType.none;
                 switch (actionType)

@@ -108,9 +108,7 @@ namespace Gaming.Controllers.HeadsetStateController
                         // never fire. An unset cache counts as changed, so the first battery event
                         // always raises a state change.
                         var levelchanged = !_internalBatteryStatus.IsSet || _internalBatteryStatus.Value.Level != batteryStatus.Level;
-                        // This compares against the raw event's status rather than the converted
-                        // one. The two differ only when conversion failed and produced Error.
-                        var statuschanged = !_internalBatteryStatus.IsSet || _internalBatteryStatus.Value.BatteryStatus != battery.BatteryStatus;
+                        var statuschanged = !_internalBatteryStatus.IsSet || _internalBatteryStatus.Value.BatteryStatus != batteryStatus.BatteryStatus;
                         
                         // The shared system state is updated first and then the local cache, so
                         // both hold the new status before any client notification is queued.
@@ -478,8 +476,11 @@ namespace Gaming.Controllers.HeadsetStateController
                 var res = SendHelper.Send<FwVersion>(new GetHeadsetFwVersionCommand(), Protocol);
                 var version = (FwVersion)res.Data;
                 // The raw command result is returned to the client after its payload has been
-                // cached.
-                SystemState.InitialValues[ValueName.HeadsetFwVersion].SetValue(version);
+                // cached; a failed send has no version to keep, so the next call asks again.
+                if (!res.ProtocolResult.HasError)
+                {
+                    SystemState.InitialValues[ValueName.HeadsetFwVersion].SetValue(version);
+                }
                 return res;
             }
             catch (Exception exception)
@@ -514,7 +515,13 @@ namespace Gaming.Controllers.HeadsetStateController
                     res = (int)SendError.Success;
                     return (FwVersion)fwVersionState.GetValue();
                 }
-                var version = (FwVersion)SendHelper.Send<FwVersion>(new GetHeadsetFwVersionCommand(), Protocol).Data;
+                var result = SendHelper.Send<FwVersion>(new GetHeadsetFwVersionCommand(), Protocol);
+                if (result.ProtocolResult.HasError)
+                {
+                    res = (int)result.ProtocolResult.Error;
+                    return null;
+                }
+                var version = (FwVersion)result.Data;
                 SystemState.InitialValues[ValueName.HeadsetFwVersion].SetValue(version);
                 res = (int)SendError.Success;
                 return version;
@@ -522,7 +529,7 @@ namespace Gaming.Controllers.HeadsetStateController
             catch (Exception exception)
             {
                 logger.Error($"HeadsetStateController.GetHeadsetFwVersionString exception: {exception.Message}.");
-                res = (int)SendError.Success;
+                res = (int)SendError.InternalError;
                 return new FwVersion(0,0,0);
             }
         }
@@ -547,7 +554,11 @@ namespace Gaming.Controllers.HeadsetStateController
                 var send = SendCheck.BulkResponse;
                 var res = SendHelper.Send<FwVersion>(cmd, Protocol, send);
                 var version = (FwVersion)res.Data;
-                SystemState.InitialValues[ValueName.DongleFwVersion].SetValue(version);
+                // A failed send has no version to keep, so the next call asks again.
+                if (!res.ProtocolResult.HasError)
+                {
+                    SystemState.InitialValues[ValueName.DongleFwVersion].SetValue(version);
+                }
                 return res;
             }
             catch (Exception exception)
@@ -574,7 +585,13 @@ namespace Gaming.Controllers.HeadsetStateController
                 }
                 var cmd = new GetDongleFwVersionCommand();
                 var send = SendCheck.BulkResponse;
-                var version = (FwVersion)SendHelper.Send<FwVersion>(cmd, Protocol, send).Data;
+                var result = SendHelper.Send<FwVersion>(cmd, Protocol, send);
+                if (result.ProtocolResult.HasError)
+                {
+                    res = (int)result.ProtocolResult.Error;
+                    return null;
+                }
+                var version = (FwVersion)result.Data;
                 SystemState.InitialValues[ValueName.DongleFwVersion].SetValue(version);
                 res = (int)SendError.Success;
                 return version;
@@ -582,7 +599,7 @@ namespace Gaming.Controllers.HeadsetStateController
             catch (Exception exception)
             {
                 logger.Error($"HeadsetStateController.GetDongleFwVersionString exception: {exception.Message}.");
-                res = (int)SendError.Success;
+                res = (int)SendError.InternalError;
                 return  new FwVersion(0,0,0);
             }
         }
@@ -634,7 +651,7 @@ namespace Gaming.Controllers.HeadsetStateController
             catch (Exception exception)
             {
                 logger.Error($"HeadsetStateController.GetApiVersionString exception: {exception.Message}.");
-                res = (int)SendError.Success;
+                res = (int)SendError.InternalError;
                 return new FwVersion(0, 0, 0);
             }
         }
@@ -666,7 +683,11 @@ namespace Gaming.Controllers.HeadsetStateController
                 }
                 var res = SendHelper.Send<FwVersion>(new GetLedEngineFwVersionCommand(), Protocol);
                 var version = (FwVersion)res.Data;
-                SystemState.InitialValues[ValueName.LedEngineFwVersion].SetValue(version);
+                // A failed send has no version to keep, so the next call asks again.
+                if (!res.ProtocolResult.HasError)
+                {
+                    SystemState.InitialValues[ValueName.LedEngineFwVersion].SetValue(version);
+                }
                 return res;
             }
             catch (Exception exception)
@@ -697,7 +718,13 @@ namespace Gaming.Controllers.HeadsetStateController
                     res = (int)SendError.Success;
                     return (FwVersion)fwVersionState.GetValue();
                 }
-                var version = (FwVersion)SendHelper.Send<FwVersion>(new GetLedEngineFwVersionCommand(), Protocol).Data;
+                var result = SendHelper.Send<FwVersion>(new GetLedEngineFwVersionCommand(), Protocol);
+                if (result.ProtocolResult.HasError)
+                {
+                    res = (int)result.ProtocolResult.Error;
+                    return null;
+                }
+                var version = (FwVersion)result.Data;
                 SystemState.InitialValues[ValueName.LedEngineFwVersion].SetValue(version);
                 res = (int)SendError.Success;
                 return version;
@@ -705,7 +732,7 @@ namespace Gaming.Controllers.HeadsetStateController
             catch (Exception exception)
             {
                 logger.Error($"HeadsetStateController.GetLedEngineFwVersionString exception: {exception.Message}.");
-                res = (int)SendError.Success;
+                res = (int)SendError.InternalError;
                 return new FwVersion(0,0,0);
             }
         }

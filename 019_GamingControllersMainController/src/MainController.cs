@@ -203,8 +203,9 @@ namespace Gaming.Controllers.MainController
             systemState.HeadsetLinkInitialization = HeadsetLinkInitialization;
 
             // The equalizer server is looked up by the same id it was registered under. The
-            // handler only logs connection changes.
-            if (RpcServerController.ContainsServer("D462D57E-1358-4D23-BBDB-68B8FACE4A8D"))
+            // handler only logs connection changes. A controller built with injected parts has no
+            // remote-call service.
+            if (RpcServerController?.ContainsServer("D462D57E-1358-4D23-BBDB-68B8FACE4A8D") == true)
             {
                 eqServer = RpcServerController["D462D57E-1358-4D23-BBDB-68B8FACE4A8D"];
                 eqServer.ConnectionChanged += EqServerOnConnectionChanged;
@@ -230,7 +231,7 @@ namespace Gaming.Controllers.MainController
             ScanForDevices();
             serverCollection.Start();
             logger.Info(" serverCollection.Start() returned.");
-            RpcServerController.Start();
+            RpcServerController?.Start();
         }
 
         private void EqServerOnConnectionChanged(object sender, bool connected)
@@ -550,7 +551,7 @@ namespace Gaming.Controllers.MainController
                 {
                     if (MultipleDevicesExist())
                     {
-                        RpcServerController.ShowMultipleDongleWarning();
+                        RpcServerController?.ShowMultipleDongleWarning();
                         // No new timer is created once Dispose has started, so nothing fires after
                         // disposal.
                         if (!disposing && timer == null)
@@ -754,8 +755,7 @@ namespace Gaming.Controllers.MainController
         private void SetHidDevice(UsbHidDeviceInfo device)
         {
             systemState.SetHasHidDevice(true);
-            // The HID wrapper is owned here and disposed in Dispose. On removal only the reference
-            // is dropped.
+            // The HID wrapper is owned here and disposed on removal or in Dispose.
             hidDevice = new GamingUsbHidDevice(device);
             protocol.SetHidDevice(hidDevice);
         }
@@ -763,6 +763,7 @@ namespace Gaming.Controllers.MainController
         private void RemoveHidDevice()
         {
             systemState.SetHasHidDevice(false);
+            hidDevice?.Dispose();
             hidDevice = null;
             protocol.RemoveHidDevice();
         }

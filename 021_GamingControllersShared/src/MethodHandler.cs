@@ -85,10 +85,15 @@ namespace Gaming.Controllers.Shared
                     var attributeMethodName = attr.Name;
                     var attributeMethodInfo = method;
 
-                    // Any name that is already registered throws, including one from the same
-                    // controller instance, and methods added earlier in this call stay registered.
+                    // A name already registered by the same controller instance stays as it is; one
+                    // from another controller throws, and methods added earlier in this call stay
+                    // registered.
                     if (registeredMethods.ContainsKey(attributeMethodName))
+                    {
+                        if (registeredMethods[attributeMethodName].Controller == controller)
+                            continue;
                         throw new ArgumentException("Cannot register duplicate controller method unless it´s same controller instance");
+                    }
 
                     registeredMethods.Add(attributeMethodName, new ServerMethod()
                     {

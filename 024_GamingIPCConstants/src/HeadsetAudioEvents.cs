@@ -14,10 +14,6 @@ namespace Gaming.IPC.Constants
         /// </summary>
         public const string VolumeChanged = "VolumeChanged";
         public const string MuteChanged = "MuteChanged";
-        /// <summary>
-        /// Unlike the other members this is a settable property, not a constant, so it holds
-        /// whatever value was last assigned.
-        /// </summary>
-        public static string MicMuteChanged { get; set; }
+        public const string MicMuteChanged = "MicMuteChanged";
     }
 }

@@ -65,6 +65,12 @@ namespace Gaming.IPC.PipeClient
             // they are being created.
             lock (sendLock)
             {
+                // Another thread may have started the client while this one waited for the lock.
+                if (Started)
+                {
+                    return;
+                }
+
                 try
                 {
                     starting = true;
@@ -167,8 +173,9 @@ namespace Gaming.IPC.PipeClient
                     bytesCount = eventPipe.EndRead(ar);
                 }
             }
-            // A pipe closed by Stop throws ObjectDisposedException here under Mono.
-            catch (Exception ex) when (ex is IOException || ex is ObjectDisposedException)
+            // A pipe closed by Stop throws ObjectDisposedException here under Mono, one replaced by
+            // a restart ArgumentException.
+            catch (Exception ex) when (ex is IOException || ex is ObjectDisposedException || ex is ArgumentException)
             {
                 logger.Warn(ex, "Failed reading event pipe");
                 // A closed or broken pipe ends the event loop here; nothing restarts it until
@@ -291,19 +298,28 @@ namespace Gaming.IPC.PipeClient
                 lock (methodLock)
                 {
                     bytesCount = methodPipe.EndRead(ar);
+
+                    // A zero-byte read means the server closed the pipe; replyLength then stays 0.
+                    if (ar.IsCompleted && bytesCount > 0)
+                    {
+                        replyData = pipeState.Buffer;
+                        replyLength += bytesCount;
+
+                        // A reply longer than one read is read on into a larger buffer until the
+                        // whole message is there.
+                        if (Messages.SplitMessages(replyData, replyLength).Count == 0)
+                        {
+                            Array.Resize(ref pipeState.Buffer, replyLength + 20000);
+                            methodPipe.BeginRead(pipeState.Buffer, replyLength, 20000, ReplyReadCallback, pipeState);
+                            return;
+                        }
+                    }
                 }
             }
-            catch (Exception ex) when (ex is IOException || ex is ObjectDisposedException)
+            catch (Exception ex) when (ex is IOException || ex is ObjectDisposedException || ex is ArgumentException)
             {
                 replyResetEvent.Set();
                 return;
-            }
-
-            // A zero-byte read means the server closed the pipe; replyLength then stays 0.
-            if (ar.IsCompleted && bytesCount > 0)
-            {
-                replyData = pipeState.Buffer;
-                replyLength = bytesCount;
             }
 
             replyResetEvent.Set();
@@ -412,7 +428,7 @@ namespace Gaming.IPC.PipeClient
     class PipeState
     {
         /// <summary>
-        /// Fixed 20000-byte buffer: one read returns at most this many bytes of a message.
+        /// 20000 bytes for one read; a longer reply grows it.
         /// </summary>
         public byte[] Buffer = new byte[20000];
 

@@ -221,15 +221,26 @@ namespace Gaming.IPC.PipeServer
                                                 int numRead = 0;
                                                 byte[] bytes = new byte[20000];
 
+                                                int read = 0;
+
                                                 lock (methodLock)
                                                 {
                                                         if (!methodPipe.CanRead)
                                                         {
                                                                 break;
                                                         }
-                                                        numRead = methodPipe.ReadAsync(bytes, 0, bytes.Length, cancellationToken).Result;
+                                                        // A request longer than one read is read on until the whole message is there.
+                                                        do
+                                                        {
+                                                                if (numRead == bytes.Length)
+                                                                {
+                                                                        Array.Resize(ref bytes, bytes.Length + 20000);
+                                                                }
+                                                                read = methodPipe.ReadAsync(bytes, numRead, bytes.Length - numRead, cancellationToken).GetAwaiter().GetResult();
+                                                                numRead += read;
+                                                        } while (read > 0 && Messages.SplitMessages(bytes, numRead).Count == 0);
                                                 }
-                                                if (numRead == 0)
+                                                if (read == 0)
                                                 {
                                                         break;
                                                 }
@@ -307,7 +318,8 @@ namespace Gaming.IPC.PipeServer
                                 SetConnected(false);
                                 logger.Error(e);
                                 logger.Debug($"Retrying to create {Name}");
-                                Restart(1000); // Wait sligtly
+                                // On a task of its own, so that retries that keep failing do not nest.
+                                Task.Run(() => Restart(1000)); // Wait sligtly
                         }
                 }
 

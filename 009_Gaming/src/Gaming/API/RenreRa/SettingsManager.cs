@@ -11,8 +11,8 @@ namespace Gaming.API.RenreRa
         private IDictionary<string, string> _lastAppliedsettings;
 
         /// <summary>
-        /// Subscribes to Connected so that the last settings are replayed after a reconnect.
-        /// Nothing unsubscribes, so the device manager keeps this instance alive.
+        /// Subscribes to Connected so that the last settings are replayed after a reconnect, until
+        /// Dispose.
         /// </summary>
         public SettingsManager(DeviceManager deviceManager)
         {
@@ -58,6 +58,7 @@ namespace Gaming.API.RenreRa
 
         public void Dispose()
         {
+            _deviceManager.Connected -= _deviceManager_Connected;
         }
     }
 }
