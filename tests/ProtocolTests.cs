@@ -137,6 +137,34 @@ namespace Gaming.Tests
             Assert.Equal(3500, info.Voltage);
         }
 
+        [Fact]
+        public void HidProtocolTakesAReplyThatComesWithinItsWriteAndDisposesWithOrWithoutADevice()
+        {
+            var quick = new DongleAnsweringWithinTheWrite("QUICK" + dongle.SerialNumber);
+            SimulatedUsbBus.Attach(quick);
+            var hidProtocol = new HidGamingProtocol(systemState, new GamingUsbHidDevice(
+                UsbHidDevices.GetAttachedDevices().Single(x => x.SerialNumber == quick.SerialNumber)));
+
+            var result = hidProtocol.SendGamingGetCommand(new GetHeadsetFwVersionCommand(), false);
+
+            Assert.False(result.HasError, result.ToString());
+            Assert.Equal("2.5.7", result.Data?.ToString());
+            hidProtocol.Dispose();
+            new HidGamingProtocol(systemState).Dispose();
+        }
+
+        [Fact]
+        public void Stm8SuccessCodeLeavesTheResultSuccessful()
+        {
+            var result = new SetProtocolResult();
+
+            result.SetError(Stm8ErrorCode.NoError);
+            result.SetSuccess();
+
+            Assert.False(result.HasError);
+            Assert.Equal(SendState.SendSucces, result.State);
+        }
+
         private object Get(IGamingGetCommand command)
         {
             var result = SendHelper.Send<object>(command, protocol);
@@ -148,6 +176,22 @@ namespace Gaming.Tests
         {
             Assert.False(SendHelper.Send(command, protocol).ProtocolResult.HasError);
             RunningService.WaitUntil(changed);
+        }
+
+        /// <summary>
+        /// Its replies reach the host while the write that asked for them has not yet returned.
+        /// </summary>
+        private class DongleAnsweringWithinTheWrite : SimulatedDongle
+        {
+            public DongleAnsweringWithinTheWrite(string serialNumber) : base(serialNumber)
+            {
+            }
+
+            protected override void OnOutputReport(byte[] request)
+            {
+                base.OnOutputReport(request);
+                Thread.Sleep(50);
+            }
         }
     }
 }

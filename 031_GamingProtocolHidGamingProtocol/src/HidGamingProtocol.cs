@@ -667,33 +667,27 @@ namespace Gaming.Protocol.HidGamingProtocol
                     communicationLogger.Trace($"#{container?.Index} Sending ({container.Name}/{container?.Index}) - (Last send {container.TimeSinceLastSend}ms)  ----------------------");
                     logger.Trace($"#{container?.Index} Sending ({container.Name}/{container?.Index}) - (Last send {container.TimeSinceLastSend}ms)  ----------------------");
 
-                    
+                    // currentContainer is set before the output report is written, so a reply
+                    // that arrives while the write is still returning is matched as the reply.
+                    lock (this.currentContainerLock)
+                    {
+                        this.currentContainer = container;
+                    }
 
                     currentTopLevelCollection.SetHidOutput(container.Command.ReportId, data);
 
 
                     if (container.ExpectedReply == ExpectedReplyType.NoReply)
                     {
-                        // Nothing signals the event for NoReply commands before currentContainer
-                        // is set, so this acts as a fixed pause of about 10 ms before success is
-                        // returned.
+                        // Any report that comes in signals the event for NoReply commands, so this
+                        // is a pause of at most about 10 ms before success is returned.
                         container.ManualResetEvent.WaitOne(10);
                         communicationLogger.Trace($"#{container?.Index} Send success - no reply");
                         logger.Trace($"#{container?.Index} Send success - no reply");
                         return container.SetSuccess();
                     }
 
-                    // currentContainer is set only after the output report is written. A reply
-                    // that arrives before this point is compared against a null container and
-                    // becomes an event instead of a reply.
-                    lock (this.currentContainerLock)
-                    {
-                        this.currentContainer = container;
-                    }
-
                     logger.Trace($"#{container?.Index} Waiting for reply ({container.Name}/{container?.Index})");
-                    // Resetting here clears any signal left over before the wait starts.
-                    container.ManualResetEvent.Reset();
                     // If the wait times out, TimeOut marks the result TimeOut and Handled. A reply
                     // that arrives later is then rejected by HandleData's Handled check.
                     if (!container.ManualResetEvent.WaitOne(GetCommandTimeout))
@@ -739,9 +733,9 @@ namespace Gaming.Protocol.HidGamingProtocol
         [ExcludeFromCodeCoverage]
         public void Dispose()
         {
-            // Throws if no top-level collection was ever set. It does not stop the two background
-            // loops.
-            currentTopLevelCollection.InputReportReceived -= this.OnTopLevelCollectionOnInputReportReceived;
+            // It does not stop the two background loops.
+            if (currentTopLevelCollection != null)
+                currentTopLevelCollection.InputReportReceived -= this.OnTopLevelCollectionOnInputReportReceived;
         }
     }
 }
