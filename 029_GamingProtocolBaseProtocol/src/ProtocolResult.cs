@@ -32,7 +32,8 @@ namespace Gaming.Protocol.BaseProtocol
                 return;
             }
 
-            if (error == Stm8ErrorCode.None)
+            // NoError (0xF0) is the STM8's own success reply, so it is no error to record.
+            if (error == Stm8ErrorCode.None || error == Stm8ErrorCode.NoError)
             {
                 return;
             }
