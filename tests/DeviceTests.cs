@@ -15,7 +15,11 @@ namespace Gaming.Tests
             var factory = new GamingDeviceFactory();
 
             Assert.IsType<AW988HeadsetVersionFenlario>(factory.CreateDevice(0x0B0E, 0xA50A, "1"));
-            Assert.IsType<UnknownHeadset>(factory.CreateDevice(0x0B0E, 0xA50B, "1"));
+            var unknown = factory.CreateDevice(0x0B0E, 0xA50B, "1");
+            Assert.IsType<UnknownHeadset>(unknown);
+            // A headset it does not know has no lighting to map a brightness to.
+            Assert.Equal(0, unknown.MapBrightnessLevel(BrightnessLevel.Level3));
+            Assert.Equal(0, unknown.AFX10.MapBrightnessLevel(BrightnessLevel.Level3));
         }
 
         [Fact]

@@ -18,7 +18,7 @@ namespace Gaming.Tests
         [Fact]
         public void ReadsVoltageLevelLinesSkippingCommentsQuotesAndBadLines()
         {
-            var dir = WriteCurve("\"3.5\" ; 0 # empty\r\n\r\nnot;a number\n4.2;100\n");
+            var dir = WriteCurve("# voltage, level\n\"3.5\" ; 0 # empty\r\n\r\nnot;a number\n4.2;100\n");
 
             var curve = new MeasurementFileReader(dir).readMeasurements("curve");
 

@@ -51,9 +51,7 @@ namespace Gaming.Device.Devices
 
                 // remove comments
                 var startComment = ln.IndexOf("#");
-                // A '#' at the very start of a line (index 0) is not cut here. Such a line then
-                // fails to parse and is skipped without any log.
-                if (startComment > 0)
+                if (startComment >= 0)
                 {
                     ln = ln.Substring(0, startComment);
                 }
@@ -69,8 +67,6 @@ namespace Gaming.Device.Devices
                 // process line
                 if (ln.Length > 0)
                 {
-                    // Lines that have content but do not parse are skipped without a log. Only
-                    // empty lines reach the error log below.
                     string[] ss = ln.Split(';');
                     double v;
                     double l;
@@ -80,10 +76,10 @@ namespace Gaming.Device.Devices
                     {
                         result.Add(new Measurement(v, l));
                     }
-                }
-                else
-                {
-                    log.Error($"Data error in '{fileName}' line# {lineCount}. Voltage;Level expected. Line ignored.");
+                    else
+                    {
+                        log.Error($"Data error in '{fileName}' line# {lineCount}. Voltage;Level expected. Line ignored.");
+                    }
                 }
                 lineCount++;
             }

@@ -33,10 +33,7 @@ namespace Gaming.Device.Devices
         /// </summary>
         public int CalculateRemaingBatteryInPercent(double batteryVoltage, BatteryStatus batteryStatus) { return 42; }
         public IAnimationDefinition GetAnimationDefinition(AnimationType animationType) { return null; }
-        /// <summary>
-        /// AFX20 is never assigned in this class, so this call fails unless something else sets it.
-        /// </summary>
-        public byte MapBrightnessLevel(BrightnessLevel brightnessLevel) { return AFX20.MapBrightnessLevel(brightnessLevel); }
+        public byte MapBrightnessLevel(BrightnessLevel brightnessLevel) { return AFX10.MapBrightnessLevel(brightnessLevel); }
         // IGalraLixDevice implementation
         public IGamingDevice Create()
         {
@@ -66,6 +63,7 @@ namespace Gaming.Device.Devices
             Description = "Unknown headset";
             DefaultColor = new LedColor(0x00, 0x00, 0x00, 0xff);
             DefaultBrightness = 0;
+            AFX10 = new UnknownHeadsetAfx10(Name, Description);
         }
         #endregion 
 
