@@ -159,9 +159,8 @@ namespace Gaming.Protocol.HidGamingProtocol
         {
            
             logger.Trace($"#{ commandContainer.Index } AddToQueue start({commandContainer.Name}) -------------------------------------------------------------------------");
-            // The check is >, so the queue can reach QueueLimit + 1 entries; with the default 10,
-            // an add fails once 11 are waiting.
-            if (sendQueue.Count > QueueLimit)
+            // With the default 10, an add fails once 10 are waiting.
+            if (sendQueue.Count >= QueueLimit)
             {
                 commandContainer.Command.ProtocolResult.SetError(SendError.QueueLimitReached);
                 logger.Trace($"#{ commandContainer.Index } AddToQueue failed - limit {QueueLimit} ({commandContainer.Name})");
@@ -180,7 +179,7 @@ namespace Gaming.Protocol.HidGamingProtocol
         private void AddToPriorityQueue(CommandContainer commandContainer)
         {
             logger.Trace($"#{ commandContainer.Index } AddToPriorityQueue start({commandContainer.Name}) -------------------------------------------------------------------------");
-            if (prioritySendQueue.Count > PriorityQueueLimit)
+            if (prioritySendQueue.Count >= PriorityQueueLimit)
             {
                 commandContainer.Command.ProtocolResult.SetError(SendError.QueueLimitReached);
                 logger.Trace($"#{ commandContainer.Index } AddToQueue failed - limit { PriorityQueueLimit } ({commandContainer.Name})");

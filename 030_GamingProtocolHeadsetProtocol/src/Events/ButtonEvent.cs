@@ -48,8 +48,8 @@ namespace Gaming.Protocol.HeadsetProtocol.Events
             byte eqSubCommand = bytes[1];
             byte eqState = bytes[2];
             byte eqIndex = bytes[3];
-            // A byte is never below 0. The value 2 passes this check but has no EqState name.
-            if (eqState < 0 || eqState > 2)
+            // A byte is never below 0; only PcEqLock (0) and PcEqUnlock (1) pass this check.
+            if (eqState < 0 || eqState > 1)
                 return null;
             EqControlEvent?.Invoke((EqState)eqState);
             return (EqState)eqState;

@@ -41,7 +41,7 @@ namespace Gaming.Protocol.HeadsetProtocol.Events
                 returnObject.MuteState = false;
             }
 
-            returnObject.Gain = (int)gain;
+            returnObject.Gain = (sbyte)gain;
             returnObject.StatusA = statusA;
             returnObject.StatusB = statusB;
             returnObject.RequestType = requestType;
