@@ -1,5 +1,8 @@
+using System;
 using System.Collections.Generic;
+using System.Threading;
 using Gaming.API.RenreRa;
+using NorlaLia.Core.Common;
 using SOLRATRA.FX.Core.Constant;
 using SOLRATRA.FX.Core.Lighting;
 using Xunit;
@@ -47,6 +50,28 @@ namespace Gaming.Tests
                 Assert.Equal(Result.Success, device.MacroManager.GetMacroCapabilites(out var capabilities));
                 Assert.Equal(0, capabilities.RepetitionCaps.Delay.Max);
             }
+        }
+
+        [Fact]
+        public void ThreadedQueueStopsWhileItsWorkerWaitsForTheQueueLock()
+        {
+            var queue = new ThreadedQueue();
+            var processing = new ManualResetEventSlim();
+            var proceed = new ManualResetEventSlim();
+            Action<string> post = null;
+            // The processor posts once more after Stop has begun, so the worker needs the queue's
+            // lock while Stop joins it.
+            post = queue.RegisterCallBack<string>(null, value => { processing.Set(); proceed.Wait(); post("again"); });
+            queue.Start();
+            post("first");
+            Assert.True(processing.Wait(5000));
+
+            var stopper = new Thread(queue.Stop) { IsBackground = true };
+            stopper.Start();
+            RunningService.WaitUntil(() => (stopper.ThreadState & ThreadState.WaitSleepJoin) != 0);
+            proceed.Set();
+
+            Assert.True(stopper.Join(5000), "Stop did not return");
         }
     }
 }

@@ -132,7 +132,11 @@ namespace NorlaLia.Core.Common
                     _isStarted = false;
 
                     _threadExitEvent.Set();
+                    // The lock is let go while joining: the worker takes it at each pass, and an
+                    // entry processor may take it to post.
+                    Monitor.Exit(this);
                     _thread.Join();
+                    Monitor.Enter(this);
 
                     _threadExitEvent.Dispose();
                     _threadExitEvent = null;
