@@ -118,7 +118,7 @@ namespace NorlaLia.Core.Device
                     if (animationWithProfileId.profileId == animationOfArray.profileId)
                     {
                         List<int> ledsOfCompareArray = new List<int>();
-                        foreach (var sequenceOfAnimation in animationOfArray.animation.Sequence)
+                        foreach (var sequenceOfAnimation in animationOfArray.animation.Sequence ?? new List<Sequence>())
                         {
                             foreach (var led in sequenceOfAnimation.LEDs)
                             {
@@ -152,7 +152,7 @@ namespace NorlaLia.Core.Device
             IList<Led> leds;
             _deviceManager.LightingManager.GetLeds(out leds);
             int globalBrightness = ((LightingManager)_deviceManager.LightingManager).GlobalBrightnessLevel;
-            foreach (var sequenceOfAnimation in animationWithProfileId.animation.Sequence)
+            foreach (var sequenceOfAnimation in animationWithProfileId.animation.Sequence ?? new List<Sequence>())
             {
                 if (sequenceOfAnimation.Actions?.Count > 0)
                 {
@@ -288,7 +288,7 @@ namespace NorlaLia.Core.Device
 
                             lightData._profileId = animationWithProfileId.profileId;
                             compressedLightData.Add(new Tuple<int, KeyboardDevice.LightData>(ledId , lightData));
-                            if (foundIllumination)
+                            if (sequenceOfAnimation.LEDs.Count == ledCount)
                             {
                                 break;
                             }
@@ -727,9 +727,9 @@ namespace NorlaLia.Core.Device
             {
                 if(colorsCompareArray.Length == 0)
                 {
-                    // The accepted array becomes the reference for later comparisons. It is stored
-                    // as given, not copied.
-                    _lastMacroColors = colorsWithProfileId.colors;
+                    // A copy of the accepted array becomes the reference for later comparisons, so a
+                    // caller changing its array afterwards still has the new colours sent.
+                    _lastMacroColors = colorsWithProfileId.colors.ToArray();
                     return false;
                 }
                 
