@@ -151,8 +151,8 @@ namespace NorlaLia.Core.Device
                     }
                     else if (action.ActionType == ActionType.Macro)
                     {
-                        // Macro events are used as given, so any event that is neither a delay nor
-                        // keyboard event fails the cast below.
+                        // Macro events are used as given; any event that is neither a delay nor a
+                        // keyboard event is dropped below.
                         macroEvents = ((Macro)action).Events;
                     }
 
@@ -170,7 +170,7 @@ namespace NorlaLia.Core.Device
 
                                 macroKeyData.SetDelay(delayEvent.Milliseconds);
                             }
-                            else
+                            else if (macroEvent.Type == MacroEventType.Keyboard)
                             {
                                 KeyboardEvent keyboardEvent = (KeyboardEvent)macroEvent;
 
