@@ -56,7 +56,7 @@ namespace LanveNia.Classes
                     asDir = Path.GetFullPath(asDir + @"\..\");
                     var exeName = Path.GetFullPath(asDir + "ACCUpdater.exe");
 
-                    Process.Start(new ProcessStartInfo(exeName, "-checkUpdate") { WorkingDirectory = asDir });
+                    Process.Start(new ProcessStartInfo(exeName, "-checkUpdate") { WorkingDirectory = asDir })?.Dispose();
                 }
                 catch (Exception)
                 {

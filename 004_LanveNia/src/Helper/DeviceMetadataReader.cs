@@ -21,9 +21,9 @@ namespace LanveNia.Helper
             {
                 var assembly = Assembly.GetExecutingAssembly();
 
-                // Matches by suffix, so "K1" also matches a resource ending
-                // "XK1.DeviceMetadata.json"; the first such name in manifest order wins.
-                var resourceName = assembly.GetManifestResourceNames().FirstOrDefault(x => x.EndsWith(string.Format("{0}.{1}", model, METADATA_FILENAME)));
+                // Matches the whole model name before the file name, so "K1" does not match a
+                // resource ending "XK1.DeviceMetadata.json".
+                var resourceName = assembly.GetManifestResourceNames().FirstOrDefault(x => ("." + x).EndsWith(string.Format(".{0}.{1}", model, METADATA_FILENAME)));
 
                 if (string.IsNullOrEmpty(resourceName))
                 {

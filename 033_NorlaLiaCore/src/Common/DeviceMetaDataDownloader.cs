@@ -151,9 +151,11 @@ namespace NorlaLia.Core.Common
                 {
                     // The file keeps the last segment of the URL. ".../fw/a.bin" is saved as
                     // "<temp>\a.bin", replacing any existing file of that name. Only one path is
-                    // kept, so only one file download can be tracked at a time.
-                    _localDownloadFilePath = System.IO.Path.GetTempPath() + System.IO.Path.GetFileName(fileDownloadAddress);
-                    _webClientFile.DownloadFileTaskAsync(fileDownloadAddress, _localDownloadFilePath);
+                    // kept, so only one file download can be tracked at a time; it is kept once the
+                    // client has taken the download, so a request the busy client refuses leaves it.
+                    string localDownloadFilePath = System.IO.Path.GetTempPath() + System.IO.Path.GetFileName(fileDownloadAddress);
+                    _webClientFile.DownloadFileTaskAsync(fileDownloadAddress, localDownloadFilePath);
+                    _localDownloadFilePath = localDownloadFilePath;
                     return true;
                 }
                 catch (Exception)
