@@ -187,7 +187,7 @@ namespace Gaming.Tests
             {
             }
 
-            protected override void OnOutputReport(byte[] request)
+            protected internal override void OnOutputReport(byte[] request)
             {
                 base.OnOutputReport(request);
                 Thread.Sleep(50);
