@@ -64,7 +64,7 @@ namespace Gaming.Protocol.HidGamingProtocol
         [ExcludeFromCodeCoverage]
         public void Dispose()
         {
-            
+            ManualResetEvent.Dispose();
         }
 
         public void SetRetry()
