@@ -40,8 +40,8 @@ public static class MessageDataType
     public const String GalraLixLightZone = "GalraLixLightZone";
     public const String EqualizerControl = "EqualizerControl";
     public const String ApplicationState = "ApplicationState";
-    public const String DonglePressence = "DonglePressence";
-    public const String HeadsetPressence = "HeadsetPressence";
+    public const String DonglePresence = "DonglePressence";
+    public const String HeadsetPresence = "HeadsetPressence";
     public const String GalraLixGameState = "GalraLixGameState";
     public const String MicMuteState = "MicMuteState";
     public const String ChatMixLevel = "ChatMixLevel";
@@ -88,8 +88,8 @@ public static class MessageDataType
             {typeof(Gaming.API.Shared.GalraLix.GalraLixLightZone), MessageDataType.GalraLixLightZone},
             {typeof(Gaming.API.Shared.EqualizerControl), MessageDataType.EqualizerControl},
 
-            {typeof(Gaming.API.Shared.DonglePresence), MessageDataType.DonglePressence},
-            {typeof(Gaming.API.Shared.HeadsetPresence), MessageDataType.HeadsetPressence},
+            {typeof(Gaming.API.Shared.DonglePresence), MessageDataType.DonglePresence},
+            {typeof(Gaming.API.Shared.HeadsetPresence), MessageDataType.HeadsetPresence},
 
             {typeof(Gaming.API.Shared.GalraLix.GalraLixGameState), MessageDataType.GalraLixGameState},
             {typeof(Gaming.API.Shared.GalraLix.GalraLixLightZone[]), MessageDataType.GalraLixLightZoneArray},
