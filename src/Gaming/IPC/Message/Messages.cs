@@ -44,16 +44,14 @@ public static partial class Messages
         var datas = new List<object>();
         foreach (var kvp in messageArgument)
         {
-            object data = GetData(kvp.Key, kvp.Value);
-            datas.Add(data);
+            datas.Add(GetData(kvp.Key, kvp.Value));
         }
         return datas.ToArray();
     }
 
     public static RequestMessage GetRequestMessage(byte[] buffer, int index, int count)
     {
-        var message = JsonConvert.DeserializeObject<RequestMessage>(Encoding.UTF8.GetString(buffer, index, count), new JsonConverter[] { new StringEnumConverter() });
-        return message;
+        return JsonConvert.DeserializeObject<RequestMessage>(Encoding.UTF8.GetString(buffer, index, count), new JsonConverter[] { new StringEnumConverter() });
     }
 
     /// <summary>
