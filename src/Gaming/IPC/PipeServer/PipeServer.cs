@@ -48,9 +48,9 @@ namespace Gaming.IPC.PipeServer
                                         var hasError = result.ProtocolResult.HasError;
                                         var error = hasError ? result.ProtocolResult.ToString() : string.Empty;
                                         var hasData = result.Data != null;
-                                        var data1 = new MessageDatas { result.Data };
+                                        var replyData = new MessageDatas { result.Data };
 
-                                        SendMethod(new ReplyMessage(method, hasData ? data1 : null) { HasError = hasError, Error = error, HasData = hasData });
+                                        SendMethod(new ReplyMessage(method, hasData ? replyData : null) { HasError = hasError, Error = error, HasData = hasData });
                                 }
                         }
                 }
@@ -77,14 +77,14 @@ namespace Gaming.IPC.PipeServer
 
                 private void RaiseEventDelegate(string eventName, MessageDatas data)
                 {
-                        var commandResult = new ReplyMessage()
+                        var eventMessage = new ReplyMessage()
                         {
                                 IsEvent = true,
                                 EventName = eventName,
                                 Data = data,
                         };
-                        logger.Trace($"Raising event ({eventName}) with Id = {commandResult.Id} and data {commandResult.Data?.ToString()}");
-                        SendEvent(commandResult);
+                        logger.Trace($"Raising event ({eventName}) with Id = {eventMessage.Id} and data {eventMessage.Data?.ToString()}");
+                        SendEvent(eventMessage);
                 }
         }
 
