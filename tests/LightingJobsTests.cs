@@ -293,15 +293,15 @@ namespace Gaming.Tests
                 Assert.Equal("AW988", metadata.DeviceInfo.Model);
                 Assert.Equal(new[] { "Alien Head", "Dual Tron Bar" }, metadata.LigthingInfo.Leds.Select(l => l.Description));
                 Assert.Equal(new[] { 1, 2, 4, 7, 8, 12, 19 }, metadata.LigthingInfo.Animations.Select(a => a.ID));
-                Assert.Equal(HeadsetPresence.Present, Call<HeadsetPresence>(renreRa, HeasetStateMethods.GetHeadsetPresenceAfx2));
+                Assert.Equal(HeadsetPresence.Present, Call<HeadsetPresence>(renreRa, HeadsetStateMethods.GetHeadsetPresenceAfx2));
 
                 service.Dongle.SetLinkStatus(SimulatedDongle.NoLink);
-                Assert.Equal(HeadsetPresence.NotPresent, NextEvent<HeadsetPresence>(events, HeasetStateEvents.HeadsetPresenceChanged));
-                Assert.Equal(HeadsetPresence.NotPresent, Call<HeadsetPresence>(renreRa, HeasetStateMethods.GetHeadsetPresenceAfx2));
+                Assert.Equal(HeadsetPresence.NotPresent, NextEvent<HeadsetPresence>(events, HeadsetStateEvents.HeadsetPresenceChanged));
+                Assert.Equal(HeadsetPresence.NotPresent, Call<HeadsetPresence>(renreRa, HeadsetStateMethods.GetHeadsetPresenceAfx2));
                 Refused(SendError.Afx20HeadsetNotPresent, renreRa, RenreRaMethods.PlayAnimation, Custom(Effect.Color, 0xFF));
 
                 service.Dongle.SetLinkStatus(SimulatedDongle.LinkActive);
-                Assert.Equal(HeadsetPresence.Present, NextEvent<HeadsetPresence>(events, HeasetStateEvents.HeadsetPresenceChanged));
+                Assert.Equal(HeadsetPresence.Present, NextEvent<HeadsetPresence>(events, HeadsetStateEvents.HeadsetPresenceChanged));
             }
         }
     }

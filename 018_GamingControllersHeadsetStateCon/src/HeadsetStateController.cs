@@ -125,7 +125,7 @@ namespace Gaming.Controllers.HeadsetStateController
                                 // wrapper can be null when the singleton was not available at
                                 // construction. In that case no notice goes through it.
                                 wrapper?.RaiseEvent("HeadsetBatteryLow", batteryStatus.ToString());
-                                RaiseEventDelegate?.Invoke(HeasetStateEvents.HeadsetBatteryLow, new MessageDatas { batteryStatus });
+                                RaiseEventDelegate?.Invoke(HeadsetStateEvents.HeadsetBatteryLow, new MessageDatas { batteryStatus });
                             }).ContinueWith(
                                 o =>
                                 {
@@ -149,7 +149,7 @@ namespace Gaming.Controllers.HeadsetStateController
                             System.Threading.Tasks.Task.Run(() =>
                             {
                                 wrapper?.RaiseEvent("HeadsetBatteryStateChanged", batteryStatus.ToString());
-                                RaiseEventDelegate?.Invoke(HeasetStateEvents.BatteryStateChanged, new MessageDatas { batteryStatus });
+                                RaiseEventDelegate?.Invoke(HeadsetStateEvents.BatteryStateChanged, new MessageDatas { batteryStatus });
                             }).ContinueWith(
                                 o =>
                                 {
@@ -183,7 +183,7 @@ namespace Gaming.Controllers.HeadsetStateController
                     // The event args are captured by the task, and the presence is sent to clients
                     // as its enum name.
                     wrapper?.RaiseEvent("HeadsetPresenceChanged", eventArgs.Pressence.ToString());
-                    RaiseEventDelegate?.Invoke(HeasetStateEvents.HeadsetPresenceChanged, new MessageDatas { eventArgs.Pressence });
+                    RaiseEventDelegate?.Invoke(HeadsetStateEvents.HeadsetPresenceChanged, new MessageDatas { eventArgs.Pressence });
                 }).ContinueWith(
                     o =>
                     {
@@ -212,7 +212,7 @@ namespace Gaming.Controllers.HeadsetStateController
                 System.Threading.Tasks.Task.Run(() =>
                 {
                     wrapper?.RaiseEvent("DonglePresenceChanged", eventArgs.Pressence.ToString());
-                    RaiseEventDelegate?.Invoke(HeasetStateEvents.DonglePresenceChanged, new MessageDatas { eventArgs.Pressence });
+                    RaiseEventDelegate?.Invoke(HeadsetStateEvents.DonglePresenceChanged, new MessageDatas { eventArgs.Pressence });
                 }).ContinueWith(
                     o =>
                     {

@@ -4,11 +4,10 @@ namespace Gaming.IPC.Constants
     ///     This class defines the Headset State method which are the same for both AW and Generic
     ///     prototype interfaces
     /// </summary>
-    public static class HeasetStateMethods
+    public static class HeadsetStateMethods
     {
         /// <summary>
-        /// The class name keeps the "Heaset" spelling that callers use; values are exact wire names
-        /// shared by both prototype interfaces.
+        /// Values are exact wire names shared by both prototype interfaces.
         /// </summary>
         public const string GetDeviceDescription = "GetDeviceDescription";
         public const string GetBatteryState = "GetBatteryState";
