@@ -162,7 +162,7 @@ namespace Gaming.Controllers.RenreRaController
         {
             logger.Trace("SetDefaultPredefinedAnimation " + animation);
 
-            var result = DoPlayCustomizedPredifinedAnimation(animation, false);
+            var result = DoPlayCustomizedPredefinedAnimation(animation, false);
 
             return result;
         }
@@ -186,7 +186,7 @@ namespace Gaming.Controllers.RenreRaController
         {
             logger.Trace("PlayCustomizedPredifinedAnimation: " + animation);
 
-            var result = DoPlayCustomizedPredifinedAnimation(animation, true);
+            var result = DoPlayCustomizedPredefinedAnimation(animation, true);
 
             return result;
         }
@@ -265,7 +265,7 @@ namespace Gaming.Controllers.RenreRaController
             return CommandResult.CreateSuccess(Device.AFX20.GetStaticInfo);
         }
 
-        public CommandResult DoPlayAnimation(Animation animation, bool tempoary)
+        public CommandResult DoPlayAnimation(Animation animation, bool temporary)
         {
             try
             {
@@ -311,17 +311,17 @@ namespace Gaming.Controllers.RenreRaController
                 for (int i = 0; i < animation.Sequence.Count && result.ProtocolResult.Error == SendError.None; i++)
                 {
                     var seq = animation.Sequence[i];
-                    var actions = seq.Actions[0];
-                    AnimationType animationType = Device.AFX20.MapEffectToAnimationType(actions.Effect);
+                    var action = seq.Actions[0];
+                    AnimationType animationType = Device.AFX20.MapEffectToAnimationType(action.Effect);
                     // Only temporary plain-colour actions go out as a direct LED command. Every
                     // other effect, and every persistent call, is sent as a device animation.
-                    var isIngame = tempoary && actions.Effect == Effect.Color;
+                    var isIngame = temporary && action.Effect == Effect.Color;
                     // A null LED list means all zones, while an empty or unmatched list may map to
                     // zone 0, which is skipped below.
-                    byte lEDsDString = seq.LEDs != null ? Device.AFX20.MapLightIndexes(seq.LEDs) : Device.AllZones;
-                    logger.Trace("using LEDs: " + (seq.LEDs != null ? string.Join(",", seq.LEDs.Select(x => x.ToString()).ToArray()) : "all") + " resulting in zone " + lEDsDString);
+                    byte zones = seq.LEDs != null ? Device.AFX20.MapLightIndexes(seq.LEDs) : Device.AllZones;
+                    logger.Trace("using LEDs: " + (seq.LEDs != null ? string.Join(",", seq.LEDs.Select(x => x.ToString()).ToArray()) : "all") + " resulting in zone " + zones);
 
-                    if (lEDsDString == 0)
+                    if (zones == 0)
                     {
                         logger.Trace("Ignoring zoneless animation");
                         // A sequence that maps to no zone ends the whole call with the last
@@ -330,42 +330,42 @@ namespace Gaming.Controllers.RenreRaController
                         return result;
                     }
 
-                    byte tempo = Device.AFX20.MapTempo(animationType, actions.Tempo);
-                    uint[] colors = actions.Color;
+                    byte tempo = Device.AFX20.MapTempo(animationType, action.Tempo);
+                    uint[] colors = action.Color;
                     // In-game colour commands scale the action brightness by the global
                     // percentage, for example 80 at a global 50 gives (int)(80 * 0.5) = 40. The
                     // result truncates toward zero, so 1 at 50 gives 0. Animation commands send
                     // the action brightness unscaled.
-                    int brightness = isIngame ? (int)(actions.Brightness * (globalBrightnessPct / 100d)) : actions.Brightness;
+                    int brightness = isIngame ? (int)(action.Brightness * (globalBrightnessPct / 100d)) : action.Brightness;
                     logger.Trace("using brightness% : " + brightness);
 
-                    LedColor ledColor;
-                    LedColor ledColor1;
+                    LedColor ledColorA;
+                    LedColor ledColorB;
                     if (colors != null && colors.Length != 0)
                     {
-                        ledColor = Device.AFX20.MapColor(colors[0], brightness);
+                        ledColorA = Device.AFX20.MapColor(colors[0], brightness);
                         // When only one colour is given, the second slot becomes black at the same
                         // mapped brightness rather than a repeat of the first colour.
-                        ledColor1 = colors.Length > 1 ? Device.AFX20.MapColor(colors[1], brightness) : new LedColor(0, 0, 0, Device.AFX20.MapBrightness(brightness));
+                        ledColorB = colors.Length > 1 ? Device.AFX20.MapColor(colors[1], brightness) : new LedColor(0, 0, 0, Device.AFX20.MapBrightness(brightness));
                     }
                     else
                     {
                         // With no colours, both slots are black but still carry the mapped
                         // brightness.
-                        ledColor = new LedColor(0, 0, 0, Device.AFX20.MapBrightness(brightness));
-                        ledColor1 = new LedColor(0, 0, 0, Device.AFX20.MapBrightness(brightness));
+                        ledColorA = new LedColor(0, 0, 0, Device.AFX20.MapBrightness(brightness));
+                        ledColorB = new LedColor(0, 0, 0, Device.AFX20.MapBrightness(brightness));
                     }
 
                     BaseStm8GamingSetCommand cmd;
                     if (isIngame)
                     {
-                        logger.Trace("Sending (in-game) led command(" + lEDsDString + "," + ledColor + ")");
-                        cmd = new SetLedCommand(lEDsDString, ledColor, true);
+                        logger.Trace("Sending (in-game) led command(" + zones + "," + ledColorA + ")");
+                        cmd = new SetLedCommand(zones, ledColorA, true);
                     }
                     else
                     {
-                        logger.Trace("Sending led animation(" + lEDsDString + "," + tempo + "," + animationType + "," + ledColor + "," + ledColor1 + "," + tempoary + ")");
-                        cmd = new SetLedAnimationCommand(lEDsDString, tempo, animationType, ledColor, ledColor1, tempoary);
+                        logger.Trace("Sending led animation(" + zones + "," + tempo + "," + animationType + "," + ledColorA + "," + ledColorB + "," + temporary + ")");
+                        cmd = new SetLedAnimationCommand(zones, tempo, animationType, ledColorA, ledColorB, temporary);
                     }
 
                     result = SendHelper.Send(cmd, Protocol);
@@ -380,7 +380,7 @@ namespace Gaming.Controllers.RenreRaController
             }
         }
 
-        public CommandResult DoPlayCustomizedPredifinedAnimation(PredefinedAnimation animation, bool tempoary)
+        public CommandResult DoPlayCustomizedPredefinedAnimation(PredefinedAnimation animation, bool temporary)
         {
             logger.Trace("PlayCustomizedPredifinedAnimation: " + animation);
 
@@ -407,22 +407,22 @@ namespace Gaming.Controllers.RenreRaController
                 // The type is looked up from the requested ID, while colours fall back to the
                 // matched entry. Both refer to the same ID.
                 AnimationType animationType = Device.AFX20.MapAnimationIDtoType(animation.ID);
-                byte lEDsDString = animation.LEDs != null ? Device.AFX20.MapLightIndexes(animation.LEDs) : Device.AllZones;
-                if (lEDsDString == 0)
+                byte zones = animation.LEDs != null ? Device.AFX20.MapLightIndexes(animation.LEDs) : Device.AllZones;
+                if (zones == 0)
                 {
                     logger.Trace("Ignoring zoneless animation");
                     // A predefined animation that maps to no zone is reported as success without
                     // sending anything.
                     return CommandResult.CreateSuccess(null);
                 }
-                logger.Trace("using LEDs: " + (animation.LEDs != null ? string.Join(",", animation.LEDs.Select(x => x.ToString()).ToArray()) : "all") + " resulting in zone " + lEDsDString);
+                logger.Trace("using LEDs: " + (animation.LEDs != null ? string.Join(",", animation.LEDs.Select(x => x.ToString()).ToArray()) : "all") + " resulting in zone " + zones);
 
                 // Tempo mapping depends on the animation type, so the type must be resolved first.
                 byte tempo = (byte)Device.AFX20.MapTempo(animationType, animation.Tempo);
 
 
-                LedColor ledColor;
-                LedColor ledColor1;
+                LedColor ledColorA;
+                LedColor ledColorB;
                 var brightness = animation.Brightness;
                 logger.Trace("using brightness% : " + brightness);
 
@@ -437,17 +437,17 @@ namespace Gaming.Controllers.RenreRaController
 
                 if (colors != null && colors.Length != 0)
                 {
-                    ledColor = Device.AFX20.MapColor(colors[0], brightness);
-                    ledColor1 = colors.Length > 1 ? Device.AFX20.MapColor(colors[1], brightness) : new LedColor(0, 0, 0, Device.AFX20.MapBrightness(brightness));
+                    ledColorA = Device.AFX20.MapColor(colors[0], brightness);
+                    ledColorB = colors.Length > 1 ? Device.AFX20.MapColor(colors[1], brightness) : new LedColor(0, 0, 0, Device.AFX20.MapBrightness(brightness));
                 }
                 else
                 {
-                    ledColor = new LedColor(0, 0, 0, Device.AFX20.MapBrightness(brightness));
-                    ledColor1 = new LedColor(0, 0, 0, Device.AFX20.MapBrightness(brightness));
+                    ledColorA = new LedColor(0, 0, 0, Device.AFX20.MapBrightness(brightness));
+                    ledColorB = new LedColor(0, 0, 0, Device.AFX20.MapBrightness(brightness));
                 }
 
-                logger.Trace("Sending led animation("+ lEDsDString + "," + tempo + "," + animationType + "," + ledColor + "," + ledColor1 + "," + tempoary + ")");
-                return SendHelper.Send(new SetLedAnimationCommand(lEDsDString, tempo, animationType, ledColor, ledColor1, tempoary), Protocol);
+                logger.Trace("Sending led animation("+ zones + "," + tempo + "," + animationType + "," + ledColorA + "," + ledColorB + "," + temporary + ")");
+                return SendHelper.Send(new SetLedAnimationCommand(zones, tempo, animationType, ledColorA, ledColorB, temporary), Protocol);
             }
             catch (Exception e)
             {
