@@ -418,7 +418,7 @@ namespace Gaming.Controllers.RenreRaController
                 logger.Trace("using LEDs: " + (animation.LEDs != null ? string.Join(",", animation.LEDs.Select(x => x.ToString()).ToArray()) : "all") + " resulting in zone " + zones);
 
                 // Tempo mapping depends on the animation type, so the type must be resolved first.
-                byte tempo = (byte)Device.AFX20.MapTempo(animationType, animation.Tempo);
+                byte tempo = Device.AFX20.MapTempo(animationType, animation.Tempo);
 
 
                 LedColor ledColorA;
@@ -430,7 +430,7 @@ namespace Gaming.Controllers.RenreRaController
                 // Predefined animation 19 always uses its built-in colours and ignores any colours
                 // from the caller. The others use the built-in colours only when the caller gives
                 // none.
-                if (predefinedAnimation.ID == 19 || colors == null || colors.Length == 0)
+                if (predefinedAnimation.ID == (int)PredefinedAnimationsIDsEnum.StaticDefaultBlue || colors == null || colors.Length == 0)
                 {
                     colors = predefinedAnimation.Colors;
                 }
