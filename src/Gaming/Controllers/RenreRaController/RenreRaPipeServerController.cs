@@ -75,9 +75,7 @@ namespace Gaming.Controllers.RenreRaController
                 logger.Trace("SetBrightnessCommand " + brightness);
 
                 // The brightness command is sent even when the headset is reported not present.
-                var result = SendHelper.Send(new SetBrightnessCommand(brightness, false), Protocol);
-
-                return result;
+                return SendHelper.Send(new SetBrightnessCommand(brightness, false), Protocol);
             }
             catch (Exception e)
             {
@@ -99,9 +97,7 @@ namespace Gaming.Controllers.RenreRaController
 
                 // Once a device is set, this always reports NotSupported, and the colours are
                 // ignored.
-                var result = CommandResult.CreateError(SendError.Afx20NotSupported);
-
-                return result;
+                return CommandResult.CreateError(SendError.Afx20NotSupported);
 
             }
             catch (Exception e)
@@ -131,9 +127,7 @@ namespace Gaming.Controllers.RenreRaController
 
                 // Presence is checked before the NotSupported answer, so a missing headset gets
                 // the more specific error.
-                var result = CommandResult.CreateError(SendError.Afx20NotSupported);
-
-                return result;
+                return CommandResult.CreateError(SendError.Afx20NotSupported);
 
             }
             catch (Exception e)
@@ -151,9 +145,7 @@ namespace Gaming.Controllers.RenreRaController
 
             // Persistent (non-temporary) variant. Colour actions go through the animation command,
             // not the in-game LED command.
-            var result = DoPlayAnimation(animation, false);
-
-            return result;
+            return DoPlayAnimation(animation, false);
         }
 
         // AFX2.0 MANUAL ANIMATION
@@ -162,9 +154,7 @@ namespace Gaming.Controllers.RenreRaController
         {
             logger.Trace("SetDefaultPredefinedAnimation " + animation);
 
-            var result = DoPlayCustomizedPredefinedAnimation(animation, false);
-
-            return result;
+            return DoPlayCustomizedPredefinedAnimation(animation, false);
         }
 
         // AFX2.0 MANUAL ANIMATION
@@ -175,9 +165,7 @@ namespace Gaming.Controllers.RenreRaController
 
             // Temporary variant. Colour actions become in-game LED commands scaled by the global
             // brightness.
-            var result = DoPlayAnimation(animation, true);
-
-            return result;
+            return DoPlayAnimation(animation, true);
         }
 
         // AFX2.0 MANUAL ANIMATION
@@ -186,9 +174,7 @@ namespace Gaming.Controllers.RenreRaController
         {
             logger.Trace("PlayCustomizedPredifinedAnimation: " + animation);
 
-            var result = DoPlayCustomizedPredefinedAnimation(animation, true);
-
-            return result;
+            return DoPlayCustomizedPredefinedAnimation(animation, true);
         }
         
         // AFX2.0 ANIMATION ID
@@ -209,9 +195,7 @@ namespace Gaming.Controllers.RenreRaController
                     return CommandResult.CreateError(SendError.Afx20HeadsetNotPresent);
                 }
 
-                var result = CommandResult.CreateError(SendError.Afx20NotSupported);
-
-                return result;
+                return CommandResult.CreateError(SendError.Afx20NotSupported);
 
             }
             catch (Exception e)
@@ -238,9 +222,7 @@ namespace Gaming.Controllers.RenreRaController
                     return CommandResult.CreateError(SendError.Afx20HeadsetNotPresent);
                 }
 
-                var result = CommandResult.CreateError(SendError.Afx20NotSupported);
-
-                return result;
+                return CommandResult.CreateError(SendError.Afx20NotSupported);
             }
             catch (Exception e)
             {
