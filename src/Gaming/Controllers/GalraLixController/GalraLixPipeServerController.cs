@@ -220,10 +220,10 @@ namespace Gaming.Controllers.GalraLixController
                 // Any exception thrown while mapping indexes or building or sending the command is
                 // logged and reported as ArgConversionFailed. A null lightIndexes array ends up
                 // here as well.
-                var byteIndexes = lightIndexes.Select(x => (int)x).ToArray();
+                var indexes = lightIndexes.ToArray();
 
                 // Set ingame light
-                var coreCommand = new SetLedCommand(Device.AFX10.MapLightIndexes(byteIndexes), color, true);
+                var coreCommand = new SetLedCommand(Device.AFX10.MapLightIndexes(indexes), color, true);
                 // Sent through SendIngame, unlike the animation calls, which use the plain Send
                 // path.
                 return SendHelper.SendIngame(coreCommand, Protocol, SendCheck.None);
