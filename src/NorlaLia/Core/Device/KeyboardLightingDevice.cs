@@ -15,7 +15,7 @@ namespace NorlaLia.Core.Device
     {
         private DeviceManager _deviceManager;
         private Action<AnimationWithProfileId> _playAnimationQueuer;
-        private Action<PredefinedAnimationWithProfileId> _predifinedAnimationQueuer;
+        private Action<PredefinedAnimationWithProfileId> _predefinedAnimationQueuer;
         private Action<MacroModesColorsWithProfileId> _macroModesColorsQueuer;
         private Action<bool> _setDeviceLightsQueuer;
         /// <summary>
@@ -34,7 +34,7 @@ namespace NorlaLia.Core.Device
             _deviceManager = deviceManager;
 
             _playAnimationQueuer = _deviceManager.SynchronizedQueue.RegisterCallBack<AnimationWithProfileId>(playAnimationDuplicateEntryFinderCallBack , playAnimationEntryProcessorCallBack);
-            _predifinedAnimationQueuer = _deviceManager.SynchronizedQueue.RegisterCallBack<PredefinedAnimationWithProfileId>(predifinedAnimationDuplicateEntryFinderCallBack , predifinedAnimationEntryProcessorCallBack);
+            _predefinedAnimationQueuer = _deviceManager.SynchronizedQueue.RegisterCallBack<PredefinedAnimationWithProfileId>(predefinedAnimationDuplicateEntryFinderCallBack , predefinedAnimationEntryProcessorCallBack);
             _macroModesColorsQueuer = _deviceManager.SynchronizedQueue.RegisterCallBack<MacroModesColorsWithProfileId>(macroModesColorsDuplicateEntryFinderCallBack ,macroModesColorsEntryProcessorCallBack);
             _setDeviceLightsQueuer = _deviceManager.SynchronizedQueue.RegisterCallBack<bool>(setDeviceLightsDuplicateEntryFinderCallBack , setDeviceLightsEntryProcessorCallBack);
             }
@@ -60,7 +60,7 @@ namespace NorlaLia.Core.Device
 
         public Result PlayCustomizedPredifinedAnimation(PredefinedAnimation animation, int profileId)
         {
-            _predifinedAnimationQueuer.Invoke(new PredefinedAnimationWithProfileId() {  animation = animation, profileId = (KeyboardDevice.ProfileId)(byte)profileId} );
+            _predefinedAnimationQueuer.Invoke(new PredefinedAnimationWithProfileId() {  animation = animation, profileId = (KeyboardDevice.ProfileId)(byte)profileId} );
             return Result.Success;
         }
 
@@ -411,7 +411,7 @@ namespace NorlaLia.Core.Device
         /// or null LED list is dropped, and a same-profile entry with the same LED set makes this
         /// one a duplicate.
         /// </summary>
-        private bool predifinedAnimationDuplicateEntryFinderCallBack(PredefinedAnimationWithProfileId animationWithProfileId, PredefinedAnimationWithProfileId[] animationsToCompareArray, IEnumerable<object> allValues)
+        private bool predefinedAnimationDuplicateEntryFinderCallBack(PredefinedAnimationWithProfileId animationWithProfileId, PredefinedAnimationWithProfileId[] animationsToCompareArray, IEnumerable<object> allValues)
         {
             if (animationWithProfileId.profileId != KeyboardDevice.ProfileId.First)
             {
@@ -448,7 +448,7 @@ namespace NorlaLia.Core.Device
             return false;
         }
 
-        private void predifinedAnimationEntryProcessorCallBack(PredefinedAnimationWithProfileId animationWithProfileId)
+        private void predefinedAnimationEntryProcessorCallBack(PredefinedAnimationWithProfileId animationWithProfileId)
         {
             bool foundIllumination = false;
             PredefinedAnimation animation = animationWithProfileId.animation;

@@ -15,7 +15,7 @@ namespace NorlaLia.Core.Device
     {
         private DeviceManager _deviceManager;
         private System.Action<Animation> _playAnimationQueuer;
-        private System.Action<PredefinedAnimation> _predifinedAnimationQueuer;
+        private System.Action<PredefinedAnimation> _predefinedAnimationQueuer;
         private System.Action<bool> _setDeviceLightsQueuer;
 
         public LightingDevice(DeviceManager deviceManager)
@@ -25,7 +25,7 @@ namespace NorlaLia.Core.Device
             // Each registration pairs a duplicate finder with a processor; the returned delegate
             // is what callers use to enqueue.
             _playAnimationQueuer = _deviceManager.SynchronizedQueue.RegisterCallBack<Animation>(playAnimationDuplicateEntryFinderCallBack, playAnimationEntryProcessorCallBack);
-            _predifinedAnimationQueuer = _deviceManager.SynchronizedQueue.RegisterCallBack<PredefinedAnimation>(predifinedAnimationDuplicateEntryFinderCallBack, predifinedAnimationEntryProcessorCallBack);
+            _predefinedAnimationQueuer = _deviceManager.SynchronizedQueue.RegisterCallBack<PredefinedAnimation>(predefinedAnimationDuplicateEntryFinderCallBack, predefinedAnimationEntryProcessorCallBack);
             _setDeviceLightsQueuer = _deviceManager.SynchronizedQueue.RegisterCallBack<bool>(setDeviceLightsDuplicateEntryFinderCallBack, setDeviceLightsEntryProcessorCallBack);
         }
 
@@ -50,7 +50,7 @@ namespace NorlaLia.Core.Device
 
         public Result PlayCustomizedPredifinedAnimation(PredefinedAnimation animation, int profileId)
         {
-            _predifinedAnimationQueuer(animation);
+            _predefinedAnimationQueuer(animation);
             return Result.Success;
         }
 
@@ -169,7 +169,7 @@ namespace NorlaLia.Core.Device
         /// Mirrors the animation finder, so a custom animation and a predefined one also supersede
         /// each other.
         /// </summary>
-        private bool predifinedAnimationDuplicateEntryFinderCallBack(PredefinedAnimation animation, PredefinedAnimation[] animationsToCompareArray, System.Collections.Generic.IEnumerable<object> allValues)
+        private bool predefinedAnimationDuplicateEntryFinderCallBack(PredefinedAnimation animation, PredefinedAnimation[] animationsToCompareArray, System.Collections.Generic.IEnumerable<object> allValues)
         {
             if (animationsToCompareArray.Length > 0)
             {
@@ -182,7 +182,7 @@ namespace NorlaLia.Core.Device
             return false;
         }
 
-        private void predifinedAnimationEntryProcessorCallBack(PredefinedAnimation animation)
+        private void predefinedAnimationEntryProcessorCallBack(PredefinedAnimation animation)
         {
             uint[] ledColors = new uint[7];
 
