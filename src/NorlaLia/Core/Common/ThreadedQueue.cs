@@ -203,10 +203,10 @@ namespace NorlaLia.Core.Common
                 // to the next entry.
                 if (localQueue.Count == 0)
                 {
-                    int waitHandle = WaitHandle.WaitAny(waitHandles);
-                    // If waitHandle is 0 then _threadExitEvent is set and we need to exit.
+                    int signaledIndex = WaitHandle.WaitAny(waitHandles);
+                    // If signaledIndex is 0 then _threadExitEvent is set and we need to exit.
                     // If _queueReadyEvent is set then the queue is not empty.
-                    if (waitHandle == 0)
+                    if (signaledIndex == 0)
                     {
                         return;
                     }
