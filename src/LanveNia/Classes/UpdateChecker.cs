@@ -9,7 +9,7 @@ namespace LanveNia.Classes
     /// <summary>
     /// Launches the external updater once five seconds after Start, then every eight hours.
     /// </summary>
-    public static class UpdateChacker
+    public static class UpdateChecker
     {
         private static object _thisLock = new object();
         private static bool _checkingUpdate = false;
@@ -50,7 +50,7 @@ namespace LanveNia.Classes
                 }
                 try
                 {
-                    var asDir = Path.GetDirectoryName(Assembly.GetAssembly(typeof(UpdateChacker)).Location);
+                    var asDir = Path.GetDirectoryName(Assembly.GetAssembly(typeof(UpdateChecker)).Location);
                     // The updater sits one directory above the assembly's folder and runs from
                     // there.
                     asDir = Path.GetFullPath(asDir + @"\..\");
