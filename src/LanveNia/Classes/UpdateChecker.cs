@@ -28,9 +28,9 @@ namespace LanveNia.Classes
                         _updateCheckTimer.Dispose();
                         _updateCheckTimer = null;
                     }
-                    // Period -1 makes this a one-shot; the callback schedules the recurring timer
-                    // itself.
-                    _updateCheckTimer = new Timer(new TimerCallback(updateCheckTimerCallBack), null, 5000, -1);
+                    // An infinite period makes this a one-shot; the callback schedules the recurring
+                    // timer itself.
+                    _updateCheckTimer = new Timer(new TimerCallback(updateCheckTimerCallBack), null, 5000, Timeout.Infinite);
                 }
             }
         }
