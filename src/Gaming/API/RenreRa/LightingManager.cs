@@ -194,25 +194,25 @@ namespace Gaming.API.RenreRa
                     return SOLRATRA.FX.Core.Constant.Result.Failure;
                 }
 
-                var temps = new List<KeyValuePair<string, int>>();
+                var tempoPairs = new List<KeyValuePair<string, int>>();
 
                 // Tempo and Duration are copied pair by pair in source order, so the device's
                 // ordering is kept in the TextValueList.
                 foreach (var t in caps.Tempo)
                 {
-                    temps.Add(new KeyValuePair<string, int>(t.Key, t.Value));
+                    tempoPairs.Add(new KeyValuePair<string, int>(t.Key, t.Value));
                 }
 
-                var tempos = new SOLRATRA.FX.Core.Common.TextValueList(temps);
+                var tempos = new SOLRATRA.FX.Core.Common.TextValueList(tempoPairs);
 
-                var durats = new List<KeyValuePair<string, int>>();
+                var durationPairs = new List<KeyValuePair<string, int>>();
 
                 foreach (var t in caps.Duration)
                 {
-                    durats.Add(new KeyValuePair<string, int>(t.Key, t.Value));
+                    durationPairs.Add(new KeyValuePair<string, int>(t.Key, t.Value));
                 }
 
-                var durations = new SOLRATRA.FX.Core.Common.TextValueList(durats);
+                var durations = new SOLRATRA.FX.Core.Common.TextValueList(durationPairs);
 
                 var brightnesses = new SOLRATRA.FX.Core.Common.MinMaxValues(
                     caps.Brightness.Min,
