@@ -8,7 +8,7 @@ namespace Gaming.API.RenreRa
     {
         private static Logger logger = LogManager.GetLogger("SettingsManager");
         private readonly DeviceManager _deviceManager;
-        private IDictionary<string, string> _lastAppliedsettings;
+        private IDictionary<string, string> _lastAppliedSettings;
 
         /// <summary>
         /// Subscribes to Connected so that the last settings are replayed after a reconnect, until
@@ -24,9 +24,9 @@ namespace Gaming.API.RenreRa
         private void _deviceManager_Connected(object sender)
         {
             // Only replays settings that were stored while the device was connected.
-            if (_lastAppliedsettings != null)
+            if (_lastAppliedSettings != null)
             {
-                ApplySettings(_lastAppliedsettings);
+                ApplySettings(_lastAppliedSettings);
             }
         }
 
@@ -43,7 +43,7 @@ namespace Gaming.API.RenreRa
                 {
                     if (settings != null && settings.Count > 0)
                     {
-                        _lastAppliedsettings = settings;
+                        _lastAppliedSettings = settings;
                     }
                 }
                 catch (Exception)
