@@ -145,7 +145,7 @@ namespace Gaming.API.HeadsetState
             // Handlers are attached once here and removed in Dispose; attaching them again
             // elsewhere would raise each event twice.
             api.HeadsetBatteryLow += OnHeadsetBatteryLow;
-            api.DonglePresenceChanged += OnDongleStateChanged;
+            api.DonglePresenceChanged += OnDonglePresenceChanged;
             api.HeadsetPresenceChanged += OnHeadsetPresenceChanged;
             api.HeadsetBatteryStateChanged += OnHeadsetBatteryStateChanged;
         }
@@ -170,12 +170,12 @@ namespace Gaming.API.HeadsetState
             );
         }
 
-        private void OnDongleStateChanged(object o, DonglePresenceChangedEventArgs donglePressenceChangedEventArgs)
+        private void OnDonglePresenceChanged(object o, DonglePresenceChangedEventArgs donglePresenceChangedEventArgs)
         {
             DonglePresenceChanged?.Invoke(
                 this,
                 new DonglePresenceChangedEventArgs(
-                    donglePressenceChangedEventArgs.Pressence)
+                    donglePresenceChangedEventArgs.Pressence)
             );
         }
 
@@ -282,7 +282,7 @@ namespace Gaming.API.HeadsetState
         public void Dispose()
         {
             api.HeadsetBatteryLow -= OnHeadsetBatteryLow;
-            api.DonglePresenceChanged -= OnDongleStateChanged;
+            api.DonglePresenceChanged -= OnDonglePresenceChanged;
             api.HeadsetPresenceChanged -= OnHeadsetPresenceChanged;
             api.HeadsetBatteryStateChanged -= OnHeadsetBatteryStateChanged;
             ((IDisposable)apiClient)?.Dispose();
