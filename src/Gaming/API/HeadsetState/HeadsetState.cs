@@ -285,7 +285,7 @@ namespace Gaming.API.HeadsetState
             api.DonglePresenceChanged -= OnDonglePresenceChanged;
             api.HeadsetPresenceChanged -= OnHeadsetPresenceChanged;
             api.HeadsetBatteryStateChanged -= OnHeadsetBatteryStateChanged;
-            ((IDisposable)apiClient)?.Dispose();
+            apiClient?.Dispose();
         }
     }
 }
