@@ -1,6 +1,7 @@
 using Gaming.API.Shared;
 using System;
 using System.Diagnostics.CodeAnalysis;
+using Gaming.IPC.Constants;
 using Gaming.IPC.PipeClient;
 using Gaming.IPC.Shared;
 
@@ -125,7 +126,7 @@ namespace Gaming.API.HeadsetState
         /// </summary>
         [ExcludeFromCodeCoverage]
         public HeadsetState() : this(
-                new PipeClientMessages("30420639-21A9-4CAB-9A55-ACC82BFF649E", true)
+                new PipeClientMessages(PipeNames.HeadsetState, true)
         )
         { }
 
