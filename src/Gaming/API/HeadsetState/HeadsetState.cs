@@ -1,6 +1,7 @@
 using Gaming.API.Shared;
 using System;
 using System.Diagnostics.CodeAnalysis;
+using Gaming.IPC.Constants;
 using Gaming.IPC.PipeClient;
 using Gaming.IPC.Shared;
 
@@ -125,7 +126,7 @@ namespace Gaming.API.HeadsetState
         /// </summary>
         [ExcludeFromCodeCoverage]
         public HeadsetState() : this(
-                new PipeClientMessages("30420639-21A9-4CAB-9A55-ACC82BFF649E", true)
+                new PipeClientMessages(PipeNames.HeadsetState, true)
         )
         { }
 
@@ -145,7 +146,7 @@ namespace Gaming.API.HeadsetState
             // Handlers are attached once here and removed in Dispose; attaching them again
             // elsewhere would raise each event twice.
             api.HeadsetBatteryLow += OnHeadsetBatteryLow;
-            api.DonglePresenceChanged += OnDongleStateChanged;
+            api.DonglePresenceChanged += OnDonglePresenceChanged;
             api.HeadsetPresenceChanged += OnHeadsetPresenceChanged;
             api.HeadsetBatteryStateChanged += OnHeadsetBatteryStateChanged;
         }
@@ -170,12 +171,12 @@ namespace Gaming.API.HeadsetState
             );
         }
 
-        private void OnDongleStateChanged(object o, DonglePresenceChangedEventArgs donglePressenceChangedEventArgs)
+        private void OnDonglePresenceChanged(object o, DonglePresenceChangedEventArgs donglePresenceChangedEventArgs)
         {
             DonglePresenceChanged?.Invoke(
                 this,
                 new DonglePresenceChangedEventArgs(
-                    donglePressenceChangedEventArgs.Pressence)
+                    donglePresenceChangedEventArgs.Pressence)
             );
         }
 
@@ -282,10 +283,10 @@ namespace Gaming.API.HeadsetState
         public void Dispose()
         {
             api.HeadsetBatteryLow -= OnHeadsetBatteryLow;
-            api.DonglePresenceChanged -= OnDongleStateChanged;
+            api.DonglePresenceChanged -= OnDonglePresenceChanged;
             api.HeadsetPresenceChanged -= OnHeadsetPresenceChanged;
             api.HeadsetBatteryStateChanged -= OnHeadsetBatteryStateChanged;
-            ((IDisposable)apiClient)?.Dispose();
+            apiClient?.Dispose();
         }
     }
 }
