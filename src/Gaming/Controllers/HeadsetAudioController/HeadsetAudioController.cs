@@ -197,8 +197,8 @@ namespace Gaming.Controllers.HeadsetAudioController
                 // The chat and in-game levels go through the same register → dB → percent chain.
                 var dbChatMixLevel = ConvertFromRegToDb(chatMixLevel);
                 var dbInGameMixLevel = ConvertFromRegToDb(inGameMixLevel);
-                var percentChatMixLevel = ConvertFromdDbToPercent(dbChatMixLevel);
-                var percentInGameMixLevel = ConvertFromdDbToPercent(dbInGameMixLevel);
+                var percentChatMixLevel = ConvertFromDbToPercent(dbChatMixLevel);
+                var percentInGameMixLevel = ConvertFromDbToPercent(dbInGameMixLevel);
 
                 // Create the result
                 result.Data = new ChatMixLevel
@@ -225,7 +225,7 @@ namespace Gaming.Controllers.HeadsetAudioController
         private int ConvertFromRegToDb(byte regValue)
         {
             // Zero has no logarithm, so it is pinned to −64 dB. That is the floor which
-            // ConvertFromdDbToPercent maps to 0%.
+            // ConvertFromDbToPercent maps to 0%.
             if (regValue == 0)
             {
                 return -64;
@@ -238,7 +238,7 @@ namespace Gaming.Controllers.HeadsetAudioController
         /// Maps decibels linearly onto 0–100% over a range of −64 to 0 dB. For example, −6 dB gives
         /// 58/64 = 90.6, so 91%, and −48 dB gives 25%. Values below −64 dB come out negative.
         /// </summary>
-        private int ConvertFromdDbToPercent(double valuedB)
+        private int ConvertFromDbToPercent(double valuedB)
         {
             // Calculate percent
             var valuePercent = valuedB + 64.0;
