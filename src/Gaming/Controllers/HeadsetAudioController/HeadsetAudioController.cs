@@ -191,7 +191,7 @@ namespace Gaming.Controllers.HeadsetAudioController
                 {
                     return CommandResult.CreateError(SendError.InvalidData);
                 }
-                var data = (RegChatMixStatus)(object)result.Data;
+                var data = (RegChatMixStatus)result.Data;
                 var chatMixLevel = data.ChatMixLevel;
                 var inGameMixLevel = data.InGameMixLevel;
                 // The chat and in-game levels go through the same register → dB → percent chain.
@@ -230,7 +230,7 @@ namespace Gaming.Controllers.HeadsetAudioController
             {
                 return -64;
             }
-            var db = 20 * (Math.Log((double)regValue / 255.0) / Math.Log(10));
+            var db = 20 * (Math.Log(regValue / 255.0) / Math.Log(10));
             return (int)Math.Round(db);
         }
 
@@ -282,8 +282,7 @@ namespace Gaming.Controllers.HeadsetAudioController
                     return result.ProtocolResult.Error;
                 }
                 // Callers get the mute enum as its numeric byte. It stays 0 on any error.
-                var res = Convert.ToByte((MicMuteState)result.Data);
-                micMuteState = res;
+                micMuteState = Convert.ToByte((MicMuteState)result.Data);
                 return SendError.NoError;
             }
             catch (Exception e)
@@ -335,7 +334,7 @@ namespace Gaming.Controllers.HeadsetAudioController
                     return result.ProtocolResult.Error;
                 }
                 sidetoneGain = (int)result.Data;
-                logger.Debug($"HeadsetAudioController.GetHeadsetSidetoneGain return: {(int)sidetoneGain}.");
+                logger.Debug($"HeadsetAudioController.GetHeadsetSidetoneGain return: {sidetoneGain}.");
                 return SendError.NoError;
             }
             catch (Exception e)
