@@ -38,13 +38,13 @@ namespace Gaming.Controllers.HeadsetControlController
                 // Registers this instance as the wrapper's headset control handler; when no
                 // wrapper instance exists, registration is skipped.
                 wrapper = Wrapper.getInstance();
-                wrapper?.SetHeadsetControl((IHeadsetControlCli)this);
+                wrapper?.SetHeadsetControl(this);
             }
             catch (Exception ex)
             {
                 // Construction never throws; a failure is only logged, so the name, protocol or
                 // state set before the failure stay assigned and the rest stay null.
-                HeadsetControlController.logger.Error(string.Format("HeadsetControlController ctor exception: {0}.", (object)ex.Message));
+                HeadsetControlController.logger.Error(string.Format("HeadsetControlController ctor exception: {0}.", ex.Message));
             }
         }
 
@@ -64,7 +64,7 @@ namespace Gaming.Controllers.HeadsetControlController
         public void RemoveDevice()
         {
             // Clearing the device does not change the protocol used by the send calls.
-            this.Device = (IGamingDevice)null;
+            this.Device = null;
         }
 
         [IPC.ServerControllerMethod("SetPowerSavingsMode")]
@@ -75,11 +75,11 @@ namespace Gaming.Controllers.HeadsetControlController
                 HeadsetControlController.logger.Info("HeadsetControlController.SetPowerSavingsMode SCM called.");
                 // Any exception is logged and returned as an Exception error result, so IPC
                 // callers always get a CommandResult.
-                return SendHelper.Send((IGamingSetCommand)new SetPowerSavingsModeCommand(powerSavingsMode), this.Protocol, SendCheck.Device);
+                return SendHelper.Send(new SetPowerSavingsModeCommand(powerSavingsMode), this.Protocol, SendCheck.Device);
             }
             catch (Exception ex)
             {
-                HeadsetControlController.logger.Error(string.Format("HeadsetControlController.SetPowerSavingsMode SCM exception: {0}.", (object)ex.Message));
+                HeadsetControlController.logger.Error(string.Format("HeadsetControlController.SetPowerSavingsMode SCM exception: {0}.", ex.Message));
                 return CommandResult.CreateError(SendError.Exception);
             }
         }
@@ -102,7 +102,7 @@ namespace Gaming.Controllers.HeadsetControlController
             }
             catch (Exception ex)
             {
-                HeadsetControlController.logger.Error(string.Format("HeadsetControlController.SetPowerSavingsMode exception: {0}.", (object)ex.Message));
+                HeadsetControlController.logger.Error(string.Format("HeadsetControlController.SetPowerSavingsMode exception: {0}.", ex.Message));
                 return SendError.Exception;
             }
         }
@@ -128,12 +128,12 @@ namespace Gaming.Controllers.HeadsetControlController
                 }
 
                 //return result
-                powerSavingsMode = (int)(object)commandResult.Data;
+                powerSavingsMode = (int)commandResult.Data;
                 return SendError.NoError;
             }
             catch (Exception ex)
             {
-                HeadsetControlController.logger.Error(string.Format("HeadsetControlController.GetPowerSavingsMode exception: {0}.", (object)ex.Message));
+                HeadsetControlController.logger.Error(string.Format("HeadsetControlController.GetPowerSavingsMode exception: {0}.", ex.Message));
                 powerSavingsMode = 0;
                 return SendError.Exception;
             }
@@ -151,10 +151,10 @@ namespace Gaming.Controllers.HeadsetControlController
                 // stays at defaults even if the headset rejects the reset.
                 this.SystemState.SetDefault();
 
-                var commandResult = SendHelper.Send((IGamingSetCommand)new ResetUserSettingsCommand(), this.Protocol, SendCheck.Device);
+                var commandResult = SendHelper.Send(new ResetUserSettingsCommand(), this.Protocol, SendCheck.Device);
                 // Both commands are sent before either result is checked, so a failed reset does
                 // not stop the reload; the reset error is reported first when both fail.
-                var commandResult1 = SendHelper.Send((IGamingSetCommand)new ReloadDefaultSettingsCommand(), this.Protocol, SendCheck.Device);
+                var commandResult1 = SendHelper.Send(new ReloadDefaultSettingsCommand(), this.Protocol, SendCheck.Device);
                 // Blocks the calling thread for 1.5 seconds after both commands, even when they
                 // failed, so every reset request takes at least that long.
                 Task.Delay(1500).Wait();
@@ -178,7 +178,7 @@ namespace Gaming.Controllers.HeadsetControlController
             }
             catch (Exception ex)
             {
-                HeadsetControlController.logger.Error(string.Format("HeadsetControlController.ResetUserSettings exception: {0}.", (object)ex.Message));
+                HeadsetControlController.logger.Error(string.Format("HeadsetControlController.ResetUserSettings exception: {0}.", ex.Message));
                 return SendError.Exception;
             }
         }
@@ -192,11 +192,11 @@ namespace Gaming.Controllers.HeadsetControlController
                 HeadsetControlController.logger.Info("HeadsetControlController.GetPowerSavingsMode SCM called.");
                 // The reply is read as an int; the interface overload relies on that type when
                 // unboxing the data.
-                return SendHelper.Send<int>((IGamingGetCommand)new GetPowerSavingsModeCommand(), this.Protocol, SendCheck.Device);
+                return SendHelper.Send<int>(new GetPowerSavingsModeCommand(), this.Protocol, SendCheck.Device);
             }
             catch (Exception ex)
             {
-                HeadsetControlController.logger.Error(string.Format("HeadsetControlController.GetPowerSavingsMode SCM exception: {0}.", (object)ex.Message));
+                HeadsetControlController.logger.Error(string.Format("HeadsetControlController.GetPowerSavingsMode SCM exception: {0}.", ex.Message));
                 return CommandResult.CreateError(SendError.Exception);
             }
         }
@@ -213,8 +213,8 @@ namespace Gaming.Controllers.HeadsetControlController
 
                 // Both commands are sent before either result is checked, so a reset failure does
                 // not stop the reload from being sent.
-                var commandResult = SendHelper.Send((IGamingSetCommand)new ResetUserSettingsCommand(), this.Protocol, SendCheck.Device);
-                var commandResult1 = SendHelper.Send((IGamingSetCommand)new ReloadDefaultSettingsCommand(), this.Protocol, SendCheck.Device);
+                var commandResult = SendHelper.Send(new ResetUserSettingsCommand(), this.Protocol, SendCheck.Device);
+                var commandResult1 = SendHelper.Send(new ReloadDefaultSettingsCommand(), this.Protocol, SendCheck.Device);
                 // Blocks for 1.5 seconds after both sends, whatever their outcome, before the
                 // result is returned over IPC.
                 Task.Delay(1500).Wait();
@@ -240,7 +240,7 @@ namespace Gaming.Controllers.HeadsetControlController
             }
             catch (Exception ex)
             {
-                HeadsetControlController.logger.Error(string.Format("HeadsetControlController.ResetUserSettings SCM exception: {0}.", (object)ex.Message));
+                HeadsetControlController.logger.Error(string.Format("HeadsetControlController.ResetUserSettings SCM exception: {0}.", ex.Message));
                 return CommandResult.CreateError(SendError.Exception);
             }
         }
