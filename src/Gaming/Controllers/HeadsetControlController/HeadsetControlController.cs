@@ -151,24 +151,24 @@ namespace Gaming.Controllers.HeadsetControlController
                 // stays at defaults even if the headset rejects the reset.
                 this.SystemState.SetDefault();
 
-                var commandResult = SendHelper.Send(new ResetUserSettingsCommand(), this.Protocol, SendCheck.Device);
+                var resetResult = SendHelper.Send(new ResetUserSettingsCommand(), this.Protocol, SendCheck.Device);
                 // Both commands are sent before either result is checked, so a failed reset does
                 // not stop the reload; the reset error is reported first when both fail.
-                var commandResult1 = SendHelper.Send(new ReloadDefaultSettingsCommand(), this.Protocol, SendCheck.Device);
+                var reloadResult = SendHelper.Send(new ReloadDefaultSettingsCommand(), this.Protocol, SendCheck.Device);
                 // Blocks the calling thread for 1.5 seconds after both commands, even when they
                 // failed, so every reset request takes at least that long.
                 Task.Delay(1500).Wait();
 
-                if (true == commandResult.ProtocolResult.HasError)
+                if (true == resetResult.ProtocolResult.HasError)
                 {
                     logger.Info("Headset reset failed");
-                    return commandResult.ProtocolResult.Error;
+                    return resetResult.ProtocolResult.Error;
                 }
 
-                else if (true == commandResult1.ProtocolResult.HasError)
+                else if (true == reloadResult.ProtocolResult.HasError)
                 {
                     logger.Info("Headset reset failed");
-                    return commandResult1.ProtocolResult.Error;
+                    return reloadResult.ProtocolResult.Error;
                 }
                 else
                 {
@@ -213,22 +213,22 @@ namespace Gaming.Controllers.HeadsetControlController
 
                 // Both commands are sent before either result is checked, so a reset failure does
                 // not stop the reload from being sent.
-                var commandResult = SendHelper.Send(new ResetUserSettingsCommand(), this.Protocol, SendCheck.Device);
-                var commandResult1 = SendHelper.Send(new ReloadDefaultSettingsCommand(), this.Protocol, SendCheck.Device);
+                var resetResult = SendHelper.Send(new ResetUserSettingsCommand(), this.Protocol, SendCheck.Device);
+                var reloadResult = SendHelper.Send(new ReloadDefaultSettingsCommand(), this.Protocol, SendCheck.Device);
                 // Blocks for 1.5 seconds after both sends, whatever their outcome, before the
                 // result is returned over IPC.
                 Task.Delay(1500).Wait();
 
-                if (true == commandResult.ProtocolResult.HasError)
+                if (true == resetResult.ProtocolResult.HasError)
                 {
                     logger.Info("Headset reset failed");
-                    return commandResult;
+                    return resetResult;
                 }
 
-                else if (true == commandResult1.ProtocolResult.HasError)
+                else if (true == reloadResult.ProtocolResult.HasError)
                 {
                     logger.Info("Headset reset failed");
-                    return commandResult1;
+                    return reloadResult;
                 }
                 else
                 {
