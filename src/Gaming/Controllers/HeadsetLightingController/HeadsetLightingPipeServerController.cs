@@ -124,7 +124,7 @@ namespace Gaming.Controllers.HeadsetLightingController
                 // this true before every zone has been seen.
                 if (receivedIndexes.Count == Device.AFX10.LightZoneCount)
                 {
-                    return CommandResult.CreateSuccess((Animation[])receivedAnimations.ToArray());
+                    return CommandResult.CreateSuccess(receivedAnimations.ToArray());
                 }
 
                 // Waits the command's duration before the next read so requests are not sent back
@@ -135,7 +135,7 @@ namespace Gaming.Controllers.HeadsetLightingController
 
             // Reached when the loop ends without covering every zone (including when the zone
             // count is zero), returning whatever partial set was collected.
-            return CommandResult.CreateSuccess((Animation[])receivedAnimations.ToArray());
+            return CommandResult.CreateSuccess(receivedAnimations.ToArray());
 
         }
 
@@ -263,9 +263,8 @@ namespace Gaming.Controllers.HeadsetLightingController
 
             // The raw value is narrowed to a byte before unmapping, so anything above 255 wraps.
             var brightnessLevel = (byte)result.Data;
-            var level = Device.AFX10.UnmapBrightnessLevel(brightnessLevel);
 
-            return CommandResult.CreateSuccess(level);
+            return CommandResult.CreateSuccess(Device.AFX10.UnmapBrightnessLevel(brightnessLevel));
         }
 
         [ServerControllerMethod("GetLightZoneCount")]
@@ -303,7 +302,7 @@ namespace Gaming.Controllers.HeadsetLightingController
                 lightZones.Add(Device.AFX10.GetLightData(i));
             }
 
-            return CommandResult.CreateSuccess((IGalraLixLightZone[])lightZones.ToArray());
+            return CommandResult.CreateSuccess(lightZones.ToArray());
         }
 
         [ServerControllerMethod("GetSupportedAnimations")]
