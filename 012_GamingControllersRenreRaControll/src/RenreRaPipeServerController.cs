@@ -33,7 +33,7 @@ namespace Gaming.Controllers.RenreRaController
             SystemState = systemState;
             // The subscription lasts for the life of SystemState, since Dispose does not remove
             // it.
-            SystemState.HeadsetPressenceChanged += SystemState_HeadsetPressenceChanged;
+            SystemState.HeadsetPresenceChanged += SystemState_HeadsetPressenceChanged;
         }
 
         private void SystemState_HeadsetPressenceChanged(object sender, HeadsetPresenceChangedEventArgs eventArgs)

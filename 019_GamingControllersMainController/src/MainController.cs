@@ -222,7 +222,7 @@ namespace Gaming.Controllers.MainController
             systemState.Reconnect += OnReconnect;
 
             equalizerControl = eqControl;
-            systemState.HeadsetPressenceChanged += HeadsetPressenceChanged;
+            systemState.HeadsetPresenceChanged += HeadsetPressenceChanged;
 
             // The scanner starts before the first scan, so AttachedHidDevices is filled and added
             // or removed events are not missed. The servers start only after a dongle may already

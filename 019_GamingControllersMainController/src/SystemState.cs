@@ -108,7 +108,7 @@ namespace Gaming.Controllers.MainController
         public IInitialValues InitialValues { get; private set; }
 
         public event EventHandler InitializationDone;
-        public event EventHandler<HeadsetPresenceChangedEventArgs> HeadsetPressenceChanged;
+        public event EventHandler<HeadsetPresenceChangedEventArgs> HeadsetPresenceChanged;
         public event EventHandler<DonglePresenceChangedEventArgs> DonglePresenceChanged;
         public event EventHandler<GalraLixGameStateChangedEventArgs> GalraLixGameStateChanged;
         public event EventHandler RestoreDefault;
@@ -292,7 +292,7 @@ namespace Gaming.Controllers.MainController
             
             if (HeadsetPresence == headsetPresence) return;
             HeadsetPresence = headsetPresence;
-            HeadsetPressenceChanged?.Invoke(this, new HeadsetPresenceChangedEventArgs(headsetPresence));
+            HeadsetPresenceChanged?.Invoke(this, new HeadsetPresenceChangedEventArgs(headsetPresence));
             logger.Info($"HeadsetPressence changed ({headsetPresence})");
         }
     }

@@ -52,7 +52,7 @@ namespace Gaming.Controllers.HeadsetStateController
                 // Dispose. If the constructor throws partway through, only the handlers already
                 // attached are live.
                 SystemState.DonglePresenceChanged += OnDonglePresenceChanged;
-                SystemState.HeadsetPressenceChanged += OnHeadsetPressenceChanged;
+                SystemState.HeadsetPresenceChanged += OnHeadsetPresenceChanged;
                 Protocol.GamingEventReceived += OnProtocolOnGamingEventReceived;
                 systemState.InitializationDone += OnInitializationDone;
             }
@@ -170,7 +170,7 @@ namespace Gaming.Controllers.HeadsetStateController
             }
         }
 
-        private void OnHeadsetPressenceChanged(object sender, HeadsetPresenceChangedEventArgs eventArgs)
+        private void OnHeadsetPresenceChanged(object sender, HeadsetPresenceChangedEventArgs eventArgs)
         {
             try
             {
@@ -810,7 +810,7 @@ namespace Gaming.Controllers.HeadsetStateController
         public void Dispose()
         {
             SystemState.DonglePresenceChanged -= OnDonglePresenceChanged;
-            SystemState.HeadsetPressenceChanged -= OnHeadsetPressenceChanged;
+            SystemState.HeadsetPresenceChanged -= OnHeadsetPresenceChanged;
             Protocol.GamingEventReceived -= OnProtocolOnGamingEventReceived;
             SystemState.InitializationDone -= OnInitializationDone;
         }

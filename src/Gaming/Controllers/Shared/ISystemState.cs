@@ -14,7 +14,7 @@ namespace Gaming.Controllers.Shared
         /// <summary>
         /// Triggered when the headset presence changes.
         /// </summary>
-        event EventHandler<HeadsetPresenceChangedEventArgs> HeadsetPressenceChanged;
+        event EventHandler<HeadsetPresenceChangedEventArgs> HeadsetPresenceChanged;
 
         /// <summary>
         /// Triggered when the Dongle presence changes.
