@@ -430,7 +430,7 @@ namespace Gaming.Controllers.HeadsetStateController
                 // The percentage is cast to byte, so the device calculation is expected to stay
                 // within 0 to 255. It also depends on Device, so a null Device falls into the
                 // catch below.
-                var level = (byte)Device.CalculateRemaingBatteryInPercent((double)voltage, headsetBatteryInfo.BatteryStatus);
+                var level = (byte)Device.CalculateRemaingBatteryInPercent(voltage, headsetBatteryInfo.BatteryStatus);
                 var status = new HeadsetBatteryStatus
                 {
                     BatteryStatus = headsetBatteryInfo.BatteryStatus,
@@ -550,9 +550,7 @@ namespace Gaming.Controllers.HeadsetStateController
                 {
                     return CommandResult.CreateSuccess(fwVersionState.GetValue());
                 }
-                var cmd = new GetDongleFwVersionCommand();
-                var send = SendCheck.BulkResponse;
-                var res = SendHelper.Send<FwVersion>(cmd, Protocol, send);
+                var res = SendHelper.Send<FwVersion>(new GetDongleFwVersionCommand(), Protocol, SendCheck.BulkResponse);
                 var version = (FwVersion)res.Data;
                 // A failed send has no version to keep, so the next call asks again.
                 if (!res.ProtocolResult.HasError)
@@ -583,9 +581,7 @@ namespace Gaming.Controllers.HeadsetStateController
                     res = (int)SendError.Success;
                     return (FwVersion)fwVersionState.GetValue();
                 }
-                var cmd = new GetDongleFwVersionCommand();
-                var send = SendCheck.BulkResponse;
-                var result = SendHelper.Send<FwVersion>(cmd, Protocol, send);
+                var result = SendHelper.Send<FwVersion>(new GetDongleFwVersionCommand(), Protocol, SendCheck.BulkResponse);
                 if (result.ProtocolResult.HasError)
                 {
                     res = (int)result.ProtocolResult.Error;
@@ -802,7 +798,7 @@ namespace Gaming.Controllers.HeadsetStateController
         }
         #endregion
 
-        #region IDiposable
+        #region IDisposable
         /// <summary>
         /// Detaches exactly the handlers attached in the constructor, so no events reach this
         /// instance after disposal.
