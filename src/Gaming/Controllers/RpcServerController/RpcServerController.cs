@@ -15,13 +15,13 @@ namespace Gaming.Controllers.RpcServerController
     {
         private static readonly Logger logger = LogManager.GetLogger("MainController");
         private Wrapper wrapper;
-        private Task rpcSeviceTask;
+        private Task rpcServiceTask;
         private RpcServerCollection rpcServerCollection = new RpcServerCollection();
 
         public RpcServerController()
         {
             wrapper = new Wrapper();
-            this.StartRpcSeviceTask();
+            this.StartRpcServiceTask();
         }
 
         public void Start()
@@ -45,13 +45,13 @@ namespace Gaming.Controllers.RpcServerController
             logger.Info( $"{nameof(RpcServerController)}: The RPC Service has exited {{result}}." );
         }
 
-        private void StartRpcSeviceTask()
+        private void StartRpcServiceTask()
         {
             // LongRunning gives the blocking service loop its own thread instead of tying up a
             // thread-pool worker.
-            this.rpcSeviceTask= Task.Factory.StartNew( RunRpcService, TaskCreationOptions.LongRunning );
+            this.rpcServiceTask= Task.Factory.StartNew( RunRpcService, TaskCreationOptions.LongRunning );
             // Faults are only logged here, so a failed service never reaches the caller.
-            this.rpcSeviceTask.ContinueWith((o) =>
+            this.rpcServiceTask.ContinueWith((o) =>
                                                 {
                                                     if( o.Exception != null )
                                                         logger.Error( o.Exception.InnerException == null ? $"{nameof(Gaming.Controllers.RpcServerController)} exception: {o.Exception.Message}." :
