@@ -43,12 +43,11 @@ namespace Gaming.Controllers.RpcServerController
 
         public void Dispose()
         {
-            // Each server is stopped before disposal; every server must implement IDisposable or
-            // the cast throws InvalidCastException.
+            // Each server is stopped before disposal.
             foreach (var controller in this.Values)
             {
                 controller.Stop();
-                ((IDisposable)controller).Dispose();
+                controller.Dispose();
             }
         }
     }
