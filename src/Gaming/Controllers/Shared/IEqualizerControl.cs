@@ -12,8 +12,8 @@ namespace Gaming.Controllers.Shared
         /// Sends the equalizer control.
         /// </summary>
         /// <param name="equalizerControl">The equalizer control.</param>
-        /// <param name="isSytem">if set to <c>true</c> [is system].</param>
+        /// <param name="isSystem">if set to <c>true</c> [is system].</param>
         /// <returns></returns>
-        CommandResult SendSetEqualizerControl(EqualizerControl equalizerControl, bool isSytem);
+        CommandResult SendSetEqualizerControl(EqualizerControl equalizerControl, bool isSystem);
     }
 }
