@@ -83,7 +83,6 @@ namespace Gaming.Controllers.Shared
                     var attr = (ServerControllerMethodAttribute)attrObj;
 
                     var attributeMethodName = attr.Name;
-                    var attributeMethodInfo = method;
 
                     // A name already registered by the same controller instance stays as it is; one
                     // from another controller throws, and methods added earlier in this call stay
@@ -97,7 +96,7 @@ namespace Gaming.Controllers.Shared
 
                     registeredMethods.Add(attributeMethodName, new ServerMethod()
                     {
-                        MethodInfo = attributeMethodInfo,
+                        MethodInfo = method,
                         Controller = controller
                     });
 
