@@ -191,14 +191,14 @@ namespace Gaming.Controllers.HeadsetAudioController
                 {
                     return CommandResult.CreateError(SendError.InvalidData);
                 }
-                var data = (RegChatMixStatus)(object)result.Data;
+                var data = (RegChatMixStatus)result.Data;
                 var chatMixLevel = data.ChatMixLevel;
                 var inGameMixLevel = data.InGameMixLevel;
                 // The chat and in-game levels go through the same register → dB → percent chain.
                 var dbChatMixLevel = ConvertFromRegToDb(chatMixLevel);
                 var dbInGameMixLevel = ConvertFromRegToDb(inGameMixLevel);
-                var percentChatMixLevel = ConvertFromdDbToPercent(dbChatMixLevel);
-                var percentInGameMixLevel = ConvertFromdDbToPercent(dbInGameMixLevel);
+                var percentChatMixLevel = ConvertFromDbToPercent(dbChatMixLevel);
+                var percentInGameMixLevel = ConvertFromDbToPercent(dbInGameMixLevel);
 
                 // Create the result
                 result.Data = new ChatMixLevel
@@ -225,12 +225,12 @@ namespace Gaming.Controllers.HeadsetAudioController
         private int ConvertFromRegToDb(byte regValue)
         {
             // Zero has no logarithm, so it is pinned to −64 dB. That is the floor which
-            // ConvertFromdDbToPercent maps to 0%.
+            // ConvertFromDbToPercent maps to 0%.
             if (regValue == 0)
             {
                 return -64;
             }
-            var db = 20 * (Math.Log((double)regValue / 255.0) / Math.Log(10));
+            var db = 20 * (Math.Log(regValue / 255.0) / Math.Log(10));
             return (int)Math.Round(db);
         }
 
@@ -238,7 +238,7 @@ namespace Gaming.Controllers.HeadsetAudioController
         /// Maps decibels linearly onto 0–100% over a range of −64 to 0 dB. For example, −6 dB gives
         /// 58/64 = 90.6, so 91%, and −48 dB gives 25%. Values below −64 dB come out negative.
         /// </summary>
-        private int ConvertFromdDbToPercent(double valuedB)
+        private int ConvertFromDbToPercent(double valuedB)
         {
             // Calculate percent
             var valuePercent = valuedB + 64.0;
@@ -282,8 +282,7 @@ namespace Gaming.Controllers.HeadsetAudioController
                     return result.ProtocolResult.Error;
                 }
                 // Callers get the mute enum as its numeric byte. It stays 0 on any error.
-                var res = Convert.ToByte((MicMuteState)result.Data);
-                micMuteState = res;
+                micMuteState = Convert.ToByte((MicMuteState)result.Data);
                 return SendError.NoError;
             }
             catch (Exception e)
@@ -335,7 +334,7 @@ namespace Gaming.Controllers.HeadsetAudioController
                     return result.ProtocolResult.Error;
                 }
                 sidetoneGain = (int)result.Data;
-                logger.Debug($"HeadsetAudioController.GetHeadsetSidetoneGain return: {(int)sidetoneGain}.");
+                logger.Debug($"HeadsetAudioController.GetHeadsetSidetoneGain return: {sidetoneGain}.");
                 return SendError.NoError;
             }
             catch (Exception e)
