@@ -9,13 +9,6 @@ using UsbHidDeviceInterface;
 
 namespace Gaming.Protocol.HidGamingProtocol
 {
-    public enum CommandType
-    {
-        SetCommand,
-        GetCommand,
-        InGameCommand
-    }
-
     /// <summary>
     /// Serialises commands to the device; the limits bound queue lengths and CommandTimeout bounds
     /// how long one command may wait.

@@ -1,0 +1,9 @@
+namespace Gaming.Protocol.HidGamingProtocol
+{
+    public enum CommandType
+    {
+        SetCommand,
+        GetCommand,
+        InGameCommand
+    }
+}
