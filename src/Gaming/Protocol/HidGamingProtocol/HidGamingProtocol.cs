@@ -199,7 +199,7 @@ namespace Gaming.Protocol.HidGamingProtocol
         {
             this.DeviceState = deviceState;
             this.SetHidDevice(device);
-            this.HandleIncommingData();
+            this.HandleIncomingData();
             this.HandleEvents();
         }
 
@@ -217,8 +217,6 @@ namespace Gaming.Protocol.HidGamingProtocol
                             continue;
                         }
 
-                        // The raising task captures this local instead of 'this'.
-                        var x = this;
                         GamingEvent gamingEvent = null;
                         if (!this.eventQueue.TryDequeue(out gamingEvent))
                         {
@@ -246,7 +244,7 @@ namespace Gaming.Protocol.HidGamingProtocol
                         // The handler runs on its own task so a slow listener cannot hold up the
                         // event loop. The loop therefore does not wait for one handler to finish
                         // before raising the next event.
-                        Task.Run(() => { x.GamingEventReceived?.Invoke(x, new GamingEventReceivedEventArgs(gamingEvent)); });
+                        Task.Run(() => { this.GamingEventReceived?.Invoke(this, new GamingEventReceivedEventArgs(gamingEvent)); });
 
                     }
                     catch (Exception exception)
@@ -370,7 +368,7 @@ namespace Gaming.Protocol.HidGamingProtocol
         }
 
         [ExcludeFromCodeCoverage]
-        private void HandleIncommingData()
+        private void HandleIncomingData()
         {
             // Runs for the lifetime of the process. It polls the queue every 10 ms, so reply
             // handling can lag a report by up to about 10 ms. Any exception is logged and the loop
@@ -387,7 +385,7 @@ namespace Gaming.Protocol.HidGamingProtocol
                             continue;
                         }
 
-                        logger.Trace($"HandleIncommingData ({this.dataQueue.Count})");
+                        logger.Trace($"HandleIncomingData ({this.dataQueue.Count})");
 
 
                         byte[] data = null;
@@ -572,8 +570,7 @@ namespace Gaming.Protocol.HidGamingProtocol
         private void OnTopLevelCollectionOnInputReportReceived(object sender, InputReportReceivedEventArgs inputReportReceivedEventArgs)
         {
             logger.Trace($"TopLevelCollection input report received {BitConverter.ToString(inputReportReceivedEventArgs.Data)}");
-            var array = inputReportReceivedEventArgs.Data;
-            dataQueue.Enqueue(array);
+            dataQueue.Enqueue(inputReportReceivedEventArgs.Data);
         }
 
 

@@ -131,7 +131,7 @@ namespace Gaming.Protocol.HidGamingProtocol
             systemState.SetLinkStatus(LinkStatus.NoLink);
 
             var protocolResult = (ISetProtocolResult) command.ProtocolResult;
-            ((IProtocolResult) protocolResult).SetError(SendError.NoLink);
+            protocolResult.SetError(SendError.NoLink);
 
             return protocolResult;
         }
@@ -142,7 +142,7 @@ namespace Gaming.Protocol.HidGamingProtocol
 
             // Only a NoLink error code is rewritten; any other result, successful or failed, is
             // returned as the inner protocol produced it.
-            if (((IProtocolResult) result).AvneraErrorCode == AvneraErrorCode.NoLink)
+            if (result.AvneraErrorCode == AvneraErrorCode.NoLink)
             {
                 return (IGetProtocolResult) SetNoLinkError(command);
             }
@@ -154,7 +154,7 @@ namespace Gaming.Protocol.HidGamingProtocol
         {
             var result = protocol.SendGamingSetCommand(command, retry);
 
-            if (((IProtocolResult) result).AvneraErrorCode == AvneraErrorCode.NoLink)
+            if (result.AvneraErrorCode == AvneraErrorCode.NoLink)
             {
                 return (ISetProtocolResult) SetNoLinkError(command);
             }
@@ -166,7 +166,7 @@ namespace Gaming.Protocol.HidGamingProtocol
         {
             var result = protocol.SendGamingSetIngameCommand(command);
 
-            if (((IProtocolResult) result).AvneraErrorCode == AvneraErrorCode.NoLink)
+            if (result.AvneraErrorCode == AvneraErrorCode.NoLink)
             {
                 return (ISetProtocolResult) SetNoLinkError(command);
             }
