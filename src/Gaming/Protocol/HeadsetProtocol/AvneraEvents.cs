@@ -8,12 +8,12 @@ namespace Gaming.Protocol.HeadsetProtocol
     /// </summary>
     public static class AvneraEvents
     {
-        static List<AvneraCommandReply> knownReplys = new List<AvneraCommandReply>();
+        static List<AvneraCommandReply> knownReplies = new List<AvneraCommandReply>();
 
         static AvneraEvents(){
             // Only NoLinkError is registered here, so a BusyError pattern is never detected by
             // GetError.
-            knownReplys.Add(new NoLinkError());
+            knownReplies.Add(new NoLinkError());
         }
 
         /// <summary>
@@ -22,7 +22,7 @@ namespace Gaming.Protocol.HeadsetProtocol
         /// </summary>
         public static AvneraErrorCode GetError(byte[] bytes)
         {
-            foreach (var reply in knownReplys)
+            foreach (var reply in knownReplies)
             {
                 if (reply.IsMatch(bytes))
                 {

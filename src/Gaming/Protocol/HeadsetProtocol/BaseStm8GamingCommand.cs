@@ -16,10 +16,10 @@ namespace Gaming.Protocol.HeadsetProtocol
         public byte FunctionCommand { get; protected set; }
         public Stm8ErrorCode ErrorCode { get; set; }
 
-        protected BaseStm8GamingCommand(byte functionsCommand, byte length,Guid commandId) : base(0x50,commandId)
+        protected BaseStm8GamingCommand(byte functionCommand, byte length,Guid commandId) : base(0x50,commandId)
         {
             MainCommand = MainCommands.Main;
-            FunctionCommand = functionsCommand;
+            FunctionCommand = functionCommand;
             Length = length;
         }
 

@@ -12,8 +12,8 @@ namespace Gaming.Protocol.HeadsetProtocol
         public abstract object Deserialize(byte[] bytes);
         public abstract bool Match(byte[] bytes);
 
-        protected BaseStm8GamingGetCommand(byte functionsCommand, byte length,Guid commandId) : 
-            base(functionsCommand, length, commandId)
+        protected BaseStm8GamingGetCommand(byte functionCommand, byte length,Guid commandId) : 
+            base(functionCommand, length, commandId)
         {
             ProtocolResult = new GetProtocolResult();
         }

@@ -8,7 +8,7 @@ namespace Gaming.Protocol.HeadsetProtocol
     /// </summary>
     public abstract class BaseStm8GamingSetCommand : BaseStm8GamingCommand, IStm8GamingSetCommand
     {
-        protected BaseStm8GamingSetCommand(byte functionsCommand, byte length,Guid commandId) : base(functionsCommand, length,commandId)
+        protected BaseStm8GamingSetCommand(byte functionCommand, byte length,Guid commandId) : base(functionCommand, length,commandId)
         {
             ProtocolResult = new SetProtocolResult();
         }
