@@ -16,7 +16,7 @@ namespace Gaming.Protocol.HeadsetProtocol
         public byte FunctionCommand { get; protected set; }
         public Stm8ErrorCode ErrorCode { get; set; }
 
-        protected BaseStm8GamingCommand(byte functionCommand, byte length,Guid commandId) : base(0x50,commandId)
+        protected BaseStm8GamingCommand(byte functionCommand, byte length,Guid commandId) : base(ReportIds.Stm8Command,commandId)
         {
             MainCommand = MainCommands.Main;
             FunctionCommand = functionCommand;

@@ -9,7 +9,7 @@ namespace Gaming.Protocol.HeadsetProtocol
     {
         public NoLinkError() : base(AvneraErrorCode.NoLink)
         {
-            Add(0, 0x59);
+            Add(0, ReportIds.AvneraError);
             Add(1, 0xff);
         }
     }
@@ -21,7 +21,7 @@ namespace Gaming.Protocol.HeadsetProtocol
     {
         public BusyError() : base(AvneraErrorCode.Busy)
         {
-            Add(0, 0x59);
+            Add(0, ReportIds.AvneraError);
             Add(1, 0xfb);
         }
     }

@@ -9,7 +9,7 @@ namespace Gaming.Protocol.HeadsetProtocol.Commands
     public class GetBrightnessCommand : BaseStm8GamingGetCommand
     {
         public GetBrightnessCommand() :
-            base(0x04, 0x03, new Guid("ce0b0563-c9eb-48c3-a062-6c5631226737"))
+            base(FunctionCommands.GetCurrent, ResponseLengths.AckNack, new Guid("ce0b0563-c9eb-48c3-a062-6c5631226737"))
         {
         }
 
@@ -25,7 +25,7 @@ namespace Gaming.Protocol.HeadsetProtocol.Commands
                 Length,
                 MainCommand,
                 FunctionCommand,
-                0x03
+                ResponseLengths.AckNack
             };
         }
 

@@ -12,7 +12,7 @@ namespace Gaming.Protocol.HeadsetProtocol.Commands
     {
         private byte dongle = 0x01;
 
-        public GetDongleFwVersionCommand() : base(0x68, new Guid("c225763b-526c-4424-9fc5-c80818e05f96"))
+        public GetDongleFwVersionCommand() : base(ReportIds.FwVersion, new Guid("c225763b-526c-4424-9fc5-c80818e05f96"))
         {
             OverrideAllChecks = true;
         }

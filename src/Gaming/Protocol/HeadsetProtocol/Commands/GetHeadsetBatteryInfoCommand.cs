@@ -12,7 +12,7 @@ namespace Gaming.Protocol.HeadsetProtocol.Commands
     {
         private HeadsetBatteryStatusCommandEvent batteryStatusCommandEvent;
 
-        public GetHeadsetBatteryInfoCommand() : base(0x67,  new Guid("2fc5c3b5-d6c8-4f77-af57-4db41e76299c"))
+        public GetHeadsetBatteryInfoCommand() : base(ReportIds.HeadsetBatteryStatus,  new Guid("2fc5c3b5-d6c8-4f77-af57-4db41e76299c"))
         {
             batteryStatusCommandEvent = new HeadsetBatteryStatusCommandEvent();
         }

@@ -12,7 +12,7 @@ namespace Gaming.Protocol.HeadsetProtocol.Commands
         private HeadsetMasterVolumeChatMixStatusCommandEvent headsetMasterVolumeChatMixCommandEvent;
 
         public GetHeadsetChatMixStatusCommand() :
-            base(0x5d, new Guid("508d841d-9ed2-43c7-bcc9-13d554e3c973"))
+            base(ReportIds.MasterVolumeChatMixStatus, new Guid("508d841d-9ed2-43c7-bcc9-13d554e3c973"))
         {
             headsetMasterVolumeChatMixCommandEvent = new HeadsetMasterVolumeChatMixStatusCommandEvent();
         }

@@ -12,7 +12,7 @@ namespace Gaming.Protocol.HeadsetProtocol.Commands
     {
         private byte headset = 0x02;
 
-        public GetHeadsetFwVersionCommand() : base(0x68, new Guid("380ceb6c-2a24-41d6-9da9-6513dbc9c60f"))
+        public GetHeadsetFwVersionCommand() : base(ReportIds.FwVersion, new Guid("380ceb6c-2a24-41d6-9da9-6513dbc9c60f"))
         {
 
         }

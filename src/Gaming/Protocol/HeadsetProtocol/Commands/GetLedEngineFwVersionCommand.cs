@@ -5,14 +5,13 @@ namespace Gaming.Protocol.HeadsetProtocol.Commands
 {
     public class GetLedEngineFwVersionCommand : BaseStm8GamingGetCommand
     {
-        /// <summary>
-        /// The FwVersion length constant (0x05) is used as the main command byte and is also sent
-        /// as the requested length.
-        /// </summary>
-        public GetLedEngineFwVersionCommand() : base(ResponseLengths.FwVersion, ResponseLengths.AckNack, new Guid("877e8f9d-81c7-4885-849d-6194d9fb4f7a"))
+        public GetLedEngineFwVersionCommand() : base(FunctionCommands.GetStm8FwVersion, ResponseLengths.AckNack, new Guid("877e8f9d-81c7-4885-849d-6194d9fb4f7a"))
         {
         }
 
+        /// <summary>
+        /// The last byte asks for a reply of FwVersion (5) bytes.
+        /// </summary>
         public override byte[] Serialize()
         {
             return new byte[]

@@ -4,10 +4,7 @@ namespace Gaming.Protocol.HeadsetProtocol.Commands
 {
     public class GetPowerSavingsModeCommand : BaseStm8GamingGetCommand
     {
-        /// <summary>
-        /// 0x07 is the GetAutoOffTime function code, passed in as the main command byte.
-        /// </summary>
-        public GetPowerSavingsModeCommand() : base(0x07, ResponseLengths.AckNack, new Guid("402b63ce-9867-4cc7-b045-8e2e0a605b08"))
+        public GetPowerSavingsModeCommand() : base(FunctionCommands.GetAutoOffTime, ResponseLengths.AckNack, new Guid("402b63ce-9867-4cc7-b045-8e2e0a605b08"))
         {
         }
 
@@ -19,7 +16,7 @@ namespace Gaming.Protocol.HeadsetProtocol.Commands
                 Length,
                 MainCommand,
                 FunctionCommand,
-                0x03 // ack
+                ResponseLengths.AckNack
             };
         }
 

@@ -5,10 +5,7 @@ namespace Gaming.Protocol.HeadsetProtocol.Commands
 {
     public class GetSettingsCommand : BaseStm8GamingGetCommand
     {
-        /// <summary>
-        /// 0x11 matches FunctionCommands.GetSettings and is passed in as the main command byte.
-        /// </summary>
-        public GetSettingsCommand() : base(0x11, ResponseLengths.AckNack, new Guid("82B58E4B-BC68-4AD1-8ED4-BF259D6AEB29"))
+        public GetSettingsCommand() : base(FunctionCommands.GetSettings, ResponseLengths.AckNack, new Guid("82B58E4B-BC68-4AD1-8ED4-BF259D6AEB29"))
         {
         }
         public override byte[] Serialize()
@@ -19,7 +16,7 @@ namespace Gaming.Protocol.HeadsetProtocol.Commands
                 Length,
                 MainCommand,
                 FunctionCommand,
-                0x03 // ack
+                ResponseLengths.AckNack
             };
         }
 

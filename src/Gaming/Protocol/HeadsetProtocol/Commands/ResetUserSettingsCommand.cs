@@ -4,9 +4,6 @@ namespace Gaming.Protocol.HeadsetProtocol.Commands
 {
     public class ResetUserSettingsCommand : BaseStm8GamingSetCommand
     {
-        /// <summary>
-        /// The ResetUserSettings function code (0x0B) is passed in as the main command byte.
-        /// </summary>
         public ResetUserSettingsCommand() : base(FunctionCommands.ResetUserSettings, ResponseLengths.AckNack, new Guid("cc844811-4be8-4bbb-a698-84490adc4341"))
         {
         }
@@ -19,7 +16,7 @@ namespace Gaming.Protocol.HeadsetProtocol.Commands
                 Length,
                 MainCommand,
                 FunctionCommand,
-                0x03 // ack
+                ResponseLengths.AckNack
             };
         }
     }

@@ -10,7 +10,7 @@ namespace Gaming.Protocol.HeadsetProtocol.Commands
         /// Temporary mode switches to the temporary function code and expects a shorter duration
         /// (15 against 130).
         /// </summary>
-        public SetBrightnessCommand(byte brightness, bool isTemporary) : base(0x03, 4, new Guid("b7c0f58e-0a02-4cd8-a4bd-3c9ad5c567a7"))
+        public SetBrightnessCommand(byte brightness, bool isTemporary) : base(FunctionCommands.SetBrightness, 4, new Guid("b7c0f58e-0a02-4cd8-a4bd-3c9ad5c567a7"))
         {
             if (isTemporary)
             {
@@ -33,7 +33,7 @@ namespace Gaming.Protocol.HeadsetProtocol.Commands
                 MainCommand,
                 FunctionCommand,
                 Brightness,
-                0x03 // ack
+                ResponseLengths.AckNack
             };
         }
     }

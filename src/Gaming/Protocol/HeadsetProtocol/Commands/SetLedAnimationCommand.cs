@@ -11,7 +11,7 @@ namespace Gaming.Protocol.HeadsetProtocol.Commands
         public LedColor ColorA { get; }
         public LedColor ColorB { get; }
 
-        public SetLedAnimationCommand(byte zoneIndexes, byte tempo, AnimationType animationType, LedColor colorA, LedColor colorB, bool isTemporary) : base(0x00, 13, new Guid("4e706575-d723-40ea-960e-1df3339b669c"))
+        public SetLedAnimationCommand(byte zoneIndexes, byte tempo, AnimationType animationType, LedColor colorA, LedColor colorB, bool isTemporary) : base(FunctionCommands.SetAnimation, 13, new Guid("4e706575-d723-40ea-960e-1df3339b669c"))
         {
             // A temporary animation uses its own function code, with a duration of 25 against 150
             // for a persistent one.
@@ -66,7 +66,7 @@ namespace Gaming.Protocol.HeadsetProtocol.Commands
                 colorB_blue,
                 tempo,
                 three,
-                0x03, // ack
+                ResponseLengths.AckNack,
             };
         }
     }

@@ -10,7 +10,7 @@ namespace Gaming.Protocol.HeadsetProtocol.Commands
         /// <summary>
         /// Length 8 is declared, but the report holds 10 bytes including the header.
         /// </summary>
-        public SetLedCommand(byte zoneIndexes, LedColor color, bool isGame = false): base(0x02, 8, new Guid("117ba6da-2c1c-46fe-a747-3354f2b3635c"))
+        public SetLedCommand(byte zoneIndexes, LedColor color, bool isGame = false): base(FunctionCommands.SetLed, 8, new Guid("117ba6da-2c1c-46fe-a747-3354f2b3635c"))
         {
             if (isGame) CommandDuration = 80;
             Color = color;

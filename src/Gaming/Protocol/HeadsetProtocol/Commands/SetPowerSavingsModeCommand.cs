@@ -8,10 +8,9 @@ namespace Gaming.Protocol.HeadsetProtocol.Commands
         public byte AutoOffTime { get; set; }
 
         /// <summary>
-        /// 0x06 is the SetAutoOffTime function code. The auto-off byte is sent without any range
-        /// check.
+        /// The auto-off byte is sent without any range check.
         /// </summary>
-        public SetPowerSavingsModeCommand(byte autoOffTime) : base(0x06, 4, new Guid("2013c8e6-5223-4afb-99ec-7b9a7d8187f3"))
+        public SetPowerSavingsModeCommand(byte autoOffTime) : base(FunctionCommands.SetAutoOffTime, 4, new Guid("2013c8e6-5223-4afb-99ec-7b9a7d8187f3"))
         {
             AutoOffTime = autoOffTime;
         }
@@ -25,7 +24,7 @@ namespace Gaming.Protocol.HeadsetProtocol.Commands
                 MainCommand,
                 FunctionCommand,
                 AutoOffTime,
-                0x03 // ack
+                ResponseLengths.AckNack
             };
         }
     }

@@ -8,7 +8,7 @@ namespace Gaming.Protocol.HeadsetProtocol.Commands
 
         public bool RestoreBrightness { get; set; }
 
-        public SetRestoredCommand(bool restoreAnimation, bool restoreBrightness) : base(0x10, 4, new Guid("b92ea52e-e34e-4825-9590-b32d17a24fd6"))
+        public SetRestoredCommand(bool restoreAnimation, bool restoreBrightness) : base(FunctionCommands.Restore, 4, new Guid("b92ea52e-e34e-4825-9590-b32d17a24fd6"))
         {
             RestoreAnimation = restoreAnimation;
             RestoreBrightness = restoreBrightness;
@@ -26,7 +26,7 @@ namespace Gaming.Protocol.HeadsetProtocol.Commands
                 MainCommand,
                 FunctionCommand,
                 restore,
-                0x03 // ack
+                ResponseLengths.AckNack
             };
         }
     }

@@ -7,7 +7,7 @@ namespace Gaming.Protocol.HeadsetProtocol.Commands
     {
         public HeadsetSettings Settings { get; set; }
 
-        public SetSettingsCommand(HeadsetSettings settings) : base(0x12, 4, new Guid("9673856A-59DA-4F1E-A789-86CF5949FE0A"))
+        public SetSettingsCommand(HeadsetSettings settings) : base(FunctionCommands.SetSettings, 4, new Guid("9673856A-59DA-4F1E-A789-86CF5949FE0A"))
         {
             Settings = settings;
         }
@@ -23,7 +23,7 @@ namespace Gaming.Protocol.HeadsetProtocol.Commands
                 MainCommand,
                 FunctionCommand,
                 Settings.Serialize(),
-                0x03 // ack
+                ResponseLengths.AckNack
             };
         }
     }

@@ -7,7 +7,7 @@ namespace Gaming.Protocol.HeadsetProtocol.Events
     /// </summary>
     public class AvneraErrorEvent : IGamingCommandEvent
     {
-        public byte ReportId { get { return 0x59; } }
+        public byte ReportId { get { return ReportIds.AvneraError; } }
 
         public object Deserialize(byte[] bytes)
         {

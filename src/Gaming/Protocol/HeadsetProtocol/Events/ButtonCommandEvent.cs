@@ -7,7 +7,7 @@ namespace Gaming.Protocol.HeadsetProtocol.Events
     /// </summary>
     public class ButtonCommandEvent : IGamingCommandEvent
     {
-        public byte ReportId { get { return 0x66; } }
+        public byte ReportId { get { return ReportIds.ButtonEvent; } }
 
         public object Deserialize(byte[] bytes)
         {

@@ -8,7 +8,7 @@ namespace Gaming.Protocol.HeadsetProtocol.Events
     /// </summary>
     public class EqualizerControlEvent : IGamingCommandEvent
     {
-        public byte ReportId { get { return 0x5a; } }
+        public byte ReportId { get { return ReportIds.EqualizerControl; } }
 
         public object Deserialize(byte[] bytes)
         {

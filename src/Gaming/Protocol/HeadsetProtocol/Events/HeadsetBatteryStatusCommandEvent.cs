@@ -9,7 +9,7 @@ namespace Gaming.Protocol.HeadsetProtocol.Events
     /// </summary>
     public class HeadsetBatteryStatusCommandEvent : IGamingCommandEvent
     {
-        public byte ReportId { get { return 0x67; } }
+        public byte ReportId { get { return ReportIds.HeadsetBatteryStatus; } }
 
         public object Deserialize(byte[] bytes)
         {

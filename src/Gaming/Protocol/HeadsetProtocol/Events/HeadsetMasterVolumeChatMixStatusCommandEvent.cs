@@ -7,7 +7,7 @@ namespace Gaming.Protocol.HeadsetProtocol.Events
     /// </summary>
     public class HeadsetMasterVolumeChatMixStatusCommandEvent : IGamingCommandEvent
     {
-        public byte ReportId { get { return 0x5d; } }
+        public byte ReportId { get { return ReportIds.MasterVolumeChatMixStatus; } }
 
         public object Deserialize(byte[] bytes)
         {

@@ -8,7 +8,7 @@ namespace Gaming.Protocol.HeadsetProtocol.Events
     /// </summary>
     public class HeadsetMicCommandEvent : IGamingCommandEvent
     {
-        public byte ReportId { get { return 0x5c; } }
+        public byte ReportId { get { return ReportIds.MicrophoneState; } }
 
         public object Deserialize(byte[] bytes)
         {

@@ -7,7 +7,7 @@ namespace Gaming.Protocol.HeadsetProtocol.Events
     /// </summary>
     public class IgnoreEvent : IGamingCommandEvent
     {
-        public byte ReportId { get { return 0x50; } }
+        public byte ReportId { get { return ReportIds.Stm8Command; } }
 
         public object Deserialize(byte[] bytes)
         {

@@ -8,7 +8,7 @@ namespace Gaming.Protocol.HeadsetProtocol.Events
     /// </summary>
     public class LinkStatusCommandEvent : IGamingCommandEvent
     {
-        public byte ReportId { get { return 0x64; } }
+        public byte ReportId { get { return ReportIds.LinkStatus; } }
 
         public object Deserialize(byte[] bytes)
         {
