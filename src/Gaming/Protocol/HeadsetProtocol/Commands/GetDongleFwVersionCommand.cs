@@ -43,9 +43,9 @@ namespace Gaming.Protocol.HeadsetProtocol.Commands
         public override bool Match(byte[] data)
         {
             var reportId = data[0];
-            var headsetToGet = data[1];
+            var selector = data[1];
 
-            return reportId == ReportId && headsetToGet == dongle;
+            return reportId == ReportId && selector == dongle;
         }
     }
 }

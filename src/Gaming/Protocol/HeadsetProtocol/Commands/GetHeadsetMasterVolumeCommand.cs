@@ -17,13 +17,13 @@ namespace Gaming.Protocol.HeadsetProtocol.Commands
 
         public override byte[] Serialize()
         {
-            byte reportIdForHeadset = 0x00;
+            byte requestType = 0x00;
             byte zero = 0x00;
 
             return new byte[]
             {
                 ReportId,
-                reportIdForHeadset,
+                requestType,
                 zero
             };
         }

@@ -25,8 +25,7 @@ namespace Gaming.Protocol.HeadsetProtocol.Commands
         }
 
         /// <summary>
-        /// The reply needs at least 14 bytes, or indexing throws. The reply order, animation then
-        /// tempo, differs from the order SetLedAnimationCommand writes.
+        /// The reply needs at least 14 bytes, or indexing throws.
         /// </summary>
         public override object Deserialize(byte[] bytes)
         {
@@ -34,21 +33,21 @@ namespace Gaming.Protocol.HeadsetProtocol.Commands
             var length = bytes[1];
             var mainCommand = bytes[2];
             var functionCommand = bytes[3];
-            var animation = bytes[4];
-            var tempo = bytes[5];
+            var zone = bytes[4];
+            var animationType = bytes[5];
             var colorA_red = bytes[6];
             var colorA_green = bytes[7];
             var colorA_blue = bytes[8];
             var colorB_red = bytes[9];
             var colorB_green = bytes[10];
             var colorB_blue = bytes[11];
-            var zoneIndexf = bytes[12];
-            var check = bytes[13];
+            var tempo = bytes[12];
+            var options = bytes[13];
             // Alpha is fixed at 255 here, while DeviceStateEvent leaves it to the LedColor
             // default.
             var colorA = new LedColor(colorA_red, colorA_green, colorA_blue, 255);
             var colorB = new LedColor(colorB_red, colorB_green, colorB_blue, 255);
-            var returnObject = new RawAnimation(animation, zoneIndexf, tempo, check, colorA, colorB);
+            var returnObject = new RawAnimation(zone, tempo, animationType, options, colorA, colorB);
 
             return returnObject;
         }

@@ -40,7 +40,7 @@ namespace Gaming.Protocol.HeadsetProtocol.Commands
             byte anim = (byte)AnimationType;
             byte tempo = Tempo;
             byte zoneIndexes = ZoneIndexes;
-            byte three = 0x00;
+            byte options = 0x00;
 
             byte colorA_red = LedColor.AdjustForBrightness(ColorA.Brightness, ColorA.Red);
             byte colorA_green = LedColor.AdjustForBrightness(ColorA.Brightness, ColorA.Green);
@@ -65,7 +65,7 @@ namespace Gaming.Protocol.HeadsetProtocol.Commands
                 colorB_green,
                 colorB_blue,
                 tempo,
-                three,
+                options,
                 ResponseLengths.AckNack,
             };
         }

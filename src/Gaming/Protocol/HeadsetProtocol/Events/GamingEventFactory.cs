@@ -11,23 +11,23 @@ namespace Gaming.Protocol.HeadsetProtocol.Events
     /// </summary>
     public class GamingEventFactory
     {
-        private Dictionary<GamingEventType, IGamingCommandEvent> commands;
+        private Dictionary<GamingEventType, IGamingCommandEvent> commandEvents;
 
         private static Logger logger = LogManager.GetLogger("Protocol");
 
         public GamingEventFactory()
         {
-            commands = new Dictionary<GamingEventType, IGamingCommandEvent>();
-            commands.Add(GamingEventType.LinkStatus, new LinkStatusCommandEvent());
-            commands.Add(GamingEventType.HeadsetBatteryStatus, new HeadsetBatteryStatusCommandEvent());
-            commands.Add(GamingEventType.Button, new ButtonCommandEvent());
-            commands.Add(GamingEventType.HeadsetMicStatus, new HeadsetMicCommandEvent());
-            commands.Add(GamingEventType.AvneraErrorEvent, new AvneraErrorEvent());
-            commands.Add(GamingEventType.HeadesetMasterVolumeChatMixStatus, new HeadsetMasterVolumeChatMixStatusCommandEvent());
-            commands.Add(GamingEventType.EqualizerControl, new EqualizerControlEvent());
+            commandEvents = new Dictionary<GamingEventType, IGamingCommandEvent>();
+            commandEvents.Add(GamingEventType.LinkStatus, new LinkStatusCommandEvent());
+            commandEvents.Add(GamingEventType.HeadsetBatteryStatus, new HeadsetBatteryStatusCommandEvent());
+            commandEvents.Add(GamingEventType.Button, new ButtonCommandEvent());
+            commandEvents.Add(GamingEventType.HeadsetMicStatus, new HeadsetMicCommandEvent());
+            commandEvents.Add(GamingEventType.AvneraErrorEvent, new AvneraErrorEvent());
+            commandEvents.Add(GamingEventType.HeadesetMasterVolumeChatMixStatus, new HeadsetMasterVolumeChatMixStatusCommandEvent());
+            commandEvents.Add(GamingEventType.EqualizerControl, new EqualizerControlEvent());
             // 0x50 is the STM8 command report id, so STM8 replies are classified as Ignore events
             // and are not logged.
-            commands.Add(GamingEventType.Ignore, new IgnoreEvent());
+            commandEvents.Add(GamingEventType.Ignore, new IgnoreEvent());
         }
 
         /// <summary>
@@ -40,13 +40,13 @@ namespace Gaming.Protocol.HeadsetProtocol.Events
             // null as it does for an unknown report.
             try
             {
-                foreach (var type in commands.Keys)
+                foreach (var type in commandEvents.Keys)
                 {
-                    if (commands[type].Match(input))
+                    if (commandEvents[type].Match(input))
                     {
                         var type1 = type;
 
-                        object parameters = commands[type].Deserialize(input);
+                        object parameters = commandEvents[type].Deserialize(input);
                         if (type1 != GamingEventType.Ignore)
                             logger.Info($"Event identified {type}");
                         return new GamingEvent(type1, parameters);

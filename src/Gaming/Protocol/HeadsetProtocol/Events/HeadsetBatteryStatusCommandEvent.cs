@@ -15,11 +15,11 @@ namespace Gaming.Protocol.HeadsetProtocol.Events
         {
             var length = bytes[0];
             var status = bytes[1];
-            var voltageMiddle = bytes[2];
-            var voltageLast = bytes[3];
+            var voltageHigh = bytes[2];
+            var voltageLow = bytes[3];
             // Big-endian value in units of 10 mV. For example, 0x01 0x72 gives 370, which becomes
             // 3700 mV.
-            var voltage = (voltageMiddle << 8) + voltageLast;
+            var voltage = (voltageHigh << 8) + voltageLow;
 
             var batteryStatus = (BatteryStatus)status;
 
