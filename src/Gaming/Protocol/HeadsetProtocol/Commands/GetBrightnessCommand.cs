@@ -34,13 +34,7 @@ namespace Gaming.Protocol.HeadsetProtocol.Commands
         /// </summary>
         public override object Deserialize(byte[] bytes)
         {
-            var reportId = bytes[0];
-            var length = bytes[1];
-            var mainCommand = bytes[2];
-            var functionCommand = bytes[3];
-            var value = bytes[4];
-
-            return value;
+            return bytes[4];
         }
 
         /// <summary>
@@ -50,11 +44,10 @@ namespace Gaming.Protocol.HeadsetProtocol.Commands
         public override bool Match(byte[] bytes)
         {
             var reportId = bytes[0];
-            var length = bytes[1];
             var mainCommand = bytes[2];
             var functionCommand = bytes[3];
 
-            return reportId == (byte)ReportId && mainCommand == MainCommand && functionCommand == FunctionCommand;
+            return reportId == ReportId && mainCommand == MainCommand && functionCommand == FunctionCommand;
         }
     }
 }

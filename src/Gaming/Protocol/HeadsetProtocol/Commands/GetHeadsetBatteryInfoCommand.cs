@@ -34,7 +34,7 @@ namespace Gaming.Protocol.HeadsetProtocol.Commands
         /// </summary>
         public override object Deserialize(byte[] bytes)
         {
-            return (HeadsetBatteryInfo)batteryStatusCommandEvent.Deserialize(bytes);
+            return batteryStatusCommandEvent.Deserialize(bytes);
         }
 
         /// <summary>

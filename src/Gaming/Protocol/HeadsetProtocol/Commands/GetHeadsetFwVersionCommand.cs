@@ -24,7 +24,6 @@ namespace Gaming.Protocol.HeadsetProtocol.Commands
 
         public override object Deserialize(byte[] bytes)
         {
-            var length = bytes[1];
             var major = bytes[2];
             var minor = bytes[3];
             var build = bytes[4];

@@ -32,7 +32,7 @@ namespace Gaming.Protocol.HeadsetProtocol.Commands
 
         public override object Deserialize(byte[] bytes)
         {
-            return (MicState)headsetMicrophoneCommandEvent.Deserialize(bytes);
+            return headsetMicrophoneCommandEvent.Deserialize(bytes);
         }
 
         public override bool Match(byte[] bytes)

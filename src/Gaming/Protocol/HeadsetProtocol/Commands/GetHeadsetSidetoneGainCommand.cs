@@ -26,7 +26,6 @@ namespace Gaming.Protocol.HeadsetProtocol.Commands
         /// </summary>
         public override object Deserialize(byte[] bytes)
         {
-            var _ = bytes[0];
             // The cast to sbyte keeps negative gains: a reply byte of 0xFE gives -2, not 254.
             int gain = (sbyte)bytes[1];
 

@@ -29,10 +29,6 @@ namespace Gaming.Protocol.HeadsetProtocol.Commands
         /// </summary>
         public override object Deserialize(byte[] bytes)
         {
-            var stm8ReportId = bytes[0];
-            var length = bytes[1];
-            var mainCommand = bytes[2];
-            var functionCommand = bytes[3];
             var zone = bytes[4];
             var animationType = bytes[5];
             var colorA_red = bytes[6];
@@ -47,9 +43,7 @@ namespace Gaming.Protocol.HeadsetProtocol.Commands
             // default.
             var colorA = new LedColor(colorA_red, colorA_green, colorA_blue, 255);
             var colorB = new LedColor(colorB_red, colorB_green, colorB_blue, 255);
-            var returnObject = new RawAnimation(zone, tempo, animationType, options, colorA, colorB);
-
-            return returnObject;
+            return new RawAnimation(zone, tempo, animationType, options, colorA, colorB);
         }
 
         /// <summary>
@@ -58,7 +52,6 @@ namespace Gaming.Protocol.HeadsetProtocol.Commands
         public override bool Match(byte[] bytes)
         {
             var stm8ReportId = bytes[0];
-            var length = bytes[1];
             var mainCommand = bytes[2];
             var functionCommand = bytes[3];
 

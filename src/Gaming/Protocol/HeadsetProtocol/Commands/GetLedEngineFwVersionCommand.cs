@@ -29,21 +29,15 @@ namespace Gaming.Protocol.HeadsetProtocol.Commands
         /// </summary>
         public override object Deserialize(byte[] bytes)
         {
-            var stm8ReportId = bytes[0];
-            var length = bytes[1];
-            var mainCommand = bytes[2];
-            var functionCommand = bytes[3];
             int major = bytes[4];
             int minor = bytes[5];
             int bugfix = bytes[6];
-            FwVersion returnObject = new FwVersion(major, minor, bugfix);
-            return returnObject;
+            return new FwVersion(major, minor, bugfix);
         }
 
         public override bool Match(byte[] bytes)
         {
             var stm8ReportId = bytes[0];
-            var length = bytes[1];
             var mainCommand = bytes[2];
             var functionCommand = bytes[3];
 

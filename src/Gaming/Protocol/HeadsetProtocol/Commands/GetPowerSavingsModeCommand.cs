@@ -25,17 +25,12 @@ namespace Gaming.Protocol.HeadsetProtocol.Commands
         /// </summary>
         public override object Deserialize(byte[] bytes)
         {
-            var reportId = bytes[0];
-            var length = bytes[1];
-            var mainCommand = bytes[2];
-            var functionCommand = bytes[3];
             return (int)bytes[4];
         }
 
         public override bool Match(byte[] bytes)
         {
             var reportId = bytes[0];
-            var length = bytes[1];
             var mainCommand = bytes[2];
             var functionCommand = bytes[3];
 

@@ -22,10 +22,6 @@ namespace Gaming.Protocol.HeadsetProtocol.Commands
 
         public override object Deserialize(byte[] bytes)
         {
-            var reportId = bytes[0];
-            var length = bytes[1];
-            var mainCommand = bytes[2];
-            var functionCommand = bytes[3];
             // All settings come from the single flags byte at index 4.
             return new HeadsetSettings(bytes[4]);
         }
@@ -33,7 +29,6 @@ namespace Gaming.Protocol.HeadsetProtocol.Commands
         public override bool Match(byte[] bytes)
         {
             var reportId = bytes[0];
-            var length = bytes[1];
             var mainCommand = bytes[2];
             var functionCommand = bytes[3];
 

@@ -38,8 +38,6 @@ namespace Gaming.Protocol.HeadsetProtocol.Commands
         public override byte[] Serialize()
         {
             byte anim = (byte)AnimationType;
-            byte tempo = Tempo;
-            byte zoneIndexes = ZoneIndexes;
             byte options = 0x00;
 
             byte colorA_red = LedColor.AdjustForBrightness(ColorA.Brightness, ColorA.Red);
@@ -56,7 +54,7 @@ namespace Gaming.Protocol.HeadsetProtocol.Commands
                 Length,
                 MainCommand,
                 FunctionCommand,
-                zoneIndexes,
+                ZoneIndexes,
                 anim,
                 colorA_red,
                 colorA_green,
@@ -64,7 +62,7 @@ namespace Gaming.Protocol.HeadsetProtocol.Commands
                 colorB_red,
                 colorB_green,
                 colorB_blue,
-                tempo,
+                Tempo,
                 options,
                 ResponseLengths.AckNack,
             };

@@ -21,8 +21,6 @@ namespace Gaming.Protocol.HeadsetProtocol.Commands
 
         public override byte[] Serialize()
         {
-            byte zoneIndexes = ZoneIndexes;
-
             byte red = LedColor.AdjustForBrightness(Color.Brightness, Color.Red);
             byte green = LedColor.AdjustForBrightness(Color.Brightness, Color.Green);
             byte blue = LedColor.AdjustForBrightness(Color.Brightness, Color.Blue);
@@ -34,7 +32,7 @@ namespace Gaming.Protocol.HeadsetProtocol.Commands
                 Length,
                 MainCommand,
                 FunctionCommand,
-                zoneIndexes,
+                ZoneIndexes,
                 red,
                 green,
                 blue,

@@ -11,10 +11,7 @@ namespace Gaming.Protocol.HeadsetProtocol.Events
 
         public object Deserialize(byte[] bytes)
         {
-            var length = bytes[0];
-            var code = (AvneraErrorCode)EnumHelper.GetEnumFromValue(bytes[1], AvneraErrorCode.NotMapped);
-
-            return code;
+            return EnumHelper.GetEnumFromValue(bytes[1], AvneraErrorCode.NotMapped);
         }
 
         public bool Match(byte[] bytes)

@@ -11,13 +11,10 @@ namespace Gaming.Protocol.HeadsetProtocol.Events
 
         public object Deserialize(byte[] bytes)
         {
-            var length = bytes[0];
             var button = bytes[1];
             var state = bytes[2];
 
-            var result = new ButtonState { Button = (ButtonType)button, EqState = (EqState)state };
-
-            return result;
+            return new ButtonState { Button = (ButtonType)button, EqState = (EqState)state };
         }
 
         public bool Match(byte[] bytes)

@@ -44,12 +44,10 @@ namespace Gaming.Protocol.HeadsetProtocol.Events
                 {
                     if (commandEvents[type].Match(input))
                     {
-                        var type1 = type;
-
                         object parameters = commandEvents[type].Deserialize(input);
-                        if (type1 != GamingEventType.Ignore)
+                        if (type != GamingEventType.Ignore)
                             logger.Info($"Event identified {type}");
-                        return new GamingEvent(type1, parameters);
+                        return new GamingEvent(type, parameters);
                     }
                 }   
             }

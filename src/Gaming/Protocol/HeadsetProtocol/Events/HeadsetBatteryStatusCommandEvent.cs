@@ -13,7 +13,6 @@ namespace Gaming.Protocol.HeadsetProtocol.Events
 
         public object Deserialize(byte[] bytes)
         {
-            var length = bytes[0];
             var status = bytes[1];
             var voltageHigh = bytes[2];
             var voltageLow = bytes[3];

@@ -11,21 +11,17 @@ namespace Gaming.Protocol.HeadsetProtocol.Events
 
         public object Deserialize(byte[] bytes)
         {
-            var length = bytes[0];
-
             // Read as signed, so 0xF6 gives a gain of -10.
             var master = (sbyte)bytes[1];
 
             var ingameMix = bytes[2];
             var chatMix = bytes[3];
 
-            var result = new MasterVolumeChatMixStatus
+            return new MasterVolumeChatMixStatus
             {
                 MasterVolumeGain = master,
                 RegChatMixStatus = new RegChatMixStatus { InGameMixLevel = ingameMix, ChatMixLevel = chatMix }
             };
-
-            return result;
         }
 
         public bool Match(byte[] bytes)

@@ -12,16 +12,13 @@ namespace Gaming.Protocol.HeadsetProtocol.Events
 
         public object Deserialize(byte[] bytes)
         {
-            var length = bytes[0];
             var gain = bytes[1];
             var state = bytes[2];
 
             var muteState = (MicMuteState)state;
 
             // Gain is signed, so 0xFD gives -3 dB.
-            var info = new MicState { MuteState = muteState, Gain = (sbyte)gain };
-
-            return info;
+            return new MicState { MuteState = muteState, Gain = (sbyte)gain };
         }
 
         public bool Match(byte[] bytes)

@@ -12,7 +12,6 @@ namespace Gaming.Protocol.HeadsetProtocol.Events
 
         public object Deserialize(byte[] bytes)
         {
-            var length = bytes[0];
             var status = bytes[1];
 
             return (LinkStatus)status;
