@@ -50,11 +50,11 @@ namespace Gaming.Protocol.HidGamingProtocol
                 {
                     if (!prioritySendQueue.IsEmpty || !sendQueue.IsEmpty)
                     {
-                        var isPriority = "";
+                        var priorityLabel = "";
                         var success = false;
                         if (!prioritySendQueue.IsEmpty)
                         {
-                            isPriority = "priority ";
+                            priorityLabel = "priority ";
                             success = prioritySendQueue.TryDequeue(out executingContainer);
                         }
                         else if (!sendQueue.IsEmpty)
@@ -66,7 +66,7 @@ namespace Gaming.Protocol.HidGamingProtocol
                         // failure.
                         var containerName = executingContainer.Name;
                         var result = success ? "success" : "failed";
-                        logger.Info($"#{ executingContainer.Index } Dequeue {isPriority}{containerName} ({result})  (queue:{prioritySendQueue.Count}/{sendQueue.Count})");
+                        logger.Info($"#{ executingContainer.Index } Dequeue {priorityLabel}{containerName} ({result})  (queue:{prioritySendQueue.Count}/{sendQueue.Count})");
 
                         if (success)
                         {
