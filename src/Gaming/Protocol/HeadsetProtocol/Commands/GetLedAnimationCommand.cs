@@ -47,7 +47,7 @@ namespace Gaming.Protocol.HeadsetProtocol.Commands
         }
 
         /// <summary>
-        /// The length byte is read but never checked. At least 4 bytes are required.
+        /// The length byte is not checked. At least 4 bytes are required.
         /// </summary>
         public override bool Match(byte[] bytes)
         {
