@@ -15,27 +15,27 @@ namespace Gaming.IPC.Server
 
         public void Start()
         {
-            foreach (var val in Values)
+            foreach (var server in Values)
             {
-                val.Start();
+                server.Start();
             }
         }
 
         public void Stop()
         {
-            foreach (var val in Values)
+            foreach (var server in Values)
             {
-                val.Stop();
+                server.Stop();
             }
         }
 
         public void Dispose()
         {
-            foreach (var val in Values)
+            foreach (var server in Values)
             {
                 // Each server is stopped before it is disposed.
-                val.Stop();
-                val.Dispose();
+                server.Stop();
+                server.Dispose();
             }
         }
     }
