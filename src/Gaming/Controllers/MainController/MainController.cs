@@ -20,6 +20,7 @@ using Gaming.Controllers.Shared;
 using Gaming.Controllers.Utils;
 using Gaming.Device.DeviceFactory;
 using Gaming.Device.Devices;
+using Gaming.IPC.Constants;
 using Gaming.IPC.PipeServer;
 using Gaming.IPC.Server;
 using Gaming.Protocol.BaseProtocol;
@@ -100,43 +101,43 @@ namespace Gaming.Controllers.MainController
                 RpcServerController = new Gaming.Controllers.RpcServerController.RpcServerController();
                 IGalraLixController galraLixController = new GalraLixPipeServerController(protocol, systemState);
                 serverCollection.RegisterController(
-                    new PipeServer(methodHandler, "30DC918E-E2D9-49A8-8B1D-F8BC1BE02D5E"),
+                    new PipeServer(methodHandler, PipeNames.GalraLix),
                     galraLixController);
 
                 IGameSettingsController gameSettingsController = new GameSettingsPipeServerController(protocol,
                     systemState,
                     gamingSystemInformation);
                 serverCollection.RegisterController(
-                    new PipeServer(methodHandler, "00C33AE4-7AAB-45DB-B4CA-8BAC2D8ACEE6"), gameSettingsController);
+                    new PipeServer(methodHandler, PipeNames.GameSettings), gameSettingsController);
 
                 var headsetAudioController = new Gaming.Controllers.HeadsetAudioController.HeadsetAudioController(
-                    "B33AAFE5-71E2-49C6-8D71-24457B567500", protocol, systemState);
+                    PipeNames.HeadsetAudio, protocol, systemState);
                 RpcServerController.RegisterController(headsetAudioController);
 
                 var headsetControlController =
                     new Gaming.Controllers.HeadsetControlController.HeadsetControlController(
-                        "46CC6C95-C4DA-4978-A8C7-9EE1ABFD243F", protocol, systemState);
+                        PipeNames.HeadsetControl, protocol, systemState);
                 RpcServerController.RegisterController(headsetControlController);
 
                 IHeadsetLightingController headsetLightingController = new HeadsetLightingPipeServerController(protocol,
                     systemState);
-                serverCollection.RegisterController(new PipeServer(methodHandler, "AD027895-5181-4BBD-B685-CF05A7A96A62"),
+                serverCollection.RegisterController(new PipeServer(methodHandler, PipeNames.HeadsetLighting),
                     headsetLightingController);
 
                 IPipeServerController renreRaController = new RenreRaPipeServerController(protocol, systemState);
                 serverCollection.RegisterController(
-                    new PipeServer(methodHandler, "63721FDE-E1BE-46DE-AF06-8C29E61F3DEB"),
+                    new PipeServer(methodHandler, PipeNames.RenreRa),
                     renreRaController);
 
                 var headsetStateController = new Gaming.Controllers.HeadsetStateController.HeadsetStateController(
-                    "30420639-21A9-4CAB-9A55-ACC82BFF649E", protocol, systemState);
+                    PipeNames.HeadsetState, protocol, systemState);
                 serverCollection.RegisterController(
                     new PipeServer(methodHandler, headsetStateController.Name), headsetStateController);
 
                 RpcServerController.RegisterController(headsetStateController);
 
                 var headsetEqController = new Gaming.Controllers.HeadsetEqualizerController.HeadsetEqualizerController(
-                    "D462D57E-1358-4D23-BBDB-68B8FACE4A8D",
+                    PipeNames.HeadsetEqualizerNative,
                     protocol,
                     systemState);
                 RpcServerController.RegisterController(headsetEqController);
@@ -205,9 +206,9 @@ namespace Gaming.Controllers.MainController
             // The equalizer server is looked up by the same id it was registered under. The
             // handler only logs connection changes. A controller built with injected parts has no
             // remote-call service.
-            if (RpcServerController?.ContainsServer("D462D57E-1358-4D23-BBDB-68B8FACE4A8D") == true)
+            if (RpcServerController?.ContainsServer(PipeNames.HeadsetEqualizerNative) == true)
             {
-                eqServer = RpcServerController["D462D57E-1358-4D23-BBDB-68B8FACE4A8D"];
+                eqServer = RpcServerController[PipeNames.HeadsetEqualizerNative];
                 eqServer.ConnectionChanged += EqServerOnConnectionChanged;
             }
             
