@@ -557,7 +557,7 @@ namespace Gaming.Controllers.MainController
                         // disposal.
                         if (!disposing && timer == null)
                         {
-                            timer = new Timer(new TimerCallback(Callback), null, TIME_INTERVAL_IN_MILLISECONDS, -1);
+                            timer = new Timer(new TimerCallback(Callback), null, TIME_INTERVAL_IN_MILLISECONDS, Timeout.Infinite);
                         }
                     }
                     else
@@ -592,7 +592,7 @@ namespace Gaming.Controllers.MainController
                     // Once disposing is set, the timer is not re-armed.
                     if (!disposing)
                     {
-                        timer?.Change(TIME_INTERVAL_IN_MILLISECONDS, -1);
+                        timer?.Change(TIME_INTERVAL_IN_MILLISECONDS, Timeout.Infinite);
                     }
                 }
             }
