@@ -42,7 +42,7 @@ namespace Gaming.Controllers.MainController
         private static Logger logger = LogManager.GetLogger("MainController");
         private static Logger communicationLogger = LogManager.GetLogger("Communication");
         private static Logger commandLogger = LogManager.GetLogger("Command");
-        protected static Logger clientServerlogger = LogManager.GetLogger("ClientServer");
+        protected static Logger clientServerLogger = LogManager.GetLogger("ClientServer");
 
         private readonly object powerModeLock = new object();
         private readonly GamingDeviceFactory deviceFactory = new GamingDeviceFactory();
@@ -184,7 +184,7 @@ namespace Gaming.Controllers.MainController
             logger.Info($"Main controller {fileVersionInfo.ProductVersion} starting");
             communicationLogger.Info($"Main controller {fileVersionInfo.ProductVersion} starting");
             commandLogger.Info($"Main controller {fileVersionInfo.ProductVersion} starting");
-            clientServerlogger.Info($"Main controller {fileVersionInfo.ProductVersion} starting");
+            clientServerLogger.Info($"Main controller {fileVersionInfo.ProductVersion} starting");
 
             // SendHelper holds the state statically, so the last controller to initialize decides
             // which state it uses.
