@@ -223,7 +223,7 @@ namespace Gaming.Controllers.MainController
             systemState.Reconnect += OnReconnect;
 
             equalizerControl = eqControl;
-            systemState.HeadsetPressenceChanged += HeadsetPressenceChanged;
+            systemState.HeadsetPressenceChanged += OnHeadsetPresenceChanged;
 
             // The scanner starts before the first scan, so AttachedHidDevices is filled and added
             // or removed events are not missed. The servers start only after a dongle may already
@@ -605,7 +605,7 @@ namespace Gaming.Controllers.MainController
         /// <summary>
         /// Presence changes before a device exists are ignored.
         /// </summary>
-        private void HeadsetPressenceChanged(object sender, HeadsetPresenceChangedEventArgs e)
+        private void OnHeadsetPresenceChanged(object sender, HeadsetPresenceChangedEventArgs e)
         {
             if (gamingDevice == null)
             {
