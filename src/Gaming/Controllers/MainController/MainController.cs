@@ -557,7 +557,7 @@ namespace Gaming.Controllers.MainController
                         // disposal.
                         if (!disposing && timer == null)
                         {
-                            timer = new Timer(new TimerCallback(Callback), null, TIME_INTERVAL_IN_MILLISECONDS, Timeout.Infinite);
+                            timer = new Timer(new TimerCallback(OnMultipleDongleWarningTimer), null, TIME_INTERVAL_IN_MILLISECONDS, Timeout.Infinite);
                         }
                     }
                     else
@@ -582,7 +582,7 @@ namespace Gaming.Controllers.MainController
         /// 30 s. The warning therefore repeats every 30 s while several dongles stay plugged in. If
         /// the check dropped the timer, timer is null and nothing is re-armed.
         /// </summary>
-        private void Callback(object state)
+        private void OnMultipleDongleWarningTimer(object state)
         {
             try
             {
@@ -774,7 +774,7 @@ namespace Gaming.Controllers.MainController
             try
             {
                 // A second Dispose call returns at once. The flag is set before the timer goes, so
-                // ShowMultipleDongleWarning and Callback stop creating or re-arming it.
+                // ShowMultipleDongleWarning and OnMultipleDongleWarningTimer stop creating or re-arming it.
                 if (disposing)
                 {
                     return;
