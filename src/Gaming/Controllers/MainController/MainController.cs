@@ -265,10 +265,10 @@ namespace Gaming.Controllers.MainController
             communicationLogger.Info($"EQ Control: {value}");
             commandLogger.Info($"EQ Control: {value}");
 
-            var result = systemState.InitialValues[ValueName.ApiVersion];
-            logger.Info($"API version: {result} ({result.IsSet})");
-            communicationLogger.Info($"API version: {result} ({result.IsSet})");
-            commandLogger.Info($"API version: {result} ({result.IsSet})");
+            var apiVersion = systemState.InitialValues[ValueName.ApiVersion];
+            logger.Info($"API version: {apiVersion} ({apiVersion.IsSet})");
+            communicationLogger.Info($"API version: {apiVersion} ({apiVersion.IsSet})");
+            commandLogger.Info($"API version: {apiVersion} ({apiVersion.IsSet})");
 
             var headsetFwVersion = systemState.InitialValues[ValueName.HeadsetFwVersion];
             logger.Info($"Headset FW version: {headsetFwVersion} ({headsetFwVersion.IsSet})");
