@@ -221,13 +221,12 @@ namespace Gaming.Controllers.MainController
                 Task.Delay(delay).Wait();
                 logger.Info($"HasLink changed ({linkStatus})");
 
-                // The flag is inverted here: hasBeenDisconnected is true only when the dongle
-                // stayed attached since the last link, which is the reconnect case.
-                var hasBeenDisconnected = !hasDongleBeenDisconnectedSinceLastLink;
+                // isReconnect is true only when the dongle stayed attached since the last link.
+                var isReconnect = !hasDongleBeenDisconnectedSinceLastLink;
                 hasDongleBeenDisconnectedSinceLastLink = false;
                 // On a reconnect the cached values are kept, so initialization and
                 // InitializationDone are skipped.
-                if (hasBeenDisconnected)
+                if (isReconnect)
                 {
                     logger.Info("Reconnect");
                     HasInitializedLink = true;
