@@ -91,14 +91,14 @@ namespace Gaming.Controllers.HeadsetEqualizerController
         /// link is initialized; any other send waits in the initial values until the link
         /// initialization sends it.
         /// </summary>
-        public CommandResult SendSetEqualizerControl(EqualizerControl equalizerControl, bool isSytem)
+        public CommandResult SendSetEqualizerControl(EqualizerControl equalizerControl, bool isSystem)
         {
             try
             {
-                logger.Info($"SendSetEqualizerControl {equalizerControl} (system {isSytem})");
+                logger.Info($"SendSetEqualizerControl {equalizerControl} (system {isSystem})");
                 SystemState.EqualizerControl = equalizerControl;
 
-                if (isSytem)
+                if (isSystem)
                 {
                     return SendHelper.SendSystem(new SetEqualizerControlCommand(equalizerControl), Protocol);
                 }
