@@ -27,7 +27,7 @@ namespace Gaming.Tests
         {
             var device = new AW988HeadsetVersionFenlario();
             device.OnConnectedOn();
-            Func<int, BatteryStatus, int> level = (millivolts, status) => device.CalculateRemaingBatteryInPercent(millivolts / 1000d, status);
+            Func<int, BatteryStatus, int> level = (millivolts, status) => device.CalculateRemainingBatteryInPercent(millivolts / 1000d, status);
 
             // Discharging (discharge.csv).
             Assert.Equal(70, level(3900, BatteryStatus.BattOk));

@@ -430,7 +430,7 @@ namespace Gaming.Controllers.HeadsetStateController
                 // The percentage is cast to byte, so the device calculation is expected to stay
                 // within 0 to 255. It also depends on Device, so a null Device falls into the
                 // catch below.
-                var level = (byte)Device.CalculateRemaingBatteryInPercent((double)voltage, headsetBatteryInfo.BatteryStatus);
+                var level = (byte)Device.CalculateRemainingBatteryInPercent((double)voltage, headsetBatteryInfo.BatteryStatus);
                 var status = new HeadsetBatteryStatus
                 {
                     BatteryStatus = headsetBatteryInfo.BatteryStatus,

@@ -146,7 +146,7 @@ namespace Gaming.Device.Devices
         /// Full uses the charge curve and the floor, Charging always gives 100, NotCharging, Low and
         /// Empty use the discharge curve, and the rest give 0.
         /// </summary>
-        public int CalculateRemaingBatteryInPercent(double batteryVoltageInVolt, BatteryStatus batteryStatus)
+        public int CalculateRemainingBatteryInPercent(double batteryVoltageInVolt, BatteryStatus batteryStatus)
         {
             count++;
             batteryPlotLogger.Info($"{batteryStatus};{batteryVoltageInVolt};{lastBatteryLevel};{lastBatteryStatus};{count} ;{aStopwatch.ElapsedMilliseconds} ; ;Received value");
@@ -170,7 +170,7 @@ namespace Gaming.Device.Devices
                         }
                         else
                         {
-                            newLevel = CalculateDischargeRemaingBatteryInPercent(batteryVoltageInVolt);
+                            newLevel = CalculateDischargeRemainingBatteryInPercent(batteryVoltageInVolt);
 
                             // The discharge result becomes the floor that later Full readings may
                             // not fall below.
@@ -199,7 +199,7 @@ namespace Gaming.Device.Devices
 
                             case BatteryStatus.Full:
                                 {
-                                    newLevel = CalculateChargingRemaingBatteryInPercent(batteryVoltageInVolt);
+                                    newLevel = CalculateChargingRemainingBatteryInPercent(batteryVoltageInVolt);
                                     batteryPlotLogger.Info($"{batteryStatus};{lastBatteryStatus};{batteryVoltageInVolt};{lastBatteryLevel};{count}  ;{aStopwatch.ElapsedMilliseconds} ;Based on chargning curve");
                                 }
                                 break;
@@ -213,7 +213,7 @@ namespace Gaming.Device.Devices
                                     // the curve value only as the floor.
                                     if (lastBatteryLevel == 0)
                                     {
-                                        newLevel = CalculateChargingRemaingBatteryInPercent(batteryVoltageInVolt);
+                                        newLevel = CalculateChargingRemainingBatteryInPercent(batteryVoltageInVolt);
                                         batteryPlotLogger.Info($"{batteryStatus};{lastBatteryStatus};{batteryVoltageInVolt};{lastBatteryLevel};{count}  ;{aStopwatch.ElapsedMilliseconds} ;Before wait");
                                         lastBatteryStatus = batteryStatus;
                                         if (aStopwatch.ElapsedMilliseconds < 33000)
@@ -239,7 +239,7 @@ namespace Gaming.Device.Devices
                                 {
                                     if (lastBatteryLevel == 0)
                                     {
-                                        newLevel = CalculateDischargeRemaingBatteryInPercent(batteryVoltageInVolt);
+                                        newLevel = CalculateDischargeRemainingBatteryInPercent(batteryVoltageInVolt);
                                         minChargeBatteryLevel = newLevel;
                                     }
                                     else
@@ -341,12 +341,12 @@ namespace Gaming.Device.Devices
             return y0 + (x - x0) * (y1 - y0) / (x1 - x0);
         }
 
-        private int CalculateChargingRemaingBatteryInPercent(double batteryVoltageInVolt)
+        private int CalculateChargingRemainingBatteryInPercent(double batteryVoltageInVolt)
         {
             return (int)Math.Round(EstimateBatteryLevel(batteryVoltageInVolt, chargeMeasurements), 0);
         }
 
-        private int CalculateDischargeRemaingBatteryInPercent(double batteryVoltageInVolt)
+        private int CalculateDischargeRemainingBatteryInPercent(double batteryVoltageInVolt)
         {
             return (int)Math.Round(EstimateBatteryLevel(batteryVoltageInVolt, dischargeMeasurements), 0);
         }

@@ -15,7 +15,7 @@ namespace Gaming.Device.Devices
         void OnConnectedOn();
         void OnDisconnectedOff();
 
-        int CalculateRemaingBatteryInPercent(double batteryVoltageInVolt, BatteryStatus batteryStatus);
+        int CalculateRemainingBatteryInPercent(double batteryVoltageInVolt, BatteryStatus batteryStatus);
         byte MapBrightnessLevel(BrightnessLevel brightnessLevel);
     }
 }

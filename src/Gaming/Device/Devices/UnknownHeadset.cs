@@ -31,7 +31,7 @@ namespace Gaming.Device.Devices
         /// <summary>
         /// Always reports 42 percent, whatever the voltage or status.
         /// </summary>
-        public int CalculateRemaingBatteryInPercent(double batteryVoltage, BatteryStatus batteryStatus) { return 42; }
+        public int CalculateRemainingBatteryInPercent(double batteryVoltage, BatteryStatus batteryStatus) { return 42; }
         public IAnimationDefinition GetAnimationDefinition(AnimationType animationType) { return null; }
         public byte MapBrightnessLevel(BrightnessLevel brightnessLevel) { return AFX10.MapBrightnessLevel(brightnessLevel); }
         // IGalraLixDevice implementation
