@@ -114,18 +114,18 @@ namespace Gaming.Device.Devices
 
         private int count;
         private long splittimer;
-        private Stopwatch aStopwatch = new Stopwatch();
+        private Stopwatch connectionStopwatch = new Stopwatch();
 
         public void OnConnectedOn()
         {
             count++;
-            batteryPlotLogger.Info($"{lastBatteryLevel};{lastBatteryStatus};{aStopwatch.ElapsedMilliseconds} ;{count} ; ;Do OnConnectedOn");
+            batteryPlotLogger.Info($"{lastBatteryLevel};{lastBatteryStatus};{connectionStopwatch.ElapsedMilliseconds} ;{count} ; ;Do OnConnectedOn");
             // Restarts the estimate when the link was down for more than 33 s or on the first
             // connect. A quicker reconnect keeps the last level.
-            if (aStopwatch.ElapsedMilliseconds > 33000 || !aStopwatch.IsRunning)
+            if (connectionStopwatch.ElapsedMilliseconds > 33000 || !connectionStopwatch.IsRunning)
             {
-                batteryPlotLogger.Info($"{lastBatteryLevel};{lastBatteryStatus};{aStopwatch.ElapsedMilliseconds} ; ; ;Do OnConnectedOn : reset values");
-                aStopwatch.Restart();
+                batteryPlotLogger.Info($"{lastBatteryLevel};{lastBatteryStatus};{connectionStopwatch.ElapsedMilliseconds} ; ; ;Do OnConnectedOn : reset values");
+                connectionStopwatch.Restart();
                 lastBatteryLevel = 0;
                 lastBatteryStatus = BatteryStatus.NotCharging;
                 minChargeBatteryLevel = 0;
@@ -136,8 +136,8 @@ namespace Gaming.Device.Devices
         {
             // The restart marks when the disconnect happened, and OnConnectedOn measures the gap
             // from it.
-            aStopwatch.Restart();
-            batteryPlotLogger.Info($"{lastBatteryLevel};{lastBatteryStatus};{aStopwatch.ElapsedMilliseconds} ; ; ;Do OnConnectedOff");
+            connectionStopwatch.Restart();
+            batteryPlotLogger.Info($"{lastBatteryLevel};{lastBatteryStatus};{connectionStopwatch.ElapsedMilliseconds} ; ; ;Do OnConnectedOff");
         }
 
         /// <summary>
@@ -149,7 +149,7 @@ namespace Gaming.Device.Devices
         public int CalculateRemainingBatteryInPercent(double batteryVoltageInVolt, BatteryStatus batteryStatus)
         {
             count++;
-            batteryPlotLogger.Info($"{batteryStatus};{batteryVoltageInVolt};{lastBatteryLevel};{lastBatteryStatus};{count} ;{aStopwatch.ElapsedMilliseconds} ; ;Received value");
+            batteryPlotLogger.Info($"{batteryStatus};{batteryVoltageInVolt};{lastBatteryLevel};{lastBatteryStatus};{count} ;{connectionStopwatch.ElapsedMilliseconds} ; ;Received value");
 
             int newLevel;
             switch (batteryStatus)
@@ -162,7 +162,7 @@ namespace Gaming.Device.Devices
                         // so the estimate does not jump when the curve changes.
                         if (lastBatteryStatus == BatteryStatus.Full && lastBatteryLevel != 0)
                         {
-                            batteryPlotLogger.Info($"{batteryStatus};{lastBatteryStatus};{batteryVoltageInVolt};{lastBatteryLevel};{count} ; {aStopwatch.ElapsedMilliseconds};Ignored - last known value #1");
+                            batteryPlotLogger.Info($"{batteryStatus};{lastBatteryStatus};{batteryVoltageInVolt};{lastBatteryLevel};{count} ; {connectionStopwatch.ElapsedMilliseconds};Ignored - last known value #1");
                             lastBatteryStatus = batteryStatus;
                             minChargeBatteryLevel = lastBatteryLevel;
 
@@ -190,7 +190,7 @@ namespace Gaming.Device.Devices
                                 {
                                     if (lastBatteryLevel != 0)
                                     {
-                                        batteryPlotLogger.Info($"{batteryStatus};{lastBatteryStatus};{batteryVoltageInVolt};{lastBatteryLevel};{count}  ;{aStopwatch.ElapsedMilliseconds} ;Ignored - last known value  #2");
+                                        batteryPlotLogger.Info($"{batteryStatus};{lastBatteryStatus};{batteryVoltageInVolt};{lastBatteryLevel};{count}  ;{connectionStopwatch.ElapsedMilliseconds} ;Ignored - last known value  #2");
                                         lastBatteryStatus = batteryStatus;
                                         newLevel = lastBatteryLevel;
                                     }
@@ -200,7 +200,7 @@ namespace Gaming.Device.Devices
                             case BatteryStatus.Full:
                                 {
                                     newLevel = CalculateChargingRemainingBatteryInPercent(batteryVoltageInVolt);
-                                    batteryPlotLogger.Info($"{batteryStatus};{lastBatteryStatus};{batteryVoltageInVolt};{lastBatteryLevel};{count}  ;{aStopwatch.ElapsedMilliseconds} ;Based on chargning curve");
+                                    batteryPlotLogger.Info($"{batteryStatus};{lastBatteryStatus};{batteryVoltageInVolt};{lastBatteryLevel};{count}  ;{connectionStopwatch.ElapsedMilliseconds} ;Based on chargning curve");
                                 }
                                 break;
 
@@ -214,13 +214,13 @@ namespace Gaming.Device.Devices
                                     if (lastBatteryLevel == 0)
                                     {
                                         newLevel = CalculateChargingRemainingBatteryInPercent(batteryVoltageInVolt);
-                                        batteryPlotLogger.Info($"{batteryStatus};{lastBatteryStatus};{batteryVoltageInVolt};{lastBatteryLevel};{count}  ;{aStopwatch.ElapsedMilliseconds} ;Before wait");
+                                        batteryPlotLogger.Info($"{batteryStatus};{lastBatteryStatus};{batteryVoltageInVolt};{lastBatteryLevel};{count}  ;{connectionStopwatch.ElapsedMilliseconds} ;Before wait");
                                         lastBatteryStatus = batteryStatus;
-                                        if (aStopwatch.ElapsedMilliseconds < 33000)
+                                        if (connectionStopwatch.ElapsedMilliseconds < 33000)
                                         {
                                             // For example, with 5000 ms elapsed it sleeps for
                                             // 28000 ms.
-                                            splittimer = 33000 - aStopwatch.ElapsedMilliseconds;
+                                            splittimer = 33000 - connectionStopwatch.ElapsedMilliseconds;
                                             Thread.Sleep((int)splittimer);
                                             // If this value is risen, then it should be ignored
                                             minChargeBatteryLevel = newLevel;
@@ -231,7 +231,7 @@ namespace Gaming.Device.Devices
                                     {
                                         newLevel = lastBatteryLevel;
                                     }
-                                    batteryPlotLogger.Info($"{batteryStatus};{lastBatteryStatus};{batteryVoltageInVolt};{lastBatteryLevel};{count}  ;{aStopwatch.ElapsedMilliseconds} ;Based on chargning curve");
+                                    batteryPlotLogger.Info($"{batteryStatus};{lastBatteryStatus};{batteryVoltageInVolt};{lastBatteryLevel};{count}  ;{connectionStopwatch.ElapsedMilliseconds} ;Based on chargning curve");
                                 }
                                 break;
 
@@ -259,7 +259,7 @@ namespace Gaming.Device.Devices
                         // drops while charging.
                         if (newLevel < minChargeBatteryLevel)
                         {
-                            batteryPlotLogger.Info($"{batteryStatus};{lastBatteryStatus};{batteryVoltageInVolt};{minChargeBatteryLevel};;{count}  ;{aStopwatch.ElapsedMilliseconds} ; ;Ignored - smaller than last discharge value");
+                            batteryPlotLogger.Info($"{batteryStatus};{lastBatteryStatus};{batteryVoltageInVolt};{minChargeBatteryLevel};;{count}  ;{connectionStopwatch.ElapsedMilliseconds} ; ;Ignored - smaller than last discharge value");
 
                             lastBatteryStatus = batteryStatus;
                             newLevel = minChargeBatteryLevel;
@@ -290,7 +290,7 @@ namespace Gaming.Device.Devices
                     throw new ArgumentOutOfRangeException(nameof(batteryStatus), batteryStatus, null);
             }
 
-            batteryPlotLogger.Info($"{batteryStatus};{lastBatteryStatus};{batteryVoltageInVolt};{newLevel};{lastBatteryLevel};{minChargeBatteryLevel};{aStopwatch.ElapsedMilliseconds};Normal");
+            batteryPlotLogger.Info($"{batteryStatus};{lastBatteryStatus};{batteryVoltageInVolt};{newLevel};{lastBatteryLevel};{minChargeBatteryLevel};{connectionStopwatch.ElapsedMilliseconds};Normal");
             lastBatteryLevel = newLevel;
             lastBatteryStatus = batteryStatus;
             return newLevel;
