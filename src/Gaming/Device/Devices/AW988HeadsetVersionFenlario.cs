@@ -113,7 +113,7 @@ namespace Gaming.Device.Devices
         private int minChargeBatteryLevel;
 
         private int count;
-        private long splittimer;
+        private long remainingWait;
         private Stopwatch connectionStopwatch = new Stopwatch();
 
         public void OnConnectedOn()
@@ -220,8 +220,8 @@ namespace Gaming.Device.Devices
                                         {
                                             // For example, with 5000 ms elapsed it sleeps for
                                             // 28000 ms.
-                                            splittimer = 33000 - connectionStopwatch.ElapsedMilliseconds;
-                                            Thread.Sleep((int)splittimer);
+                                            remainingWait = 33000 - connectionStopwatch.ElapsedMilliseconds;
+                                            Thread.Sleep((int)remainingWait);
                                             // If this value is risen, then it should be ignored
                                             minChargeBatteryLevel = newLevel;
                                             newLevel = lastBatteryLevel;
