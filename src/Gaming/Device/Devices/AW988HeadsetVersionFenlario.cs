@@ -313,17 +313,16 @@ namespace Gaming.Device.Devices
             }
             for (var i = 0; i < measurements.Count; i++)
             {
-                var pp = measurements[i];
+                var upper = measurements[i];
                 // This is the first point at or above vBat. The one before it is the lower
                 // neighbour.
-                if (pp.VBat >= vBat)
+                if (upper.VBat >= vBat)
                 {
-                    var p = pp;
-                    var l = i > 0 ? measurements[i - 1] : pp;
+                    var lower = i > 0 ? measurements[i - 1] : upper;
 
                     // For example, with points (3.6V, 20) and (3.8V, 60), a reading of 3.7V gives
                     // 40.
-                    return LinearInterpolate(vBat, p.VBat, l.VBat, p.Level, l.Level);
+                    return LinearInterpolate(vBat, upper.VBat, lower.VBat, upper.Level, lower.Level);
                 }
             }
             return 0;
