@@ -104,55 +104,55 @@ namespace Gaming.Device.Devices
             }
             else if (animation == AnimationType.Spectrum)
             {
-                switch ((int)tempo)
+                switch (tempo)
                 {
                     // Quick
                     case 0:
                         return 0x4B;
                     // Medium
                     case 1:
-                        return (byte)0x2D;
+                        return 0x2D;
                     // Slow
                     case 2:
-                        return (byte)0x0F;
+                        return 0x0F;
                     // Medium (as default)
                     default:
-                        return (byte)0x2D;
+                        return 0x2D;
                 }
             }
             else if (animation == AnimationType.Pulse)
             {
                 // For Pulse, 0 gives 0x19, 1 gives 0x0F and 2 gives 0x05. A larger byte means a
                 // faster pulse, the same as in the other branches.
-                switch ((int)tempo) {
+                switch (tempo) {
                     case 0:
-                        return (byte)0x19;
+                        return 0x19;
                     case 1:
-                        return (byte)0x0F;
+                        return 0x0F;
                     case 2:
-                        return (byte)0x05;
+                        return 0x05;
                     default:
-                        return (byte)0x0F;
+                        return 0x0F;
                 }
             }
             else
             {
                 // Every animation type not handled above, including Blink and Breathing, uses this
                 // scale.
-                switch ((int)tempo)
+                switch (tempo)
                 {
                     // Fast
                     case 0:
-                        return (byte)0x32;
+                        return 0x32;
                     // Normal
                     case 1:
-                        return (byte)0x1E;
+                        return 0x1E;
                     // Slow
                     case 2:
-                        return (byte)0x0A;
+                        return 0x0A;
                     // Normal (as default)
                     default:
-                        return (byte)0x1E;
+                        return 0x1E;
                 }
             }
         }
