@@ -44,7 +44,7 @@ namespace Gaming.Device.Devices.AFX2
                 // Matches by suffix, so the first embedded resource ending in the file name is
                 // used, whatever its namespace.
                 string resourcePath = assembly.GetManifestResourceNames()
-                   .FirstOrDefault(x => x.EndsWith(string.Format("{0}", METADATA_FILENAME)));
+                   .FirstOrDefault(x => x.EndsWith(METADATA_FILENAME));
                 if (string.IsNullOrEmpty(resourcePath))
                 {
                     return null;
