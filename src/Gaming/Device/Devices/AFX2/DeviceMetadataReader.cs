@@ -51,20 +51,20 @@ namespace Gaming.Device.Devices.AFX2
                 }
 
                 DeviceMetadata metadata = null;
-                string xmlstr = "";
+                string json = "";
                 using (Stream stream = assembly.GetManifestResourceStream(resourcePath))
                 {
                     if (stream != null)
                     {
                         using (StreamReader reader = new StreamReader(stream))
                         {
-                            xmlstr = reader.ReadToEnd();
+                            json = reader.ReadToEnd();
                         }
                     }
                 }
-                if (!string.IsNullOrEmpty(xmlstr))
+                if (!string.IsNullOrEmpty(json))
                 {
-                    metadata = JsonConvert.DeserializeObject<DeviceMetadata>(xmlstr);
+                    metadata = JsonConvert.DeserializeObject<DeviceMetadata>(json);
                 }
 
                 return metadata;
