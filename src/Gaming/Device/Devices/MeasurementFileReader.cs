@@ -67,14 +67,14 @@ namespace Gaming.Device.Devices
                 // process line
                 if (ln.Length > 0)
                 {
-                    string[] ss = ln.Split(';');
-                    double v;
-                    double l;
-                    if (ss.Length >= 2
-                        && Double.TryParse(ss[0], NumberStyles.Any, new CultureInfo("en-US"), out v)
-                        && Double.TryParse(ss[1], NumberStyles.Any, new CultureInfo("en-US"), out l))
+                    string[] fields = ln.Split(';');
+                    double voltage;
+                    double level;
+                    if (fields.Length >= 2
+                        && Double.TryParse(fields[0], NumberStyles.Any, new CultureInfo("en-US"), out voltage)
+                        && Double.TryParse(fields[1], NumberStyles.Any, new CultureInfo("en-US"), out level))
                     {
-                        result.Add(new Measurement(v, l));
+                        result.Add(new Measurement(voltage, level));
                     }
                     else
                     {
