@@ -106,14 +106,14 @@ namespace Gaming.Device.Devices
         public int[] UnmapLightIndexes(byte zone)
         {
             List<int> zones = new List<int>();
-            foreach (var lightIndex in zoneMap.Values)
+            foreach (var zoneMask in zoneMap.Values)
             {
                 // A zone counts only when all its mask bits are set, so 0x10 alone matches neither
                 // zone.
-                if ((lightIndex & zone) == lightIndex)
+                if ((zoneMask & zone) == zoneMask)
                 {
                     // Add to list
-                    zones.Add(zoneMap.Single(x => (x.Value == lightIndex)).Key);
+                    zones.Add(zoneMap.Single(x => (x.Value == zoneMask)).Key);
                 }
             }
             // Results follow the dictionary's enumeration order, not the order of the bits.
