@@ -44,27 +44,27 @@ namespace Gaming.Device.Devices.AFX2
                 // Matches by suffix, so the first embedded resource ending in the file name is
                 // used, whatever its namespace.
                 string resourcePath = assembly.GetManifestResourceNames()
-                   .FirstOrDefault(x => x.EndsWith(string.Format("{0}", METADATA_FILENAME)));
+                   .FirstOrDefault(x => x.EndsWith(METADATA_FILENAME));
                 if (string.IsNullOrEmpty(resourcePath))
                 {
                     return null;
                 }
 
                 DeviceMetadata metadata = null;
-                string xmlstr = "";
+                string json = "";
                 using (Stream stream = assembly.GetManifestResourceStream(resourcePath))
                 {
                     if (stream != null)
                     {
                         using (StreamReader reader = new StreamReader(stream))
                         {
-                            xmlstr = reader.ReadToEnd();
+                            json = reader.ReadToEnd();
                         }
                     }
                 }
-                if (!string.IsNullOrEmpty(xmlstr))
+                if (!string.IsNullOrEmpty(json))
                 {
-                    metadata = JsonConvert.DeserializeObject<DeviceMetadata>(xmlstr);
+                    metadata = JsonConvert.DeserializeObject<DeviceMetadata>(json);
                 }
 
                 return metadata;

@@ -113,19 +113,19 @@ namespace Gaming.Device.Devices
         private int minChargeBatteryLevel;
 
         private int count;
-        private long splittimer;
-        private Stopwatch aStopwatch = new Stopwatch();
+        private long remainingWait;
+        private Stopwatch connectionStopwatch = new Stopwatch();
 
         public void OnConnectedOn()
         {
             count++;
-            batteryPlotLogger.Info($"{lastBatteryLevel};{lastBatteryStatus};{aStopwatch.ElapsedMilliseconds} ;{count} ; ;Do OnConnectedOn");
+            batteryPlotLogger.Info($"{lastBatteryLevel};{lastBatteryStatus};{connectionStopwatch.ElapsedMilliseconds} ;{count} ; ;Do OnConnectedOn");
             // Restarts the estimate when the link was down for more than 33 s or on the first
             // connect. A quicker reconnect keeps the last level.
-            if (aStopwatch.ElapsedMilliseconds > 33000 || !aStopwatch.IsRunning)
+            if (connectionStopwatch.ElapsedMilliseconds > 33000 || !connectionStopwatch.IsRunning)
             {
-                batteryPlotLogger.Info($"{lastBatteryLevel};{lastBatteryStatus};{aStopwatch.ElapsedMilliseconds} ; ; ;Do OnConnectedOn : reset values");
-                aStopwatch.Restart();
+                batteryPlotLogger.Info($"{lastBatteryLevel};{lastBatteryStatus};{connectionStopwatch.ElapsedMilliseconds} ; ; ;Do OnConnectedOn : reset values");
+                connectionStopwatch.Restart();
                 lastBatteryLevel = 0;
                 lastBatteryStatus = BatteryStatus.NotCharging;
                 minChargeBatteryLevel = 0;
@@ -136,8 +136,8 @@ namespace Gaming.Device.Devices
         {
             // The restart marks when the disconnect happened, and OnConnectedOn measures the gap
             // from it.
-            aStopwatch.Restart();
-            batteryPlotLogger.Info($"{lastBatteryLevel};{lastBatteryStatus};{aStopwatch.ElapsedMilliseconds} ; ; ;Do OnConnectedOff");
+            connectionStopwatch.Restart();
+            batteryPlotLogger.Info($"{lastBatteryLevel};{lastBatteryStatus};{connectionStopwatch.ElapsedMilliseconds} ; ; ;Do OnConnectedOff");
         }
 
         /// <summary>
@@ -146,10 +146,10 @@ namespace Gaming.Device.Devices
         /// Full uses the charge curve and the floor, Charging always gives 100, NotCharging, Low and
         /// Empty use the discharge curve, and the rest give 0.
         /// </summary>
-        public int CalculateRemaingBatteryInPercent(double batteryVoltageInVolt, BatteryStatus batteryStatus)
+        public int CalculateRemainingBatteryInPercent(double batteryVoltageInVolt, BatteryStatus batteryStatus)
         {
             count++;
-            batteryPlotLogger.Info($"{batteryStatus};{batteryVoltageInVolt};{lastBatteryLevel};{lastBatteryStatus};{count} ;{aStopwatch.ElapsedMilliseconds} ; ;Received value");
+            batteryPlotLogger.Info($"{batteryStatus};{batteryVoltageInVolt};{lastBatteryLevel};{lastBatteryStatus};{count} ;{connectionStopwatch.ElapsedMilliseconds} ; ;Received value");
 
             int newLevel;
             switch (batteryStatus)
@@ -162,7 +162,7 @@ namespace Gaming.Device.Devices
                         // so the estimate does not jump when the curve changes.
                         if (lastBatteryStatus == BatteryStatus.Full && lastBatteryLevel != 0)
                         {
-                            batteryPlotLogger.Info($"{batteryStatus};{lastBatteryStatus};{batteryVoltageInVolt};{lastBatteryLevel};{count} ; {aStopwatch.ElapsedMilliseconds};Ignored - last known value #1");
+                            batteryPlotLogger.Info($"{batteryStatus};{lastBatteryStatus};{batteryVoltageInVolt};{lastBatteryLevel};{count} ; {connectionStopwatch.ElapsedMilliseconds};Ignored - last known value #1");
                             lastBatteryStatus = batteryStatus;
                             minChargeBatteryLevel = lastBatteryLevel;
 
@@ -170,7 +170,7 @@ namespace Gaming.Device.Devices
                         }
                         else
                         {
-                            newLevel = CalculateDischargeRemaingBatteryInPercent(batteryVoltageInVolt);
+                            newLevel = CalculateDischargeRemainingBatteryInPercent(batteryVoltageInVolt);
 
                             // The discharge result becomes the floor that later Full readings may
                             // not fall below.
@@ -190,7 +190,7 @@ namespace Gaming.Device.Devices
                                 {
                                     if (lastBatteryLevel != 0)
                                     {
-                                        batteryPlotLogger.Info($"{batteryStatus};{lastBatteryStatus};{batteryVoltageInVolt};{lastBatteryLevel};{count}  ;{aStopwatch.ElapsedMilliseconds} ;Ignored - last known value  #2");
+                                        batteryPlotLogger.Info($"{batteryStatus};{lastBatteryStatus};{batteryVoltageInVolt};{lastBatteryLevel};{count}  ;{connectionStopwatch.ElapsedMilliseconds} ;Ignored - last known value  #2");
                                         lastBatteryStatus = batteryStatus;
                                         newLevel = lastBatteryLevel;
                                     }
@@ -199,8 +199,8 @@ namespace Gaming.Device.Devices
 
                             case BatteryStatus.Full:
                                 {
-                                    newLevel = CalculateChargingRemaingBatteryInPercent(batteryVoltageInVolt);
-                                    batteryPlotLogger.Info($"{batteryStatus};{lastBatteryStatus};{batteryVoltageInVolt};{lastBatteryLevel};{count}  ;{aStopwatch.ElapsedMilliseconds} ;Based on chargning curve");
+                                    newLevel = CalculateChargingRemainingBatteryInPercent(batteryVoltageInVolt);
+                                    batteryPlotLogger.Info($"{batteryStatus};{lastBatteryStatus};{batteryVoltageInVolt};{lastBatteryLevel};{count}  ;{connectionStopwatch.ElapsedMilliseconds} ;Based on chargning curve");
                                 }
                                 break;
 
@@ -213,15 +213,15 @@ namespace Gaming.Device.Devices
                                     // the curve value only as the floor.
                                     if (lastBatteryLevel == 0)
                                     {
-                                        newLevel = CalculateChargingRemaingBatteryInPercent(batteryVoltageInVolt);
-                                        batteryPlotLogger.Info($"{batteryStatus};{lastBatteryStatus};{batteryVoltageInVolt};{lastBatteryLevel};{count}  ;{aStopwatch.ElapsedMilliseconds} ;Before wait");
+                                        newLevel = CalculateChargingRemainingBatteryInPercent(batteryVoltageInVolt);
+                                        batteryPlotLogger.Info($"{batteryStatus};{lastBatteryStatus};{batteryVoltageInVolt};{lastBatteryLevel};{count}  ;{connectionStopwatch.ElapsedMilliseconds} ;Before wait");
                                         lastBatteryStatus = batteryStatus;
-                                        if (aStopwatch.ElapsedMilliseconds < 33000)
+                                        if (connectionStopwatch.ElapsedMilliseconds < 33000)
                                         {
                                             // For example, with 5000 ms elapsed it sleeps for
                                             // 28000 ms.
-                                            splittimer = 33000 - aStopwatch.ElapsedMilliseconds;
-                                            Thread.Sleep((int)splittimer);
+                                            remainingWait = 33000 - connectionStopwatch.ElapsedMilliseconds;
+                                            Thread.Sleep((int)remainingWait);
                                             // If this value is risen, then it should be ignored
                                             minChargeBatteryLevel = newLevel;
                                             newLevel = lastBatteryLevel;
@@ -231,7 +231,7 @@ namespace Gaming.Device.Devices
                                     {
                                         newLevel = lastBatteryLevel;
                                     }
-                                    batteryPlotLogger.Info($"{batteryStatus};{lastBatteryStatus};{batteryVoltageInVolt};{lastBatteryLevel};{count}  ;{aStopwatch.ElapsedMilliseconds} ;Based on chargning curve");
+                                    batteryPlotLogger.Info($"{batteryStatus};{lastBatteryStatus};{batteryVoltageInVolt};{lastBatteryLevel};{count}  ;{connectionStopwatch.ElapsedMilliseconds} ;Based on chargning curve");
                                 }
                                 break;
 
@@ -239,7 +239,7 @@ namespace Gaming.Device.Devices
                                 {
                                     if (lastBatteryLevel == 0)
                                     {
-                                        newLevel = CalculateDischargeRemaingBatteryInPercent(batteryVoltageInVolt);
+                                        newLevel = CalculateDischargeRemainingBatteryInPercent(batteryVoltageInVolt);
                                         minChargeBatteryLevel = newLevel;
                                     }
                                     else
@@ -259,7 +259,7 @@ namespace Gaming.Device.Devices
                         // drops while charging.
                         if (newLevel < minChargeBatteryLevel)
                         {
-                            batteryPlotLogger.Info($"{batteryStatus};{lastBatteryStatus};{batteryVoltageInVolt};{minChargeBatteryLevel};;{count}  ;{aStopwatch.ElapsedMilliseconds} ; ;Ignored - smaller than last discharge value");
+                            batteryPlotLogger.Info($"{batteryStatus};{lastBatteryStatus};{batteryVoltageInVolt};{minChargeBatteryLevel};;{count}  ;{connectionStopwatch.ElapsedMilliseconds} ; ;Ignored - smaller than last discharge value");
 
                             lastBatteryStatus = batteryStatus;
                             newLevel = minChargeBatteryLevel;
@@ -290,7 +290,7 @@ namespace Gaming.Device.Devices
                     throw new ArgumentOutOfRangeException(nameof(batteryStatus), batteryStatus, null);
             }
 
-            batteryPlotLogger.Info($"{batteryStatus};{lastBatteryStatus};{batteryVoltageInVolt};{newLevel};{lastBatteryLevel};{minChargeBatteryLevel};{aStopwatch.ElapsedMilliseconds};Normal");
+            batteryPlotLogger.Info($"{batteryStatus};{lastBatteryStatus};{batteryVoltageInVolt};{newLevel};{lastBatteryLevel};{minChargeBatteryLevel};{connectionStopwatch.ElapsedMilliseconds};Normal");
             lastBatteryLevel = newLevel;
             lastBatteryStatus = batteryStatus;
             return newLevel;
@@ -313,17 +313,16 @@ namespace Gaming.Device.Devices
             }
             for (var i = 0; i < measurements.Count; i++)
             {
-                var pp = measurements[i];
+                var upper = measurements[i];
                 // This is the first point at or above vBat. The one before it is the lower
                 // neighbour.
-                if (pp.VBat >= vBat)
+                if (upper.VBat >= vBat)
                 {
-                    var p = pp;
-                    var l = i > 0 ? measurements[i - 1] : pp;
+                    var lower = i > 0 ? measurements[i - 1] : upper;
 
                     // For example, with points (3.6V, 20) and (3.8V, 60), a reading of 3.7V gives
                     // 40.
-                    return LinearInterpolate(vBat, p.VBat, l.VBat, p.Level, l.Level);
+                    return LinearInterpolate(vBat, upper.VBat, lower.VBat, upper.Level, lower.Level);
                 }
             }
             return 0;
@@ -341,12 +340,12 @@ namespace Gaming.Device.Devices
             return y0 + (x - x0) * (y1 - y0) / (x1 - x0);
         }
 
-        private int CalculateChargingRemaingBatteryInPercent(double batteryVoltageInVolt)
+        private int CalculateChargingRemainingBatteryInPercent(double batteryVoltageInVolt)
         {
             return (int)Math.Round(EstimateBatteryLevel(batteryVoltageInVolt, chargeMeasurements), 0);
         }
 
-        private int CalculateDischargeRemaingBatteryInPercent(double batteryVoltageInVolt)
+        private int CalculateDischargeRemainingBatteryInPercent(double batteryVoltageInVolt)
         {
             return (int)Math.Round(EstimateBatteryLevel(batteryVoltageInVolt, dischargeMeasurements), 0);
         }

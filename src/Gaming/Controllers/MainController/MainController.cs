@@ -20,6 +20,7 @@ using Gaming.Controllers.Shared;
 using Gaming.Controllers.Utils;
 using Gaming.Device.DeviceFactory;
 using Gaming.Device.Devices;
+using Gaming.IPC.Constants;
 using Gaming.IPC.PipeServer;
 using Gaming.IPC.Server;
 using Gaming.Protocol.BaseProtocol;
@@ -41,7 +42,7 @@ namespace Gaming.Controllers.MainController
         private static Logger logger = LogManager.GetLogger("MainController");
         private static Logger communicationLogger = LogManager.GetLogger("Communication");
         private static Logger commandLogger = LogManager.GetLogger("Command");
-        protected static Logger clientServerlogger = LogManager.GetLogger("ClientServer");
+        protected static Logger clientServerLogger = LogManager.GetLogger("ClientServer");
 
         private readonly object powerModeLock = new object();
         private readonly GamingDeviceFactory deviceFactory = new GamingDeviceFactory();
@@ -100,43 +101,43 @@ namespace Gaming.Controllers.MainController
                 RpcServerController = new Gaming.Controllers.RpcServerController.RpcServerController();
                 IGalraLixController galraLixController = new GalraLixPipeServerController(protocol, systemState);
                 serverCollection.RegisterController(
-                    new PipeServer(methodHandler, "30DC918E-E2D9-49A8-8B1D-F8BC1BE02D5E"),
+                    new PipeServer(methodHandler, PipeNames.GalraLix),
                     galraLixController);
 
                 IGameSettingsController gameSettingsController = new GameSettingsPipeServerController(protocol,
                     systemState,
                     gamingSystemInformation);
                 serverCollection.RegisterController(
-                    new PipeServer(methodHandler, "00C33AE4-7AAB-45DB-B4CA-8BAC2D8ACEE6"), gameSettingsController);
+                    new PipeServer(methodHandler, PipeNames.GameSettings), gameSettingsController);
 
                 var headsetAudioController = new Gaming.Controllers.HeadsetAudioController.HeadsetAudioController(
-                    "B33AAFE5-71E2-49C6-8D71-24457B567500", protocol, systemState);
+                    PipeNames.HeadsetAudio, protocol, systemState);
                 RpcServerController.RegisterController(headsetAudioController);
 
                 var headsetControlController =
                     new Gaming.Controllers.HeadsetControlController.HeadsetControlController(
-                        "46CC6C95-C4DA-4978-A8C7-9EE1ABFD243F", protocol, systemState);
+                        PipeNames.HeadsetControl, protocol, systemState);
                 RpcServerController.RegisterController(headsetControlController);
 
                 IHeadsetLightingController headsetLightingController = new HeadsetLightingPipeServerController(protocol,
                     systemState);
-                serverCollection.RegisterController(new PipeServer(methodHandler, "AD027895-5181-4BBD-B685-CF05A7A96A62"),
+                serverCollection.RegisterController(new PipeServer(methodHandler, PipeNames.HeadsetLighting),
                     headsetLightingController);
 
                 IPipeServerController renreRaController = new RenreRaPipeServerController(protocol, systemState);
                 serverCollection.RegisterController(
-                    new PipeServer(methodHandler, "63721FDE-E1BE-46DE-AF06-8C29E61F3DEB"),
+                    new PipeServer(methodHandler, PipeNames.RenreRa),
                     renreRaController);
 
                 var headsetStateController = new Gaming.Controllers.HeadsetStateController.HeadsetStateController(
-                    "30420639-21A9-4CAB-9A55-ACC82BFF649E", protocol, systemState);
+                    PipeNames.HeadsetState, protocol, systemState);
                 serverCollection.RegisterController(
                     new PipeServer(methodHandler, headsetStateController.Name), headsetStateController);
 
                 RpcServerController.RegisterController(headsetStateController);
 
                 var headsetEqController = new Gaming.Controllers.HeadsetEqualizerController.HeadsetEqualizerController(
-                    "D462D57E-1358-4D23-BBDB-68B8FACE4A8D",
+                    PipeNames.HeadsetEqualizerNative,
                     protocol,
                     systemState);
                 RpcServerController.RegisterController(headsetEqController);
@@ -183,7 +184,7 @@ namespace Gaming.Controllers.MainController
             logger.Info($"Main controller {fileVersionInfo.ProductVersion} starting");
             communicationLogger.Info($"Main controller {fileVersionInfo.ProductVersion} starting");
             commandLogger.Info($"Main controller {fileVersionInfo.ProductVersion} starting");
-            clientServerlogger.Info($"Main controller {fileVersionInfo.ProductVersion} starting");
+            clientServerLogger.Info($"Main controller {fileVersionInfo.ProductVersion} starting");
 
             // SendHelper holds the state statically, so the last controller to initialize decides
             // which state it uses.
@@ -205,9 +206,9 @@ namespace Gaming.Controllers.MainController
             // The equalizer server is looked up by the same id it was registered under. The
             // handler only logs connection changes. A controller built with injected parts has no
             // remote-call service.
-            if (RpcServerController?.ContainsServer("D462D57E-1358-4D23-BBDB-68B8FACE4A8D") == true)
+            if (RpcServerController?.ContainsServer(PipeNames.HeadsetEqualizerNative) == true)
             {
-                eqServer = RpcServerController["D462D57E-1358-4D23-BBDB-68B8FACE4A8D"];
+                eqServer = RpcServerController[PipeNames.HeadsetEqualizerNative];
                 eqServer.ConnectionChanged += EqServerOnConnectionChanged;
             }
             
@@ -222,7 +223,7 @@ namespace Gaming.Controllers.MainController
             systemState.Reconnect += OnReconnect;
 
             equalizerControl = eqControl;
-            systemState.HeadsetPresenceChanged += HeadsetPressenceChanged;
+            systemState.HeadsetPresenceChanged += OnHeadsetPresenceChanged;
 
             // The scanner starts before the first scan, so AttachedHidDevices is filled and added
             // or removed events are not missed. The servers start only after a dongle may already
@@ -264,10 +265,10 @@ namespace Gaming.Controllers.MainController
             communicationLogger.Info($"EQ Control: {value}");
             commandLogger.Info($"EQ Control: {value}");
 
-            var result = systemState.InitialValues[ValueName.ApiVersion];
-            logger.Info($"API version: {result} ({result.IsSet})");
-            communicationLogger.Info($"API version: {result} ({result.IsSet})");
-            commandLogger.Info($"API version: {result} ({result.IsSet})");
+            var apiVersion = systemState.InitialValues[ValueName.ApiVersion];
+            logger.Info($"API version: {apiVersion} ({apiVersion.IsSet})");
+            communicationLogger.Info($"API version: {apiVersion} ({apiVersion.IsSet})");
+            commandLogger.Info($"API version: {apiVersion} ({apiVersion.IsSet})");
 
             var headsetFwVersion = systemState.InitialValues[ValueName.HeadsetFwVersion];
             logger.Info($"Headset FW version: {headsetFwVersion} ({headsetFwVersion.IsSet})");
@@ -556,7 +557,7 @@ namespace Gaming.Controllers.MainController
                         // disposal.
                         if (!disposing && timer == null)
                         {
-                            timer = new Timer(new TimerCallback(Callback), null, TIME_INTERVAL_IN_MILLISECONDS, -1);
+                            timer = new Timer(new TimerCallback(OnMultipleDongleWarningTimer), null, TIME_INTERVAL_IN_MILLISECONDS, Timeout.Infinite);
                         }
                     }
                     else
@@ -581,7 +582,7 @@ namespace Gaming.Controllers.MainController
         /// 30 s. The warning therefore repeats every 30 s while several dongles stay plugged in. If
         /// the check dropped the timer, timer is null and nothing is re-armed.
         /// </summary>
-        private void Callback(object state)
+        private void OnMultipleDongleWarningTimer(object state)
         {
             try
             {
@@ -591,7 +592,7 @@ namespace Gaming.Controllers.MainController
                     // Once disposing is set, the timer is not re-armed.
                     if (!disposing)
                     {
-                        timer?.Change(TIME_INTERVAL_IN_MILLISECONDS, -1);
+                        timer?.Change(TIME_INTERVAL_IN_MILLISECONDS, Timeout.Infinite);
                     }
                 }
             }
@@ -604,7 +605,7 @@ namespace Gaming.Controllers.MainController
         /// <summary>
         /// Presence changes before a device exists are ignored.
         /// </summary>
-        private void HeadsetPressenceChanged(object sender, HeadsetPresenceChangedEventArgs e)
+        private void OnHeadsetPresenceChanged(object sender, HeadsetPresenceChangedEventArgs e)
         {
             if (gamingDevice == null)
             {
@@ -773,7 +774,7 @@ namespace Gaming.Controllers.MainController
             try
             {
                 // A second Dispose call returns at once. The flag is set before the timer goes, so
-                // ShowMultipleDongleWarning and Callback stop creating or re-arming it.
+                // ShowMultipleDongleWarning and OnMultipleDongleWarningTimer stop creating or re-arming it.
                 if (disposing)
                 {
                     return;
@@ -795,7 +796,7 @@ namespace Gaming.Controllers.MainController
                     scanner.UsbHidDeviceRemoved -= OnUsbHidDeviceRemoved;
                 }
 
-                // HeadsetPressenceChanged, Reconnect and the power handler are not detached here.
+                // HeadsetPresenceChanged, Reconnect and the power handler are not detached here.
                 systemState.InitializationDone -= OnInitializationDone;
                 if (eqServer != null)
                 {
