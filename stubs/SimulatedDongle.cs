@@ -140,7 +140,7 @@ namespace HeadsetSimulation
     }
 
     /// <summary>
-    /// The dongle with its headset. It answers the requests of 030/Commands from the state it holds
+    /// The dongle with its headset. It answers the requests of Gaming.Protocol.HeadsetProtocol.Commands from the state it holds
     /// (wire format in MAP.md) and sends unsolicited reports when a test changes link, battery, mic
     /// mute or presses the EQ button. While the headset is unlinked every request but the link
     /// status and the dongle's firmware version is answered 59 FF (no link).
